@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Windows;
-using GarmeLin.GuiElements.Controls;
 using GarmeLin.Icons;
-using GarmeLin.Localization;
-using GarmeLin.Themes;
 
 namespace GarmeLin.Utils
 {

@@ -425,7 +425,7 @@ namespace GarmeLin.GuiElements.Common
 
                 try
                 {
-                    byte[] downloadedData = await DownloadUtil.DownloadDataAsync(DownloadUtil.DownloadMethod.DEFAULT, sourceUrl);
+                    byte[] downloadedData = await DownloadUtil.DownloadDataAsync(DownloadUtil.DownloadMethod.DEFAULT, sourceUrl, null, null);
 
                     if (downloadedData != null && downloadedData.Length > 0)
                     {

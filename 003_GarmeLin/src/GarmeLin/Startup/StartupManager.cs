@@ -1,0 +1,9 @@
+using GarmeLin.GuiElements.Windows;
+
+namespace GarmeLin.Startup
+{
+    public static class StartupManager
+    {
+        public static LogWindow LogWindow { get; set; }
+    }
+}
