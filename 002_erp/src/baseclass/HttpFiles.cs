@@ -1,4 +1,3 @@
-using Java.Util.Zip;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

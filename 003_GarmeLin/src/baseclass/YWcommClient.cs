@@ -1,7 +1,6 @@
 using System.Data;
 using System.Net.Sockets;
 using System.Security.Cryptography;
-using yscommonclass;
 namespace baseclass{
     public static class YWcommClient{
         public static bool RunSrcGetNewVer=false;

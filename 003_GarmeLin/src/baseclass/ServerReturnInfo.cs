@@ -1,0 +1,7 @@
+namespace baseclass
+{
+    public class ServerReturnInfo
+    {
+        public string LoginDate;
+    }
+}
