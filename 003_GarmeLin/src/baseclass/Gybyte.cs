@@ -360,7 +360,8 @@ namespace baseclass
             {
                 //-----查询扩展数据
                 li_TagEnd = -1;
-                li_TagBeg = ms.IndexOf(Pre_Str.FILED_EXT_BEG, ai_BeginPos, li_EndPos);
+                int li_HeadEnd = ms.IndexOf(Pre_Str.DATAROW_BEG, ai_BeginPos, li_EndPos);
+                li_TagBeg = ms.IndexOf(Pre_Str.FILED_EXT_BEG, ai_BeginPos, li_HeadEnd);
                 if (li_TagBeg > 0)
                 {
                     li_TagEnd = ms.IndexOf(Pre_Str.FILED_EXT_END, li_TagBeg, li_EndPos);
@@ -387,7 +388,7 @@ namespace baseclass
 
                 }
                 //-----查找datawindow名
-                li_TagBeg = ms.IndexOf(Pre_Str.FILED_DWNAME_BEG, ai_BeginPos, li_EndPos);
+                li_TagBeg = ms.IndexOf(Pre_Str.FILED_DWNAME_BEG, ai_BeginPos, li_HeadEnd);
                 if (li_TagBeg > 0)
                 {
                     li_TagEnd = ms.IndexOf(Pre_Str.FILED_DWNAME_END, li_TagBeg, li_EndPos);
