@@ -60,7 +60,8 @@ namespace baseclass
 
         public static string EncryStr_64(string as_str, string as_key, string as_encoding = "utf8")
         {
-            return Convert.ToBase64String(EncryIntoByte(Encoding.GetEncoding(as_encoding).GetBytes(as_str), as_key));
+            Encoding lenc = as_encoding == "utf8" ? Encoding.UTF8 : Encoding.GetEncoding(as_encoding);
+            return Convert.ToBase64String(EncryIntoByte(lenc.GetBytes(as_str), as_key));
         }
     }
 }
