@@ -1,0 +1,113 @@
+// Stand-in for Mono.Android's Java.* bindings (Java.Lang, Java.IO, Java.Util, Java.Lang.Reflect) used by the app
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+
+namespace Java.Lang
+{
+    public class Object : IDisposable
+    {
+        public Class Class => new Class(GetType());
+        public void Dispose() { }
+        public static implicit operator Object(string s) => new String(s);
+    }
+    public class String : Object, ICharSequence
+    {
+        readonly string value;
+        public String(string s) { value = s; }
+        public override string ToString() => value;
+        public int Length() => value.Length;
+        public char CharAt(int index) => value[index];
+    }
+    public interface ICharSequence { int Length(); char CharAt(int index); }
+    public class Class : Object
+    {
+        readonly Type type;
+        public Class(Type t) { type = t; }
+        public Reflect.Field GetDeclaredField(string name)
+        {
+            var f = type.GetField(name, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+            if (f == null) throw new NoSuchFieldException(name);
+            return new Reflect.Field(f);
+        }
+    }
+    public class Runnable : Object
+    {
+        internal readonly Action action;
+        public Runnable(Action a) { action = a; }
+        public static implicit operator Action(Runnable r) => r.action;
+    }
+    public class Throwable : System.Exception
+    {
+        public Throwable(string message = null) : base(message) { }
+        public void PrintStackTrace() => Console.Error.WriteLine(this);
+    }
+    public class Exception : Throwable { public Exception(string message = null) : base(message) { } }
+    public class NoSuchFieldException : Exception { public NoSuchFieldException(string m) : base(m) { } }
+    public class IllegalAccessException : Exception { }
+}
+
+namespace Java.Lang.Reflect
+{
+    public class Field : Java.Lang.Object
+    {
+        readonly System.Reflection.FieldInfo field;
+        internal Field(System.Reflection.FieldInfo f) { field = f; }
+        public bool Accessible { get; set; }
+        public void Set(object obj, object value)
+        {
+            if (!Accessible && !field.IsPublic) throw new IllegalAccessException();
+            field.SetValue(obj, value);
+        }
+    }
+}
+
+namespace Java.IO
+{
+    public class IOException : Java.Lang.Exception { public IOException(string m = null) : base(m) { } }
+    public class FileNotFoundException : IOException { }
+    public class File : Java.Lang.Object
+    {
+        public string AbsolutePath { get; }
+        public File(string path) { AbsolutePath = System.IO.Path.GetFullPath(path); }
+        public File(File dir, string name) : this(System.IO.Path.Combine(dir.AbsolutePath, name)) { }
+        public string Path => AbsolutePath;
+        public string Name => System.IO.Path.GetFileName(AbsolutePath);
+        public bool Exists() => System.IO.File.Exists(AbsolutePath) || System.IO.Directory.Exists(AbsolutePath);
+        public bool Mkdirs()
+        {
+            if (Exists()) return false;
+            System.IO.Directory.CreateDirectory(AbsolutePath);
+            return true;
+        }
+        public bool Delete()
+        {
+            if (System.IO.File.Exists(AbsolutePath)) { System.IO.File.Delete(AbsolutePath); return true; }
+            if (System.IO.Directory.Exists(AbsolutePath) && !System.IO.Directory.EnumerateFileSystemEntries(AbsolutePath).Any()) { System.IO.Directory.Delete(AbsolutePath); return true; }
+            return false;
+        }
+        public long Length() => System.IO.File.Exists(AbsolutePath) ? new System.IO.FileInfo(AbsolutePath).Length : 0;
+        public override string ToString() => AbsolutePath;
+    }
+}
+
+namespace Java.Util
+{
+    public class Locale : Java.Lang.Object
+    {
+        readonly CultureInfo culture;
+        Locale(CultureInfo c) { culture = c; }
+        public static Locale Default => new Locale(CultureInfo.CurrentCulture);
+        public static Locale[] GetAvailableLocales() => CultureInfo.GetCultures(CultureTypes.SpecificCultures).Select(c => new Locale(c)).ToArray();
+        public string DisplayLanguage => culture.Parent.NativeName;
+        public override string ToString() => culture.Name.Replace('-', '_');
+    }
+    public class UUID : Java.Lang.Object
+    {
+        readonly Guid guid;
+        UUID(Guid g) { guid = g; }
+        public static UUID FromString(string s) => new UUID(Guid.Parse(s));
+        public override string ToString() => guid.ToString();
+    }
+}
