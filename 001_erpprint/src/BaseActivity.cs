@@ -298,6 +298,10 @@ namespace erp.print
             activity.RunOnUiThread(() => _builder.Show());
         }
 
+        public void UIBuilderShow(AlertDialog.Builder _builder) => UIBuilderShow(this, _builder);
+
+        public void ShowAlter(string msg, string title = "提示：") => ShowAlter(this, msg, title);
+
         /// <summary>
         /// Toast提示
         /// </summary>

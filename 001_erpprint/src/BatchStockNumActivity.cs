@@ -8,10 +8,9 @@ using Android.App;
 using Android.OS;
 using Android.Widget;
 using Android.Content;
-using erp.baseclass;
+using baseclass;
 using Android.Text;
 using Android.Views;
-using erp.bean;
 using Android.Util;
 using ZXing.Mobile;
 using ZXing;
@@ -136,7 +135,7 @@ namespace erp.print
             btn_scan.Click += async (object o, EventArgs e) => {
                 menu.ShowMessage("正在调起扫描程序,请稍后...");
                 MobileBarcodeScanner scanner = new MobileBarcodeScanner();
-                Result result = await scanner.Scan();
+                ZXing.Result result = await scanner.Scan();
                 menu.HideMessage();
                 if (null == result)
                 {

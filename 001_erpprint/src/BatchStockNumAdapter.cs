@@ -2,15 +2,12 @@ using System;
 using System.Data;
 
 using Android.Content;
-using Android.Animation;
-using Android.Support.V4.View;
 using Android.Views;
 using Android.Widget;
-using Android.Graphics.Drawables;
 using Android.Graphics;
 using Android.OS;
 using Android.App;
-using erp.baseclass;
+using baseclass;
 
 namespace erp.print
 {

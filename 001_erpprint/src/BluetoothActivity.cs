@@ -13,8 +13,6 @@ using Android.Widget;
 using Java.Lang;
 using Java.Util;
 using Java.IO;
-using erp.print.comm;
-using Java.Interop;
 using Android.Text;
 using Newtonsoft.Json;
 using System.Drawing.Imaging;

@@ -3,7 +3,6 @@ using Android.Content;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
-using Java.Interop;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
@@ -381,7 +380,7 @@ namespace erp.print
             label.drawText("KG", 220, 245, 1);
             label.drawQRcode(ls_testprint, 15, 200, 5);
             label.drawQRcode(ls_testprint, 350, 200, 5);
-            bool lb_print = label.drawPrint();
+            label.drawPrint();
             label.Disconnect();
             Thread.Sleep(500);
         }

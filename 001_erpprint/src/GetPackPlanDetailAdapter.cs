@@ -5,9 +5,7 @@ using Android.Content;
 using Android.Views;
 using Android.Widget;
 using Java.Lang;
-using Android.Support.V4.View;
 using System.Data;
-using Android.Hardware.Camera2;
 using System.Security.Cryptography;
 using Android.Graphics;
 

@@ -12,8 +12,6 @@ using System.Data;
 using System.Threading;
 using Android.Content.PM;
 using static baseclass.ERPcommClient;
-using Java.Interop;
-using ERPClient.Utils;
 
 namespace erp.print
 {

@@ -1,16 +1,13 @@
 using Android.App;
 using Android.Content;
-using Android.Icu.Util;
 using Android.OS;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using System;
 using Android.Util;
-using Android.Hardware;
 using System.Data;
 using System.Collections;
-using erp.ERP;
 using baseclass;
 using Android.Text;
 using System.Threading;

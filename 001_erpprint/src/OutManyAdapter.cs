@@ -1,6 +1,5 @@
 using Android.App;
 using Android.Content;
-using Android.Icu.Text;
 using Android.OS;
 using Android.Runtime;
 using Android.Views;
@@ -11,14 +10,10 @@ using System.Data;
 
 
 using erp;
-using erp.ERP;
 using baseclass;
 using Android.Text;
-using Android.Text.Method;
 using Android.Graphics;
-using erp.ERP.gps;
 using Java.IO;
-using garmelin;
 using Android.Media;
 using Android.Net;
 using AlertDialog = Android.App.AlertDialog;

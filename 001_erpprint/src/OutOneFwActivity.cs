@@ -7,7 +7,6 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using baseclass;
-using erp.Properties;
 using System;
 using System.Data;
 using System.Linq;

@@ -17,7 +17,6 @@ using ZXing.Mobile;
 using static Android.Views.Animations.Animation;
 using static Android.Widget.CompoundButton;
 using static erp.print.TitleBar;
-using static erp.print.ReceiptActivity;
 
 namespace erp.print
 {

@@ -5,7 +5,6 @@ namespace erp.print
 	using Android.OS;
 	using Android.Content;
 	using Android.Content.PM;
-	using garmelin;
 	using ZXing.Mobile;
 	using System.Data;
 	using System.Threading;

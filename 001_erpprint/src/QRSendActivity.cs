@@ -2,29 +2,22 @@ using Android.App;
 using Android.Content;
 using Android.Content.PM;
 using Android.Graphics;
-using Android.Hardware;
 using Android.Media;
 using Android.OS;
 using Android.Runtime;
 using Android.Text;
-using Android.Text.Method;
-using Android.Text.Style;
 using Android.Util;
 using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
-using Java.Net;
 using Newtonsoft.Json;
 using System;
 using System.Threading;
-using Xamarin.Android;
 using ZXing.Mobile;
 using static Android.Widget.TextView;
 using Environment = Android.OS.Environment;
 using Console = System.Console;
 using baseclass;
-using System.Data.SQLite;
-using Android.Portable;
 
 namespace erp.print
 {

@@ -14,8 +14,6 @@ using Paint = Android.Graphics.Paint;
 using Rect = Android.Graphics.Rect;
 using Object = Java.Lang.Object;
 using Animation = Android.Views.Animations.Animation;
-using ScaleAnimation = Android.Views.Animations.ScaleAnimation;
-using RotateAnimation = Android.Views.Animations.RotateAnimation;
 
 namespace erp.print
 {

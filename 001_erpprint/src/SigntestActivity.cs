@@ -2,30 +2,23 @@ using Android.App;
 using Android.Content;
 using Android.Content.PM;
 using Android.Graphics;
-using Android.Hardware;
 using Android.Media;
 using Android.OS;
 using Android.Runtime;
 using Android.Text;
-using Android.Text.Method;
-using Android.Text.Style;
 using Android.Util;
 using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
-using Java.Net;
 using Newtonsoft.Json;
 using System;
 using System.IO;
 using System.Linq;
-using Xamarin.Android;
 using ZXing.Mobile;
 using static Android.Widget.TextView;
 using Environment = Android.OS.Environment;
 using Console = System.Console;
 using baseclass;
-using System.Data.SQLite;
-using Android.Portable;
 using Android.Webkit;
 
 namespace erp.print
@@ -60,7 +53,7 @@ namespace erp.print
              {
                  Bitmap bm = drawview.SaveBitmap(); //保存绘画的图片为bitmap格式
 
-                 Stream strea = new MemoryStream();
+                 System.IO.Stream strea = new MemoryStream();
                  bm.Compress(Bitmap.CompressFormat.Jpeg, 20, strea);
                  var bytes = ((MemoryStream)strea).ToArray();
                  string v = Android.Util.Base64.EncodeToString(bytes, Base64Flags.Default);

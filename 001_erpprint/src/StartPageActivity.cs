@@ -5,7 +5,6 @@ using Android.App;
 using Android.Content;
 using Android.Content.PM;
 using Android.Graphics;
-using Android.Graphics.Drawables;
 using Android.OS;
 using Android.Runtime;
 using Android.Telephony;
@@ -13,9 +12,6 @@ using Android.Views;
 using Android.Widget;
 using baseclass;
 using erp.print;
-using erp_service;
-using static baseclass.DataAccessFactory;
-using static erp_service.DataAccessFactory;
 using Java.Util;
 using System.IO;
 

@@ -50,7 +50,7 @@ namespace erp.print
             init();
         }
 
-        public TitleBar(Activity activity, string title, string[] menu)
+        public TitleBar(Activity activity, string title, params string[] menu)
         {
             if (menu != null)
             {

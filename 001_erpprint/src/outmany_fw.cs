@@ -12,18 +12,12 @@ using Android.Widget;
 using Android.Database;
 using System.IO;
 using Newtonsoft.Json.Linq;
-using Android.Database.Sqlite;
 using System.Data;
-using garmelin.windows;
 using Android.Graphics;
-using garmelin;
-using garmelin.data;
 using System.Security.Cryptography;
 using ZXing.Mobile;
 using Android.Media;
-using garmelin.style;
 using System.Net.Sockets;
-using garmelin.extension;
 
 namespace erp.print
 {

@@ -30,10 +30,12 @@ namespace Android.Content
             WifiService => new Android.Net.Wifi.WifiManager(),
             VibratorService => new Android.OS.Vibrator(),
             PowerService => new Android.OS.PowerManager(),
+            ClipboardService => Host.Clipboard,
             _ => null
         };
 
         public virtual void StartActivity(Intent intent) => Host.Start(intent, null, -1);
+        public void StartActivity(Type type) => StartActivity(new Intent(this, type));
         public void SendBroadcast(Intent intent) => Host.Broadcast(intent);
         public Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
         {

@@ -32,6 +32,7 @@ namespace Android.App
         internal static readonly List<(BroadcastReceiver r, IntentFilter f, Context c)> Receivers = new();
         public static Application App = new Application();
         public static bool Killed;
+        public static readonly Android.Text.ClipboardManager Clipboard = new();
         public static TaskCompletionSource<ZXing.Result> PendingScan;
         public static string ResDir = Path.Combine(AppContext.BaseDirectory, "Resources");
         public static string ManifestPath = Path.Combine(AppContext.BaseDirectory, "Properties", "AndroidManifest.xml");
@@ -192,8 +193,7 @@ namespace Android.App
         {
             if (ids != null) return;
             ids = new(); names = new();
-            var types = AppDomain.CurrentDomain.GetAssemblies().Where(x => x.GetCustomAttribute<Android.Runtime.ResourceDesignerAttribute>() != null)
-                .Select(x => x.GetType(x.GetCustomAttribute<Android.Runtime.ResourceDesignerAttribute>().FullName)).Append(typeof(Android.Resource));
+            var types = AppDomain.CurrentDomain.GetAssemblies().Where(x => !x.IsDynamic).SelectMany(x => x.GetTypes()).Where(t => t.Name == "Resource" && t.GetNestedType("Layout") != null);
             foreach (var t in types)
                 foreach (var nested in t.GetNestedTypes())
                     foreach (var f in nested.GetFields(BindingFlags.Public | BindingFlags.Static).Where(f => f.FieldType == typeof(int)))

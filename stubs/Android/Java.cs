@@ -11,6 +11,15 @@ namespace Java.Lang
         public Class Class => new Class(GetType());
         public void Dispose() { }
         public static implicit operator Object(string s) => new String(s);
+        public static implicit operator Object(int i) => new Integer(i);
+        public static explicit operator int(Object o) => ((Integer)o).value;
+        public static explicit operator string(Object o) => o?.ToString();
+    }
+    public class Integer : Object
+    {
+        internal readonly int value;
+        public Integer(int i) { value = i; }
+        public override string ToString() => value.ToString();
     }
     public class String : Object, ICharSequence
     {
@@ -25,6 +34,7 @@ namespace Java.Lang
     {
         readonly Type type;
         public Class(Type t) { type = t; }
+        public string CanonicalName => type.FullName;
         public Reflect.Field GetDeclaredField(string name)
         {
             var f = type.GetField(name, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);

@@ -1,4 +1,4 @@
-// Stand-in for Mono.Android's Android.Runtime, Android.Util, Android.Resource, Android.Manifest and Android.Support.V4 (permissions from the manifest, FileProvider)
+// Stand-in for Mono.Android's Android.Runtime's GeneratedEnum, Android.Util, Android.Resource, Android.Manifest and Android.Support.V4 (permissions from the manifest, FileProvider)
 using System;
 using System.Linq;
 using System.Xml.Linq;
@@ -9,19 +9,6 @@ namespace Android.Runtime
 {
     [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]
     public sealed class GeneratedEnumAttribute : Attribute { }
-
-    [AttributeUsage(AttributeTargets.Assembly)]
-    public sealed class ResourceDesignerAttribute : Attribute
-    {
-        public ResourceDesignerAttribute(string fullName) { FullName = fullName; }
-        public string FullName { get; }
-        public bool IsApplication { get; set; }
-    }
-
-    public static class ResourceIdManager
-    {
-        public static void UpdateIdValues() { }
-    }
 }
 
 namespace Android

@@ -43,6 +43,8 @@ namespace Android.Views
         public View(Context context, Android.Util.IAttributeSet attrs) : this(context) { }
         public Context Context { get; }
         public int Id { get; set; }
+        public int Width => 0;
+        public int Height => 0;
         public ViewGroup Parent { get; internal set; }
         public Java.Lang.Object Tag { get; set; }
         public ViewStates Visibility { get; set; }
@@ -89,7 +91,9 @@ namespace Android.Views
         public bool RequestFocus()
         {
             var a = Owner;
-            if (a == null || !(Focusable || FocusableInTouchMode) || !IsShown || !Enabled) return false;
+            View root = this;
+            while (root.Parent != null) root = root.Parent;
+            if (a == null || root != a.Content || !(Focusable || FocusableInTouchMode) || !IsShown || !Enabled) return false;
             var old = a.CurrentFocus;
             if (old == this) return true;
             a.CurrentFocus = this;

@@ -82,7 +82,14 @@ namespace Android.Widget
         public bool Checked
         {
             get => isChecked;
-            set { if (isChecked == value) return; isChecked = value; CheckedChange?.Invoke(this, new CheckedChangeEventArgs(value)); }
+            set
+            {
+                if (isChecked == value) return;
+                isChecked = value;
+                if (value && this is RadioButton && Parent is RadioGroup g)
+                    foreach (var r in g.Descendants().OfType<RadioButton>().Where(r => r != this)) r.Checked = false;
+                CheckedChange?.Invoke(this, new CheckedChangeEventArgs(value));
+            }
         }
         public bool IsChecked => Checked;
         public event EventHandler<CheckedChangeEventArgs> CheckedChange;
@@ -265,6 +272,10 @@ namespace Android.Widget
 
 namespace Android.Text
 {
+    public class ClipboardManager : Java.Lang.Object
+    {
+        public string Text { get; set; }
+    }
     public enum InputTypes { Null = 0, ClassText = 1, ClassNumber = 2 }
     public interface IEditable : Java.Lang.ICharSequence { }
     internal class Editable : Java.Lang.String, IEditable { public Editable(string s) : base(s) { } }
