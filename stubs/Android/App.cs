@@ -40,7 +40,7 @@ namespace Android.App
 
         public Intent Intent { get; set; }
         public bool IsFinishing { get; internal set; }
-        public string Title => GetType().GetCustomAttribute<ActivityAttribute>()?.Label ?? GetType().Name;
+        public string Title => Host.Value(GetType().GetCustomAttribute<ActivityAttribute>()?.Label) ?? GetType().Name;
         internal bool NoHistory => GetType().GetCustomAttribute<ActivityAttribute>()?.NoHistory == true;
         public override Application Application => Host.App;
         public Window Window => new Window(this);

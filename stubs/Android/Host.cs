@@ -137,7 +137,7 @@ namespace Android.App
             if (Activities.Last() == c) { c.OnStart(); c.Resume(); }
         });
 
-        public static void Kill() { Killed = true; Post(() => Activities.Clear()); }
+        public static void Kill() { Killed = true; Post(() => { Activities.Clear(); Dialogs.Clear(); }); }
 
         public static void Broadcast(Intent intent) => Post(() =>
         {
@@ -193,7 +193,7 @@ namespace Android.App
         {
             if (ids != null) return;
             ids = new(); names = new();
-            var types = AppDomain.CurrentDomain.GetAssemblies().Where(x => !x.IsDynamic).SelectMany(x => x.GetTypes()).Where(t => t.Name == "Resource" && t.GetNestedType("Layout") != null);
+            var types = AppDomain.CurrentDomain.GetAssemblies().Where(x => x == typeof(Host).Assembly || x.GetReferencedAssemblies().Any(r => r.Name == "Mono.Android")).SelectMany(x => x.GetTypes()).Where(t => t.Name == "Resource" && t.GetNestedType("Layout") != null);
             foreach (var t in types)
                 foreach (var nested in t.GetNestedTypes())
                     foreach (var f in nested.GetFields(BindingFlags.Public | BindingFlags.Static).Where(f => f.FieldType == typeof(int)))
@@ -252,9 +252,8 @@ namespace Android.App
             var type = tag.Contains('.') ? AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(tag)).FirstOrDefault(t => t != null)
                 : typeof(View).Assembly.GetTypes().FirstOrDefault(t => t.Name == tag && t.IsSubclassOf(typeof(View)) || t == typeof(View) && tag == "View");
             type ??= x.HasElements ? typeof(LinearLayout) : typeof(View);
-            var attrs = new AttributeSet(x);
             var v = (View)(type.GetConstructor(new[] { typeof(Context), typeof(Android.Util.IAttributeSet) }) != null
-                ? Activator.CreateInstance(type, context, attrs) : Activator.CreateInstance(type, context));
+                ? Activator.CreateInstance(type, context, new AttributeSet()) : Activator.CreateInstance(type, context));
             v.Apply(x);
             parent?.AddView(v);
             if (v is ViewGroup g) foreach (var c in x.Elements()) Build(context, c, g);
@@ -263,12 +262,9 @@ namespace Android.App
 
         internal static string Ref(string value) => value?.Substring(value.IndexOf('/') + 1);
 
-        internal static string Attr(XElement x, string name)
-        {
-            var v = (string)x.Attribute(A + name);
-            return v != null && v.StartsWith("@string/") ? GetString(ResId("string", Ref(v))) : v;
-        }
+        internal static string Attr(XElement x, string name) => Value((string)x.Attribute(A + name));
+        internal static string Value(string v) => v != null && v.StartsWith("@string/") ? GetString(ResId("string", Ref(v))) : v;
 
-        class AttributeSet : Android.Util.IAttributeSet { public XElement X; public AttributeSet(XElement x) { X = x; } }
+        class AttributeSet : Android.Util.IAttributeSet { }
     }
 }

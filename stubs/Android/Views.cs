@@ -14,7 +14,7 @@ namespace Android.Views
     public enum GravityFlags { Center = 17 }
     public enum KeyEventActions { Down = 0, Up = 1 }
     public enum MotionEventActions { Down = 0, Up = 1, Move = 2 }
-    public enum Keycode { Back = 4, Num0 = 7, Num1, Num2, Num3, Num4, Num5, Num6, Num7, Num8, Num9, DpadUp = 19, DpadDown = 20, Tab = 61, Enter = 66, Del = 67, Menu = 82, F1 = 131 }
+    public enum Keycode { Back = 4, Enter = 66 }
 
     public class KeyEvent : Java.Lang.Object
     {
