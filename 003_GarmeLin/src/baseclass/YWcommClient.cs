@@ -59,7 +59,7 @@ namespace baseclass{
         }
         public static string RunSrc(string as_classname, string as_funcname, SafeDictionary<string, string> ldy_StrLine,string as_demo, delegate_DealMsg a_DispEvent = null)
         {
-            return RunSrc("", as_classname, as_funcname, ldy_StrLine, as_demo, a_DispEvent);
+            return RunSrc(as_classname, as_classname, as_funcname, ldy_StrLine, as_demo, a_DispEvent);
         }
 
         public static string GetSelectDataTableReturn(string as_key, out DataTable ab_table)
