@@ -29,7 +29,7 @@ namespace ErpServer
         public readonly int UdpPort, HttpPort;
         readonly SqliteConnection Db;
         readonly Socket Udp;
-        readonly WebApplication Web;
+        public readonly WebApplication Web;
         readonly Dictionary<string, RcvMsgPack> Packs = new();
         readonly Dictionary<string, TaskCompletionSource> Acks = new();
         readonly Dictionary<string, (string kind, Func<Req, DataTable> fn)> Commands;
@@ -80,17 +80,20 @@ namespace ErpServer
 
         public int Exec(string sql, params object[] args)
         {
-            using var c = Cmd(sql, args);
-            return c.ExecuteNonQuery();
+            lock (Db) using (var c = Cmd(sql, args)) return c.ExecuteNonQuery();
         }
 
         public string Scalar(string sql, params object[] args)
         {
-            using var c = Cmd(sql, args);
-            return Convert.ToString(c.ExecuteScalar(), CultureInfo.InvariantCulture) ?? "";
+            lock (Db) using (var c = Cmd(sql, args)) return Convert.ToString(c.ExecuteScalar(), CultureInfo.InvariantCulture) ?? "";
         }
 
         public DataTable Query(string sql, params object[] args)
+        {
+            lock (Db) return Read(sql, args);
+        }
+
+        DataTable Read(string sql, object[] args)
         {
             using var c = Cmd(sql, args);
             using var r = c.ExecuteReader();
@@ -212,18 +215,17 @@ namespace ErpServer
         void MapHttp(WebApplication app)
         {
             static string Arg(HttpContext c, string n) => c.Request.HasFormContentType && c.Request.Form.ContainsKey(n) ? c.Request.Form[n].ToString() : c.Request.Query[n].ToString();
-            app.Map("/login4/of_get.ashx", (HttpContext c) => { lock (Db) return OfGet(Arg(c, "action"), n => Arg(c, n)); });
-            app.Map("/login4/get.ashx", (HttpContext c) => { lock (Db) return Get(Arg(c, "action"), Arg(c, "json")); });
-            app.Map("/apperp/cusqrcode/update.ashx", (HttpContext c) => { lock (Db) return UpdateJson(Arg(c, "appid")); });
-            app.MapGet("/{**path}", (HttpContext c) =>
+            app.Map("/{**path}", (HttpContext c) =>
             {
-                byte[] body;
+                string path = c.Request.Path.Value;
                 lock (Db)
                 {
-                    using var cmd = Cmd("select content from httpfile where path=@p0", new object[] { c.Request.Path.Value });
-                    body = cmd.ExecuteScalar() as byte[];
+                    if (path.EndsWith("/login4/of_get.ashx")) return Results.Text(OfGet(Arg(c, "action"), n => Arg(c, n)));
+                    if (path.EndsWith("/login4/get.ashx")) return Results.Text(Get(Arg(c, "action"), Arg(c, "json")));
+                    if (path.EndsWith("/apperp/cusqrcode/update.ashx")) return Results.Text(UpdateJson(Arg(c, "appid")));
+                    using var cmd = Cmd("select content from httpfile where path=@p0", new object[] { path });
+                    return cmd.ExecuteScalar() is byte[] body ? Results.Bytes(body, "application/octet-stream", enableRangeProcessing: true) : Results.NotFound();
                 }
-                return body == null ? Results.NotFound() : Results.Bytes(body, "application/octet-stream", enableRangeProcessing: true);
             });
         }
 
