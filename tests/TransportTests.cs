@@ -120,4 +120,26 @@ public class TransportTests
         Assert.Equal("1", Server.Scalar("select count(*) from pdaupload where func='C-barcodeout' and rowkey=@p0", id + "|1"));
         Assert.Equal("108", Server.Scalar("select stocknum from stock where stockcode='01' and goo_code='G001'"));
     }
+
+    [Fact]
+    public void CompanyList_OnlyForRegisteredDevice()
+    {
+        Assert.Equal("OK", ERPcommClient.of_initYW(0));
+        foreach (string driverno in new[] { "unregistered-pda", baseclass.IM.Im2018.DriverNO })
+        {
+            string key = ERPcommClient.Client_YW.SendText("1B-companylist", gydatatable.of_AddColumn(new DataTable(), "driverno", driverno), null, "", 0);
+            string ret = ERPcommClient.Client_YW.GetSelectDataTableReturn(key, out DataTable t, true);
+            if (driverno == "unregistered-pda") Assert.Contains("注册", ret);
+            else Assert.Equal("demo", t.Rows[0]["comName"]);
+        }
+    }
+
+    [Fact]
+    public void YwRunSrc_ReturnDatatable()
+    {
+        TransportServer.Login();
+        Server.Exec("insert or ignore into printer values('P-T1','仓库')");
+        Assert.Equal("OK", YWcommClient.RunSrc_ReturnDatatable("n_printTask", "GetPrintShare", new SafeDictionary<string, string>(), "共享打印机", out DataTable t));
+        Assert.Contains("P-T1", t.Rows.Cast<DataRow>().Select(r => r["printname"].ToString()));
+    }
 }
