@@ -90,6 +90,7 @@ namespace ErpServer
 
         DataRow User(Req q)
         {
+            if (Scalar("select count(*) from company where comname=@p0", q.Str("comname")) == "0") throw new Exception("公司不存在:" + q.Str("comname"));
             var t = Query("select * from myuser where comname=@p0 and username=@p1", q.Str("comname"), q.Str("username"));
             if (t.Rows.Count == 0) throw new Exception("用户不存在:" + q.Str("comname") + "/" + q.Str("username"));
             if (DES.of_Md5(t.Rows[0]["password"].ToString()) != q.Str("password")) throw new Exception("密码错误");
