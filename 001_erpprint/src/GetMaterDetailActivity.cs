@@ -392,7 +392,7 @@ namespace erp.print
                     }
                   
                     string ls_msg;
-                    if (BillUpdate.AddGetMaterDetail(gm_no, gm_detailid,ls_specnum, ls_goocode, ls_id, ls_seq, ht, out ls_msg) == false)
+                    if (BillUpdate.AddGetMaterDetail(gm_no, ls_gmdid,ls_specnum, ls_goocode, ls_id, ls_seq, ht, out ls_msg) == false)
                     {
                         MP3Sound(false);
                         if (string.IsNullOrEmpty(BillUpdate.GetMaterDetailID) == false)

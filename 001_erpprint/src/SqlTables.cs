@@ -655,6 +655,7 @@ namespace erp.print
                                     validdate VARCHAR(30) NULL,
                                     location VARCHAR(30) NULL,
                                     stocknum VARCHAR(20) NULL,
+                                    isbarcode CHAR(1) NULL,
                                     primary key (detailid) 
                                     ); ";
                 return SqliteHelper.ExecuteNonQuery(sqlstr);

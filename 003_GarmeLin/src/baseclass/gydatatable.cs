@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 
 namespace baseclass
@@ -6,7 +7,7 @@ namespace baseclass
     public static class gydatatable
     {
         public static string ErrStr = string.Empty;
-        public static int of_DataTableRowcount(DataTable adt_dt)
+        public static int of_DataTableRowcount(this DataTable adt_dt)
         {
             ErrStr = string.Empty;
             if (adt_dt == null)
@@ -14,6 +15,17 @@ namespace baseclass
                 return 0;
             }
             return adt_dt.Rows.Count;
+        }
+        public static void GetFilter(List<string> al_cols, string as_search, out string as_andfilter, out string as_orfilter)
+        {
+            string[] ls_words = as_search.Replace("'", "''").Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+            List<string> ls_and = new List<string>();
+            foreach (string ls_word in ls_words)
+            {
+                ls_and.Add("(" + string.Join(" or ", al_cols.ConvertAll(c => c + " like '%" + ls_word + "%'")) + ")");
+            }
+            as_andfilter = ls_and.Count == 0 ? "1=1" : string.Join(" and ", ls_and);
+            as_orfilter = "(" + string.Join(" or ", al_cols.ConvertAll(c => c + " like '%" + string.Join("%", ls_words) + "%'")) + ")";
         }
         public static string of_GetData(DataTable adt_dt, int ai_row, string as_colName, string as_defaultValue = "")
         {

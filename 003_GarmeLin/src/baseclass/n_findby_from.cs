@@ -27,6 +27,8 @@ namespace baseclass
 
         public int ServerValidHour = 1;
 
+        private int _startrow = 0;
+
         private string _sqlselect = string.Empty;
 
         public SafeDictionary<string, string> ExtendedProperties = new SafeDictionary<string, string>();
@@ -162,6 +164,7 @@ namespace baseclass
             ldt_IO = gydatatable.of_AddColumn(ldt_IO, p.a(-2072447114), _sql_from);//跳过解析sql 等操作 直接执行select from 后的语句
             ldt_IO = gydatatable.of_AddColumn(ldt_IO, p.a(-2072453984), p.a(-2072454847));//写入判断数据标记
             ldt_IO = gydatatable.of_AddColumn(ldt_IO, p.a(-2072453956), PageSize.ToString());//写入分页信息
+            ldt_IO = gydatatable.of_AddColumn(ldt_IO, "startrow", _startrow.ToString());
 
 
             DataTable dt_io_ret;
@@ -180,6 +183,14 @@ namespace baseclass
             return dt_io_ret;
         }
 
+
+        public DataTable GetNextdata(int ai_startrow)
+        {
+            _startrow = ai_startrow;
+            DataTable ldt_ret = ExecuteDataTable(0);
+            _startrow = 0;
+            return ldt_ret;
+        }
 
         public string vf_GetSQLselect(string as_partCol = "", int ai_top = 0)
         {

@@ -30,7 +30,7 @@ namespace baseclass.IM {
         public static string UserID = string.Empty;//--用户名
                                                    //--验证码，如果为空表示未加密
         public static string[] FileServer = new string[3];
-        private static string _DriverNo = string.Empty;
+        internal static string _DriverNo = string.Empty;
 
         public static string DriverNO {
             get {
