@@ -1,7 +1,6 @@
 using System.Data;
 using System.Net.Sockets;
 using System.Security.Cryptography;
-using yscommonclass;
 namespace baseclass{
     public static class YWcommClient{
         public static bool RunSrcGetNewVer=false;
@@ -60,7 +59,7 @@ namespace baseclass{
         }
         public static string RunSrc(string as_classname, string as_funcname, SafeDictionary<string, string> ldy_StrLine,string as_demo, delegate_DealMsg a_DispEvent = null)
         {
-            return RunSrc("", as_classname, as_funcname, ldy_StrLine, as_demo, a_DispEvent);
+            return RunSrc(as_classname, as_classname, as_funcname, ldy_StrLine, as_demo, a_DispEvent);
         }
 
         public static string GetSelectDataTableReturn(string as_key, out DataTable ab_table)
