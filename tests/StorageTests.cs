@@ -76,6 +76,21 @@ namespace tests
             Assert.Equal("1 2024-02-02", of_Sql("select count(*) || ' ' || max(insdate) from pda_expressno"));
         }
 
+        [Fact]
+        public void n_findby_From_GetNextdata_SecondPage()
+        {
+            TransportServer.Instance.Server.Exec("insert or ignore into goodfunc values('S1','s1'),('S2','s2'),('S3','s3')");
+            TransportServer.Login();
+            n_findby_From lnv_find = new n_findby_From();
+            lnv_find.SetSQL("select no,funname from goodfunc where no like 'S%' order by no");
+            lnv_find.PageSize = 2;
+            int li_pages = 0;
+            lnv_find.ExecuteDataTable(ref li_pages);
+            DataTable ldt = lnv_find.GetNextdata(2);
+            Assert.Equal("", lnv_find.ErrStr);
+            Assert.Equal(new[] { "S3" }, ldt.Rows.Cast<DataRow>().Select(r => r["no"].ToString()));
+        }
+
         private object of_Sql(string as_sql)
         {
             using (SqliteConnection lc_conn = new SqliteConnection(is_conn))

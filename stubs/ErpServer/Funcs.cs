@@ -125,7 +125,7 @@ namespace ErpServer
             }
             string sql = ToSqlite(w.of_GetSQLselect_bypart());
             int size = GyConvert.of_ToInt32(q.Str("pagesize"), -1);
-            var t = Query(size > 0 ? $"select * from ({sql}) limit {size}" : sql);
+            var t = Query(size > 0 ? $"select * from ({sql}) limit {size} offset {GyConvert.of_ToInt32(q.Str("startrow"), 0)}" : sql);
             t.ExtendedProperties["rowcount"] = Scalar($"select count(*) from ({sql})");
             return t;
         }
