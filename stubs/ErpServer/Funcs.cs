@@ -24,10 +24,10 @@ namespace ErpServer
             ["1B-companylist"] = ("", q => Registered(q, "select comname as comName from device where driverno=@p0", q.Str("driverno"))),
             ["1B-mygroup"] = ("", q => Registered(q, "select gid,groupname from mygroup where comname=@p0 order by gid", q.Str("comname"))),
             ["1B-myuser"] = ("", q => Registered(q, "select uid,gid,username from myuser where comname=@p0 order by uid", q.Str("comname"))),
-            ["T-getcanexerun"] = ("yw", q => One("canexerun", Query("select name,dbname from erpaccount where comname=@p0", q.S["comname"]))),
-            ["T-downserverlist"] = ("", q => One("serverlist", Query("select ifnull(ip,@p0) as ip,http,ftp,myusername,mypassword from downserver", "127.0.0.1:" + HttpPort))),
+            ["T-getcanexerun"] = ("yw", q => One("rcstr", "OK", "canexerun", Query("select name,dbname from erpaccount where comname=@p0", q.S["comname"]))),
+            ["T-downserverlist"] = ("", q => One("rcstr", "OK", "serverlist", Query("select ifnull(ip,@p0) as ip,http,ftp,myusername,mypassword from downserver", "127.0.0.1:" + HttpPort))),
             ["T-getupdatefiles"] = ("", q => UpdateFiles(q.Str("appid"), q.Str("clientver"))),
-            ["E-getmenu"] = ("erp", q => One("menu2", Query("select parentId,id,MenuText,winname,pictureName,visible,netwinname from menu where appname=@p0 order by disporder", q.Str("appname")))),
+            ["E-getmenu"] = ("erp", q => One("rcstr", "OK", "menu2", Query("select parentId,id,MenuText,winname,pictureName,visible,netwinname from menu where appname=@p0 order by disporder", q.Str("appname")))),
             [p.a(-2072447228)] = ("erp", FindBy),
             ["E-runsrc"] = ("erp", RunSrc),
             ["IM_DBKEY"] = ("yw", YwRunSrc),
@@ -90,6 +90,7 @@ namespace ErpServer
 
         DataRow User(Req q)
         {
+            if (Scalar("select count(*) from company where comname=@p0", q.Str("comname")) == "0") throw new Exception("公司不存在:" + q.Str("comname"));
             var t = Query("select * from myuser where comname=@p0 and username=@p1", q.Str("comname"), q.Str("username"));
             if (t.Rows.Count == 0) throw new Exception("用户不存在:" + q.Str("comname") + "/" + q.Str("username"));
             if (DES.of_Md5(t.Rows[0]["password"].ToString()) != q.Str("password")) throw new Exception("密码错误");
@@ -125,7 +126,7 @@ namespace ErpServer
             }
             string sql = ToSqlite(w.of_GetSQLselect_bypart());
             int size = GyConvert.of_ToInt32(q.Str("pagesize"), -1);
-            var t = Query(size > 0 ? $"select * from ({sql}) limit {size}" : sql);
+            var t = Query(size > 0 ? $"select * from ({sql}) limit {size} offset {GyConvert.of_ToInt32(q.Str("startrow"), 0)}" : sql);
             t.ExtendedProperties["rowcount"] = Scalar($"select count(*) from ({sql})");
             return t;
         }
