@@ -1,6 +1,10 @@
 using System.Data;
 using System.IO;
+using System.Reflection;
+using Android.App;
+using Android.Widget;
 using baseclass;
+using erp.print;
 using Microsoft.Data.Sqlite;
 using Xunit;
 
@@ -12,28 +16,82 @@ namespace tests
     {
         private readonly string is_path = SqliteHelper.GetDataBasePath("storagetest");
         private readonly string is_conn;
+        private readonly string is_userdb = SqliteHelper.UserDB;
         private readonly List<string> il_made = new List<string>();
 
         public StorageTests()
         {
-            for (string ls_dir = SqliteHelper.dbDir.TrimEnd('/'); !Directory.Exists(ls_dir); ls_dir = Path.GetDirectoryName(ls_dir))
+            foreach (string ls_file in new[] { is_path, SqliteHelper.GetDataBasePath("storagetest/pda"), SqliteHelper.GetDataBasePath("base") })
             {
-                il_made.Add(ls_dir);
+                for (string ls = ls_file; !Path.Exists(ls); ls = Path.GetDirectoryName(ls))
+                {
+                    il_made.Add(ls);
+                }
             }
             Directory.CreateDirectory(SqliteHelper.dbDir);
             is_conn = "Data Source=" + is_path;
+            SqliteHelper.UserDB = "storagetest/pda";
         }
 
         public void Dispose()
         {
+            SqliteHelper.UserDB = is_userdb;
             SqliteConnection.ClearAllPools();
-            File.Delete(is_path);
-            foreach (string ls_dir in il_made)
+            foreach (string ls in il_made.Distinct().OrderByDescending(x => x.Length))
             {
-                if (Directory.Exists(ls_dir) && Directory.GetFileSystemEntries(ls_dir).Length == 0)
+                if (File.Exists(ls))
                 {
-                    Directory.Delete(ls_dir);
+                    File.Delete(ls);
                 }
+                else if (Directory.Exists(ls) && Directory.GetFileSystemEntries(ls).Length == 0)
+                {
+                    Directory.Delete(ls);
+                }
+            }
+        }
+
+        [Fact]
+        public void CreateAll_EveryTable_SecondCallChangesNothing()
+        {
+            SqlCreateAllTable.CreateAll();
+            int li_creates = typeof(SqlTables).GetMethods(BindingFlags.DeclaredOnly | BindingFlags.Static | BindingFlags.Public).Length;
+            Assert.Equal(li_creates - 2, SqliteHelper.ExecuteScalarNum("select count(*) from sqlite_master where type='table'"));
+            Assert.True(BaseSql.of_ExistTable("mygroup") && BaseSql.of_ExistTable("myuser"));
+            string ls_schema = SqliteHelper.ExecuteScalar("select group_concat(sql, ';') from sqlite_master");
+            SqliteHelper.ExecuteNonQuery("insert into store(sto_code,sto_name) values('01','成品仓')");
+
+            SqlCreateAllTable.CreateAll();
+            Assert.Equal(ls_schema, SqliteHelper.ExecuteScalar("select group_concat(sql, ';') from sqlite_master"));
+            Assert.Equal("成品仓", SqliteHelper.ExecuteScalar("select sto_name from store"));
+        }
+
+        [Fact]
+        public void OutMany_Scan_GoodRepeatedAndAboveOrder()
+        {
+            SqlCreateAllTable.CreateAll();
+            SqliteHelper.ExecuteNonQuery("insert into goodsno(goo_code,goo_no,goo_name) values('1001','P-1001','演示产品')");
+            SqliteHelper.ExecuteNonQuery("insert into outmany(outmanyid,out_no,goods_code,num,seq) values('11','CK1','1001',20,1)");
+            Host.App.StartActivity(new Android.Content.Intent(Host.App, typeof(OutManyActivity)).PutExtra("out_no", "CK1").PutExtra("totalnum", "20"));
+            Assert.True(Host.WaitFor(() => Host.Current is OutManyActivity));
+            Activity la = Host.Current;
+            try
+            {
+                foreach (string ls_qr in new[] { "q1", "q1", "q2" })
+                {
+                    Host.Type(Host.Find("tleditText1"), $"id={ls_qr};code=1001;num=12;seq=1;s=12;b=b1;v=2027-01-01;");
+                    Host.Click(Host.Find("tlbtn1"));
+                }
+                Assert.True(Host.WaitFor(() => Host.Run(() => ((TextView)Host.Find("outonemain_checkgoodname")).Text) == "上一个结果:演示产品"));
+                string[] ls_msgs = Host.Run(() => Host.Dialogs.OfType<AlertDialog>().Where(d => d.Context == la).Select(d => d.Message).ToArray());
+                Assert.Equal(2, ls_msgs.Length);
+                Assert.Contains("已扫描", ls_msgs[0]);
+                Assert.Contains("超出", ls_msgs[1]);
+                Assert.Equal("q1 12 B b1", SqliteHelper.ExecuteScalar("select group_concat(barcode || ' ' || num || ' ' || type || ' ' || batchseq) from pda_outmany"));
+                Assert.Equal("12", SqliteHelper.ExecuteScalar("select totalnum from pda_outone where out_no='CK1'"));
+            }
+            finally
+            {
+                Host.Run(() => la.Finish());
             }
         }
 
