@@ -70,24 +70,39 @@ namespace tests
         {
             SqlCreateAllTable.CreateAll();
             SqliteHelper.ExecuteNonQuery("insert into goodsno(goo_code,goo_no,goo_name) values('1001','P-1001','演示产品')");
-            SqliteHelper.ExecuteNonQuery("insert into outmany(outmanyid,out_no,goods_code,num,seq) values('11','CK1','1001',20,1)");
+            string[] ls_msgs = of_ScanOutMany("1001", "演示产品", "q1", "q1", "q2");
+            Assert.Equal(2, ls_msgs.Length);
+            Assert.Contains("已扫描", ls_msgs[0]);
+            Assert.Contains("超出", ls_msgs[1]);
+            Assert.Equal("q1 12 B b1", SqliteHelper.ExecuteScalar("select group_concat(barcode || ' ' || num || ' ' || type || ' ' || batchseq) from pda_outmany"));
+            Assert.Equal("12", SqliteHelper.ExecuteScalar("select totalnum from pda_outone where out_no='CK1'"));
+        }
+
+        [Fact]
+        public void OutMany_ScanUnknownCode_DownGoodsNoOne()
+        {
+            TransportServer.Instance.Server.Exec("insert or ignore into goodsno(goo_code,goo_no,goo_name,modifydate,visible) values('2001','P-2001','下载产品','2024-01-01 00:00:00','Y')");
+            TransportServer.Login();
+            SqlCreateAllTable.CreateAll();
+            Assert.Empty(of_ScanOutMany("2001", "下载产品", "q1"));
+            Assert.Equal("P-2001", SqliteHelper.ExecuteScalar("select goo_no from goodsno where goo_code='2001'"));
+        }
+
+        private string[] of_ScanOutMany(string as_code, string as_name, params string[] as_ids)
+        {
+            SqliteHelper.ExecuteNonQuery("insert into outmany(outmanyid,out_no,goods_code,num,seq) values('11','CK1',@code,20,1)", "@code=" + as_code);
             Host.App.StartActivity(new Android.Content.Intent(Host.App, typeof(OutManyActivity)).PutExtra("out_no", "CK1").PutExtra("totalnum", "20"));
             Assert.True(Host.WaitFor(() => Host.Current is OutManyActivity));
             Activity la = Host.Current;
             try
             {
-                foreach (string ls_qr in new[] { "q1", "q1", "q2" })
+                foreach (string ls_id in as_ids)
                 {
-                    Host.Type(Host.Find("tleditText1"), $"id={ls_qr};code=1001;num=12;seq=1;s=12;b=b1;v=2027-01-01;");
+                    Host.Type(Host.Find("tleditText1"), $"id={ls_id};code={as_code};num=12;seq=1;s=12;b=b1;v=2027-01-01;");
                     Host.Click(Host.Find("tlbtn1"));
                 }
-                Assert.True(Host.WaitFor(() => Host.Run(() => ((TextView)Host.Find("outonemain_checkgoodname")).Text) == "上一个结果:演示产品"));
-                string[] ls_msgs = Host.Run(() => Host.Dialogs.OfType<AlertDialog>().Where(d => d.Context == la).Select(d => d.Message).ToArray());
-                Assert.Equal(2, ls_msgs.Length);
-                Assert.Contains("已扫描", ls_msgs[0]);
-                Assert.Contains("超出", ls_msgs[1]);
-                Assert.Equal("q1 12 B b1", SqliteHelper.ExecuteScalar("select group_concat(barcode || ' ' || num || ' ' || type || ' ' || batchseq) from pda_outmany"));
-                Assert.Equal("12", SqliteHelper.ExecuteScalar("select totalnum from pda_outone where out_no='CK1'"));
+                Assert.True(Host.WaitFor(() => Host.Run(() => ((TextView)Host.Find("outonemain_checkgoodname")).Text) == "上一个结果:" + as_name));
+                return Host.Run(() => Host.Dialogs.OfType<AlertDialog>().Where(d => d.Context == la).Select(d => d.Message).ToArray());
             }
             finally
             {
