@@ -32,17 +32,13 @@ namespace Android.App
     {
         internal Activity caller;
         internal int requestCode = -1;
-        internal Result resultCode = Result.Canceled;
-        internal Intent resultData;
         bool resumed, stopped, backTracking;
-        internal ViewGroup content;
         public Activity() : base(null) { }
 
         public Intent Intent { get; set; }
         public bool IsFinishing { get; internal set; }
         public string Title => Host.Value(GetType().GetCustomAttribute<ActivityAttribute>()?.Label) ?? GetType().Name;
         internal bool NoHistory => GetType().GetCustomAttribute<ActivityAttribute>()?.NoHistory == true;
-        public override Application Application => Host.App;
         public Window Window => new Window(this);
         public IWindowManager WindowManager => new WindowManagerImpl();
         class WindowManagerImpl : IWindowManager { public Display DefaultDisplay => new Display(); }
@@ -91,25 +87,23 @@ namespace Android.App
         public void Finish() { IsFinishing = true; Host.Finish(this); }
         public override void StartActivity(Intent intent) => Host.Start(intent, this, -1);
         public void StartActivityForResult(Intent intent, int requestCode) => Host.Start(intent, this, requestCode);
-        public void SetResult(Result resultCode, Intent data = null) { this.resultCode = resultCode; resultData = data; }
         public void OverridePendingTransition(int enterAnim, int exitAnim) { }
         public bool RequestWindowFeature(WindowFeatures featureId) => true;
         public void RunOnUiThread(Action action) { if (Host.OnUiThread) action(); else Host.Post(action); }
 
         public void SetContentView(int layoutResID)
         {
-            content = new FrameLayout(this);
-            Host.Inflate(this, layoutResID, content);
+            Content = new FrameLayout(this);
+            Host.Inflate(this, layoutResID, Content);
             CurrentFocus = null;
         }
-        public void SetContentView(View view) { content = new FrameLayout(this); content.AddView(view); CurrentFocus = null; }
-        public View FindViewById(int id) => content?.FindViewById(id);
+        public View FindViewById(int id) => Content?.FindViewById(id);
         public T FindViewById<T>(int id) where T : View => (T)FindViewById(id);
-        public View Content => content;
+        public ViewGroup Content { get; private set; }
 
         internal void FocusFirst() => Host.Post(() =>
         {
-            if (CurrentFocus == null) content?.Descendants().FirstOrDefault(v => v.FocusableInTouchMode && v.IsShown)?.RequestFocus();
+            if (CurrentFocus == null) Content?.Descendants().FirstOrDefault(v => v.FocusableInTouchMode && v.IsShown)?.RequestFocus();
         });
     }
 
@@ -122,7 +116,6 @@ namespace Android.App
         public bool IsShowing => Host.Dialogs.Contains(this);
         public void Show() => Host.Run(() => { if (!IsShowing) Host.Dialogs.Add(this); });
         public void Dismiss() => Host.Run(() => Host.Dialogs.Remove(this));
-        public void Cancel() => Dismiss();
         public bool Cancelable => cancelable;
     }
 

@@ -13,7 +13,7 @@ namespace Android.Content
     {
         public const string InputMethodService = "input_method", TelephonyService = "phone", WifiService = "wifi",
             VibratorService = "vibrator", PowerService = "power", ClipboardService = "clipboard";
-        public virtual Application Application => Host.App;
+        public Application Application => Host.App;
         public Context ApplicationContext => Application;
         public Context BaseContext => this;
         public PackageManager PackageManager => new PackageManager();

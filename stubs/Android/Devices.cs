@@ -124,7 +124,7 @@ namespace Android.Net
         readonly System.Uri u;
         Uri(string s) { u = new System.Uri(s, UriKind.RelativeOrAbsolute); }
         public static Uri Parse(string uriString) => new(uriString);
-        public static Uri FromFile(Java.IO.File file) => new("file://" + file.AbsolutePath);
+        public static Uri FromFile(Java.IO.File file) => new("file://" + file.Path);
         public string Scheme => u.IsAbsoluteUri ? u.Scheme : null;
         public string Authority => u.IsAbsoluteUri ? u.Authority : null;
         public string Path => u.IsAbsoluteUri ? System.Uri.UnescapeDataString(u.AbsolutePath) : u.OriginalString;

@@ -24,12 +24,12 @@ namespace Android.Graphics
         public int Height => b.Height;
         public bool IsRecycled { get; private set; }
         public void Recycle() => IsRecycled = true;
-        public enum CompressFormat { Jpeg, Png, Webp }
+        public enum CompressFormat { Jpeg, Png }
         public enum Config { Argb8888 }
 
         public bool Compress(CompressFormat format, int quality, Stream stream)
         {
-            using var data = b.Encode(format == CompressFormat.Png ? SKEncodedImageFormat.Png : format == CompressFormat.Webp ? SKEncodedImageFormat.Webp : SKEncodedImageFormat.Jpeg, quality);
+            using var data = b.Encode(format == CompressFormat.Png ? SKEncodedImageFormat.Png : SKEncodedImageFormat.Jpeg, quality);
             if (data == null) return false;
             data.SaveTo(stream);
             return true;
@@ -94,13 +94,12 @@ namespace Android.Graphics
         public Color Color { get; set; } = Color.Black;
         public float TextSize { get; set; } = 12;
         public float StrokeWidth { get; set; }
-        public Style PaintStyle { get; private set; } = Style.Fill;
-        public void SetStyle(Style style) => PaintStyle = style;
+        public void SetStyle(Style style) { }
         public class Style : Java.Lang.Object
         {
-            public static readonly Style Fill = new(), Stroke = new();
+            public static readonly Style Fill = new();
         }
-        internal SKPaint Sk() => new() { Color = Color.c, StrokeWidth = StrokeWidth, IsAntialias = true, Style = PaintStyle == Style.Fill ? SKPaintStyle.Fill : SKPaintStyle.Stroke };
+        internal SKPaint Sk() => new() { Color = Color.c, StrokeWidth = StrokeWidth, IsAntialias = true };
         internal SKFont Font() => new(SKTypeface.Default, TextSize);
         public void GetTextBounds(string text, int start, int end, Rect bounds)
         {

@@ -121,7 +121,7 @@ namespace Android.App
             a.Pause();
             if (top)
             {
-                if (a.caller != null && a.requestCode >= 0 && Activities.Contains(a.caller)) a.caller.OnActivityResult(a.requestCode, a.resultCode, a.resultData);
+                if (a.caller != null && a.requestCode >= 0 && Activities.Contains(a.caller)) a.caller.OnActivityResult(a.requestCode, Result.Canceled, null);
                 var below = Activities.LastOrDefault();
                 if (below != null) { below.OnStart(); below.Resume(); }
             }
@@ -156,24 +156,34 @@ namespace Android.App
 
         public static void Toast(string text) { lock (Toasts) Toasts.Add(text); }
 
-        public static void Click(View v) => Run(() => v.PerformClick());
-        public static void LongClick(View v) => Run(() => v.PerformLongClick());
-        public static void Type(View v, string text) => Run(() => { v.RequestFocus(); ((TextView)v).Text = text; });
-        public static void Pick(AdapterView v, int position) => Run(() =>
+        static bool Usable(View v) => v.Enabled && v.IsShown;
+        public static bool Click(View v) => Run(() => Usable(v) && v.PerformClick());
+        public static bool LongClick(View v) => Run(() => Usable(v) && v.PerformLongClick());
+        public static bool Type(View v, string text) => Run(() =>
         {
+            if (!Usable(v)) return false;
+            v.RequestFocus();
+            ((TextView)v).Text = text;
+            return true;
+        });
+        public static bool Pick(AdapterView v, int position) => Run(() =>
+        {
+            if (!Usable(v) || position < 0 || position >= v.Count) return false;
             if (v is Spinner) v.SetSelection(position);
             else v.PerformItemClick(v.GetChildAt(position), position, v.Adapter.GetItemId(position));
+            return true;
         });
-        public static void LongPick(AdapterView v, int position) => Run(() => v.PerformItemLongClick(position));
-        public static void Touch(View v, params float[] xy)
+        public static bool LongPick(AdapterView v, int position) => Run(() => Usable(v) && position >= 0 && position < v.Count && v.PerformItemLongClick(position));
+        public static bool Touch(View v, params float[] xy)
         {
+            if (!Run(() => Usable(v))) return false;
             if (xy.Length < 2) xy = new float[] { 0, 0 };
             for (int i = 0; i < xy.Length / 2; i++)
             {
                 var action = i == 0 ? MotionEventActions.Down : MotionEventActions.Move;
                 Run(() => v.DispatchTouchEvent(new MotionEvent(action, xy[2 * i], xy[2 * i + 1])));
             }
-            Run(() => v.DispatchTouchEvent(new MotionEvent(MotionEventActions.Up, xy[^2], xy[^1])));
+            return Run(() => v.DispatchTouchEvent(new MotionEvent(MotionEventActions.Up, xy[^2], xy[^1])));
         }
         public static void Key(Keycode k)
         {

@@ -15,7 +15,7 @@ namespace Java.Lang
         public static explicit operator int(Object o) => ((Integer)o).value;
         public static explicit operator string(Object o) => o?.ToString();
     }
-    public class Integer : Object
+    internal class Integer : Object
     {
         internal readonly int value;
         public Integer(int i) { value = i; }
@@ -79,26 +79,17 @@ namespace Java.IO
     public class FileNotFoundException : IOException { }
     public class File : Java.Lang.Object
     {
-        public string AbsolutePath { get; }
-        public File(string path) { AbsolutePath = System.IO.Path.GetFullPath(path); }
-        public File(File dir, string name) : this(System.IO.Path.Combine(dir.AbsolutePath, name)) { }
-        public string Path => AbsolutePath;
-        public string Name => System.IO.Path.GetFileName(AbsolutePath);
-        public bool Exists() => System.IO.File.Exists(AbsolutePath) || System.IO.Directory.Exists(AbsolutePath);
+        public string Path { get; }
+        public File(string path) { Path = System.IO.Path.GetFullPath(path); }
+        public File(File dir, string name) : this(System.IO.Path.Combine(dir.Path, name)) { }
+        public bool Exists() => System.IO.File.Exists(Path) || System.IO.Directory.Exists(Path);
         public bool Mkdirs()
         {
             if (Exists()) return false;
-            System.IO.Directory.CreateDirectory(AbsolutePath);
+            System.IO.Directory.CreateDirectory(Path);
             return true;
         }
-        public bool Delete()
-        {
-            if (System.IO.File.Exists(AbsolutePath)) { System.IO.File.Delete(AbsolutePath); return true; }
-            if (System.IO.Directory.Exists(AbsolutePath) && !System.IO.Directory.EnumerateFileSystemEntries(AbsolutePath).Any()) { System.IO.Directory.Delete(AbsolutePath); return true; }
-            return false;
-        }
-        public long Length() => System.IO.File.Exists(AbsolutePath) ? new System.IO.FileInfo(AbsolutePath).Length : 0;
-        public override string ToString() => AbsolutePath;
+        public override string ToString() => Path;
     }
 }
 

@@ -41,11 +41,10 @@ namespace Android.Util
 
     public class DisplayMetrics : Java.Lang.Object
     {
-        public int WidthPixels { get; set; } = 720;
-        public int HeightPixels { get; set; } = 1280;
-        public float Density { get; set; } = 2;
-        public DisplayMetricsDensity DensityDpi { get; set; } = (DisplayMetricsDensity)320;
-        public void SetToDefaults() { WidthPixels = 720; HeightPixels = 1280; Density = 2; DensityDpi = (DisplayMetricsDensity)320; }
+        public int WidthPixels { get; } = 720;
+        public int HeightPixels { get; } = 1280;
+        public float Density { get; } = 2;
+        public DisplayMetricsDensity DensityDpi { get; } = (DisplayMetricsDensity)320;
     }
 
     public static class Base64
@@ -71,7 +70,7 @@ namespace Android.Support.V4.Content
 
     public class FileProvider : Java.Lang.Object
     {
-        public static Android.Net.Uri GetUriForFile(Context context, string authority, Java.IO.File file) => Android.Net.Uri.Parse($"content://{authority}/root{file.AbsolutePath}");
+        public static Android.Net.Uri GetUriForFile(Context context, string authority, Java.IO.File file) => Android.Net.Uri.Parse($"content://{authority}/root{file.Path}");
     }
 }
 

@@ -66,13 +66,13 @@ namespace Android.Views
 
         public bool PerformClick()
         {
-            if (!Enabled || Click == null) return false;
+            if (Click == null) return false;
             Click(this, EventArgs.Empty);
             return true;
         }
         public bool PerformLongClick()
         {
-            if (!Enabled || LongClick == null) return false;
+            if (LongClick == null) return false;
             var e = new LongClickEventArgs(true);
             LongClick(this, e);
             return e.Handled;
@@ -101,13 +101,6 @@ namespace Android.Views
             FocusChange?.Invoke(this, new FocusChangeEventArgs(true));
             return true;
         }
-        public void ClearFocus()
-        {
-            if (!IsFocused) return;
-            Owner.CurrentFocus = null;
-            FocusChange?.Invoke(this, new FocusChangeEventArgs(false));
-        }
-        public bool Post(Action action) { Host.Post(action); return true; }
         public bool PostDelayed(Action action, long delayMillis) { Host.PostDelayed(action, delayMillis); return true; }
         public void BringToFront() { }
         public void StartAnimation(Animations.Animation animation) { }
@@ -199,7 +192,7 @@ namespace Android.Views
 
     public class Display : Java.Lang.Object
     {
-        public void GetMetrics(Android.Util.DisplayMetrics outMetrics) => outMetrics.SetToDefaults();
+        public void GetMetrics(Android.Util.DisplayMetrics outMetrics) { }
     }
 }
 

@@ -26,7 +26,7 @@ namespace Android.Widget
         int maxLength = int.MaxValue;
         readonly List<ITextWatcher> watchers = new();
         public TextView(Context context) : base(context) { }
-        public enum BufferType { Normal, Editable, Spannable }
+        public enum BufferType { Normal }
 
         public string Text
         {
@@ -51,7 +51,6 @@ namespace Android.Widget
         public event EventHandler<AfterTextChangedEventArgs> AfterTextChanged;
 
         public void SetText(string text, BufferType type) => Text = text;
-        public void Append(string text) => Text += text;
         public void SetTextColor(Android.Graphics.Color color) { }
         public void SetTextSize(Android.Util.ComplexUnitType unit, float size) => TextSize = size;
         public void SetRawInputType(InputTypes type) => InputType = type;
@@ -128,18 +127,15 @@ namespace Android.Widget
     public class LinearLayout : ViewGroup { public LinearLayout(Context context) : base(context) { } }
     public class RelativeLayout : ViewGroup { public RelativeLayout(Context context) : base(context) { } }
     public class FrameLayout : ViewGroup { public FrameLayout(Context context) : base(context) { } }
-    public class ScrollView : FrameLayout { public ScrollView(Context context) : base(context) { } }
     public class RadioGroup : LinearLayout { public RadioGroup(Context context) : base(context) { } }
 
     public abstract class BaseAdapter : Java.Lang.Object
     {
-        internal readonly List<AdapterView> observers = new();
         public abstract int Count { get; }
         public abstract Java.Lang.Object GetItem(int position);
         public abstract long GetItemId(int position);
         public abstract View GetView(int position, View convertView, ViewGroup parent);
         public virtual View GetDropDownView(int position, View convertView, ViewGroup parent) => GetView(position, convertView, parent);
-        public void NotifyDataSetChanged() { foreach (var o in observers.ToList()) o.DataChanged(); }
     }
 
     public abstract class BaseAdapter<T> : BaseAdapter
@@ -181,9 +177,7 @@ namespace Android.Widget
             get => adapter;
             set
             {
-                adapter?.observers.Remove(this);
                 adapter = value;
-                adapter?.observers.Add(this);
                 AdapterChanged();
                 RequestLayout();
             }
@@ -216,7 +210,6 @@ namespace Android.Widget
         }
         protected void FireSelected(int position) => ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, GetChildAt(0), position, position < 0 ? -1 : adapter.GetItemId(position)));
 
-        internal void DataChanged() { AdapterChanged(); RequestLayout(); }
         protected virtual void AdapterChanged() { }
         void RequestLayout()
         {
@@ -266,7 +259,6 @@ namespace Android.Widget
             notified = selected;
             if (selected >= 0) FireSelected(selected);
         }
-        public IEnumerable<View> DropDownRows() => Enumerable.Range(0, Count).Select(i => Adapter.GetDropDownView(i, null, this));
     }
 }
 
