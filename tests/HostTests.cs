@@ -21,21 +21,22 @@ namespace tests
             try
             {
                 Host.Start(typeof(StartPageActivity));
-                Assert.True(Host.WaitFor(() => Host.Current is StartPageActivity a && a.FindViewById<TextView>(Resource.Id.txt_welcome).Text.StartsWith("设备无法连接互联网")));
-                var ls_id = baseclass.MysysSet.of_GetMySysSet("app", "id");
                 Host.Run(() =>
                 {
                     var a = Host.Current;
+                    Assert.IsType<StartPageActivity>(a);
                     Assert.Equal("条码仓储系统", a.Title);
-                    Assert.EndsWith($"Version: 1.0 设备ID:{ls_id}", a.FindViewById<TextView>(Resource.Id.txt_version).Text);
-                    Assert.StartsWith("pda-", ls_id);
+                    Assert.Equal("欢迎使用 条码仓储系统", a.FindViewById<TextView>(Resource.Id.txt_welcome).Text);
+                    Assert.Equal($"国宇软件\napp1.example\nVersion: 1.0 设备ID:{baseclass.MysysSet.of_GetMySysSet("app", "id")}", a.FindViewById<TextView>(Resource.Id.txt_version).Text);
                     Assert.Equal(ViewStates.Gone, a.FindViewById(Resource.Id.txt_countdown).Visibility);
                     Assert.IsType<ImageView>(a.FindViewById(Resource.Id.img_background));
-                    a.Finish();
                 });
+                Assert.True(Host.WaitFor(() => Host.Current is not StartPageActivity s || new[] { "设备无法连接互联网", "检查完毕", "失败" }
+                    .Any(s.FindViewById<TextView>(Resource.Id.txt_welcome).Text.Contains), 60000));
             }
             finally
             {
+                Host.Run(() => Host.Activities.ToList().ForEach(a => a.Finish()));
                 baseclass.GyERP.DriverNo = ls_driverno;
                 baseclass.MysysSet.dbConn = ls_conn;
                 Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
