@@ -250,7 +250,7 @@ namespace Android.Widget
     {
         int notified = -1;
         public Spinner(Context context) : base(context) { Focusable = true; }
-        protected override void AdapterChanged() { notified = -1; selected = Count > 0 ? Math.Min(Math.Max(selected, 0), Count - 1) : -1; }
+        protected override void AdapterChanged() { notified = -1; selected = Count > 0 ? 0 : -1; }
         protected override void Layout()
         {
             rows.Clear();
