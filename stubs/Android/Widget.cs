@@ -259,6 +259,7 @@ namespace Android.Widget
             notified = selected;
             if (selected >= 0) FireSelected(selected);
         }
+        public IEnumerable<View> DropDownRows() => Enumerable.Range(0, Count).Select(i => Adapter.GetDropDownView(i, null, this));
     }
 }
 
