@@ -1,4 +1,4 @@
-// Stand-in for Mono.Android's Android.Runtime's GeneratedEnum, Android.Util, Android.Resource, Android.Manifest and Android.Support.V4 (permissions from the manifest, FileProvider)
+// Stand-in for Mono.Android's Android.Runtime (GeneratedEnum), Android.Util, Android.Resource, Android.Manifest, Android.Support.V4 (permissions from the manifest, FileProvider) and ZXing.Mobile's camera scanner (answers the code the console gives)
 using System;
 using System.Linq;
 using System.Xml.Linq;
