@@ -107,7 +107,7 @@ namespace ErpServer
 
         DataTable UpdateFiles(string appid, string clientver)
         {
-            var t = Query("select filename,filesize,ver,downfilename,memo,ismust from appver where appid=@p0 and ver>@p1 order by ver desc limit 1", appid, GyConvert.of_ToInt32(clientver, 0));
+            var t = Query("select filename,filesize,ver,downfilename,memo,ismust from appver where appid=@p0 and ifnull(downfilename,'')<>'' and ver>@p1 order by ver desc limit 1", appid, GyConvert.of_ToInt32(clientver, 0));
             string memo = gydatatable.of_GetData(t, 0, "memo"), ismust = gydatatable.of_GetData(t, 0, "ismust", "N");
             t.Columns.Remove("memo");
             t.Columns.Remove("ismust");

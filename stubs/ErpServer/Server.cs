@@ -252,7 +252,7 @@ namespace ErpServer
 
         string UpdateJson(string appid)
         {
-            var t = Query("select filename,filesize,ver,memo,ismust,downloadurl from appver where appid=@p0 order by ver desc limit 1", appid);
+            var t = Query("select filename,filesize,ver,memo,ismust,downloadurl from appver where appid=@p0 and ifnull(downloadurl,'')<>'' order by ver desc limit 1", appid);
             if (t.Rows.Count == 0) return JsonConvert.SerializeObject(new { errcode = "1", errmsg = "没有版本信息:" + appid });
             var o = JObject.FromObject(new { errcode = "0" });
             foreach (DataColumn col in t.Columns) o[col.ColumnName] = t.Rows[0][col].ToString();
