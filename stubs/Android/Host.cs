@@ -32,6 +32,7 @@ namespace Android.App
         internal static readonly List<(BroadcastReceiver r, IntentFilter f, Context c)> Receivers = new();
         public static Application App = new Application();
         public static bool Killed;
+        public static readonly Android.Text.ClipboardManager Clipboard = new();
         public static TaskCompletionSource<ZXing.Result> PendingScan;
         public static string ResDir = Path.Combine(AppContext.BaseDirectory, "Resources");
         public static string ManifestPath = Path.Combine(AppContext.BaseDirectory, "Properties", "AndroidManifest.xml");
@@ -120,7 +121,7 @@ namespace Android.App
             a.Pause();
             if (top)
             {
-                if (a.caller != null && a.requestCode >= 0 && Activities.Contains(a.caller)) a.caller.OnActivityResult(a.requestCode, a.resultCode, a.resultData);
+                if (a.caller != null && a.requestCode >= 0 && Activities.Contains(a.caller)) a.caller.OnActivityResult(a.requestCode, Result.Canceled, null);
                 var below = Activities.LastOrDefault();
                 if (below != null) { below.OnStart(); below.Resume(); }
             }
@@ -136,7 +137,7 @@ namespace Android.App
             if (Activities.Last() == c) { c.OnStart(); c.Resume(); }
         });
 
-        public static void Kill() { Killed = true; Post(() => Activities.Clear()); }
+        public static void Kill() { Killed = true; Post(() => { Activities.Clear(); Dialogs.Clear(); }); }
 
         public static void Broadcast(Intent intent) => Post(() =>
         {
@@ -155,24 +156,34 @@ namespace Android.App
 
         public static void Toast(string text) { lock (Toasts) Toasts.Add(text); }
 
-        public static void Click(View v) => Run(() => v.PerformClick());
-        public static void LongClick(View v) => Run(() => v.PerformLongClick());
-        public static void Type(View v, string text) => Run(() => { v.RequestFocus(); ((TextView)v).Text = text; });
-        public static void Pick(AdapterView v, int position) => Run(() =>
+        static bool Usable(View v) => v.Enabled && v.IsShown;
+        public static bool Click(View v) => Run(() => Usable(v) && v.PerformClick());
+        public static bool LongClick(View v) => Run(() => Usable(v) && v.PerformLongClick());
+        public static bool Type(View v, string text) => Run(() =>
         {
+            if (!Usable(v)) return false;
+            v.RequestFocus();
+            ((TextView)v).Text = text;
+            return true;
+        });
+        public static bool Pick(AdapterView v, int position) => Run(() =>
+        {
+            if (!Usable(v) || position < 0 || position >= v.Count) return false;
             if (v is Spinner) v.SetSelection(position);
             else v.PerformItemClick(v.GetChildAt(position), position, v.Adapter.GetItemId(position));
+            return true;
         });
-        public static void LongPick(AdapterView v, int position) => Run(() => v.PerformItemLongClick(position));
-        public static void Touch(View v, params float[] xy)
+        public static bool LongPick(AdapterView v, int position) => Run(() => Usable(v) && position >= 0 && position < v.Count && v.PerformItemLongClick(position));
+        public static bool Touch(View v, params float[] xy)
         {
+            if (!Run(() => Usable(v))) return false;
             if (xy.Length < 2) xy = new float[] { 0, 0 };
             for (int i = 0; i < xy.Length / 2; i++)
             {
                 var action = i == 0 ? MotionEventActions.Down : MotionEventActions.Move;
                 Run(() => v.DispatchTouchEvent(new MotionEvent(action, xy[2 * i], xy[2 * i + 1])));
             }
-            Run(() => v.DispatchTouchEvent(new MotionEvent(MotionEventActions.Up, xy[^2], xy[^1])));
+            return Run(() => v.DispatchTouchEvent(new MotionEvent(MotionEventActions.Up, xy[^2], xy[^1])));
         }
         public static void Key(Keycode k)
         {
@@ -192,8 +203,7 @@ namespace Android.App
         {
             if (ids != null) return;
             ids = new(); names = new();
-            var types = AppDomain.CurrentDomain.GetAssemblies().Where(x => x.GetCustomAttribute<Android.Runtime.ResourceDesignerAttribute>() != null)
-                .Select(x => x.GetType(x.GetCustomAttribute<Android.Runtime.ResourceDesignerAttribute>().FullName)).Append(typeof(Android.Resource));
+            var types = AppDomain.CurrentDomain.GetAssemblies().Where(x => x == typeof(Host).Assembly || x.GetReferencedAssemblies().Any(r => r.Name == "Mono.Android")).SelectMany(x => x.GetTypes()).Where(t => t.Name == "Resource" && t.GetNestedType("Layout") != null);
             foreach (var t in types)
                 foreach (var nested in t.GetNestedTypes())
                     foreach (var f in nested.GetFields(BindingFlags.Public | BindingFlags.Static).Where(f => f.FieldType == typeof(int)))
@@ -252,9 +262,8 @@ namespace Android.App
             var type = tag.Contains('.') ? AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(tag)).FirstOrDefault(t => t != null)
                 : typeof(View).Assembly.GetTypes().FirstOrDefault(t => t.Name == tag && t.IsSubclassOf(typeof(View)) || t == typeof(View) && tag == "View");
             type ??= x.HasElements ? typeof(LinearLayout) : typeof(View);
-            var attrs = new AttributeSet(x);
             var v = (View)(type.GetConstructor(new[] { typeof(Context), typeof(Android.Util.IAttributeSet) }) != null
-                ? Activator.CreateInstance(type, context, attrs) : Activator.CreateInstance(type, context));
+                ? Activator.CreateInstance(type, context, new AttributeSet()) : Activator.CreateInstance(type, context));
             v.Apply(x);
             parent?.AddView(v);
             if (v is ViewGroup g) foreach (var c in x.Elements()) Build(context, c, g);
@@ -263,12 +272,9 @@ namespace Android.App
 
         internal static string Ref(string value) => value?.Substring(value.IndexOf('/') + 1);
 
-        internal static string Attr(XElement x, string name)
-        {
-            var v = (string)x.Attribute(A + name);
-            return v != null && v.StartsWith("@string/") ? GetString(ResId("string", Ref(v))) : v;
-        }
+        internal static string Attr(XElement x, string name) => Value((string)x.Attribute(A + name));
+        internal static string Value(string v) => v != null && v.StartsWith("@string/") ? GetString(ResId("string", Ref(v))) : v;
 
-        class AttributeSet : Android.Util.IAttributeSet { public XElement X; public AttributeSet(XElement x) { X = x; } }
+        class AttributeSet : Android.Util.IAttributeSet { }
     }
 }

@@ -11,6 +11,15 @@ namespace Java.Lang
         public Class Class => new Class(GetType());
         public void Dispose() { }
         public static implicit operator Object(string s) => new String(s);
+        public static implicit operator Object(int i) => new Integer(i);
+        public static explicit operator int(Object o) => ((Integer)o).value;
+        public static explicit operator string(Object o) => o?.ToString();
+    }
+    internal class Integer : Object
+    {
+        internal readonly int value;
+        public Integer(int i) { value = i; }
+        public override string ToString() => value.ToString();
     }
     public class String : Object, ICharSequence
     {
@@ -25,6 +34,7 @@ namespace Java.Lang
     {
         readonly Type type;
         public Class(Type t) { type = t; }
+        public string CanonicalName => type.FullName;
         public Reflect.Field GetDeclaredField(string name)
         {
             var f = type.GetField(name, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
@@ -69,26 +79,17 @@ namespace Java.IO
     public class FileNotFoundException : IOException { }
     public class File : Java.Lang.Object
     {
-        public string AbsolutePath { get; }
-        public File(string path) { AbsolutePath = System.IO.Path.GetFullPath(path); }
-        public File(File dir, string name) : this(System.IO.Path.Combine(dir.AbsolutePath, name)) { }
-        public string Path => AbsolutePath;
-        public string Name => System.IO.Path.GetFileName(AbsolutePath);
-        public bool Exists() => System.IO.File.Exists(AbsolutePath) || System.IO.Directory.Exists(AbsolutePath);
+        public string Path { get; }
+        public File(string path) { Path = System.IO.Path.GetFullPath(path); }
+        public File(File dir, string name) : this(System.IO.Path.Combine(dir.Path, name)) { }
+        public bool Exists() => System.IO.File.Exists(Path) || System.IO.Directory.Exists(Path);
         public bool Mkdirs()
         {
             if (Exists()) return false;
-            System.IO.Directory.CreateDirectory(AbsolutePath);
+            System.IO.Directory.CreateDirectory(Path);
             return true;
         }
-        public bool Delete()
-        {
-            if (System.IO.File.Exists(AbsolutePath)) { System.IO.File.Delete(AbsolutePath); return true; }
-            if (System.IO.Directory.Exists(AbsolutePath) && !System.IO.Directory.EnumerateFileSystemEntries(AbsolutePath).Any()) { System.IO.Directory.Delete(AbsolutePath); return true; }
-            return false;
-        }
-        public long Length() => System.IO.File.Exists(AbsolutePath) ? new System.IO.FileInfo(AbsolutePath).Length : 0;
-        public override string ToString() => AbsolutePath;
+        public override string ToString() => Path;
     }
 }
 

@@ -14,7 +14,7 @@ namespace Android.Views
     public enum GravityFlags { Center = 17 }
     public enum KeyEventActions { Down = 0, Up = 1 }
     public enum MotionEventActions { Down = 0, Up = 1, Move = 2 }
-    public enum Keycode { Back = 4, Num0 = 7, Num1, Num2, Num3, Num4, Num5, Num6, Num7, Num8, Num9, DpadUp = 19, DpadDown = 20, Tab = 61, Enter = 66, Del = 67, Menu = 82, F1 = 131 }
+    public enum Keycode { Back = 4, Enter = 66 }
 
     public class KeyEvent : Java.Lang.Object
     {
@@ -43,6 +43,8 @@ namespace Android.Views
         public View(Context context, Android.Util.IAttributeSet attrs) : this(context) { }
         public Context Context { get; }
         public int Id { get; set; }
+        public int Width => 0;
+        public int Height => 0;
         public ViewGroup Parent { get; internal set; }
         public Java.Lang.Object Tag { get; set; }
         public ViewStates Visibility { get; set; }
@@ -64,13 +66,13 @@ namespace Android.Views
 
         public bool PerformClick()
         {
-            if (!Enabled || Click == null) return false;
+            if (Click == null) return false;
             Click(this, EventArgs.Empty);
             return true;
         }
         public bool PerformLongClick()
         {
-            if (!Enabled || LongClick == null) return false;
+            if (LongClick == null) return false;
             var e = new LongClickEventArgs(true);
             LongClick(this, e);
             return e.Handled;
@@ -89,7 +91,9 @@ namespace Android.Views
         public bool RequestFocus()
         {
             var a = Owner;
-            if (a == null || !(Focusable || FocusableInTouchMode) || !IsShown || !Enabled) return false;
+            View root = this;
+            while (root.Parent != null) root = root.Parent;
+            if (a == null || root != a.Content || !(Focusable || FocusableInTouchMode) || !IsShown || !Enabled) return false;
             var old = a.CurrentFocus;
             if (old == this) return true;
             a.CurrentFocus = this;
@@ -97,13 +101,6 @@ namespace Android.Views
             FocusChange?.Invoke(this, new FocusChangeEventArgs(true));
             return true;
         }
-        public void ClearFocus()
-        {
-            if (!IsFocused) return;
-            Owner.CurrentFocus = null;
-            FocusChange?.Invoke(this, new FocusChangeEventArgs(false));
-        }
-        public bool Post(Action action) { Host.Post(action); return true; }
         public bool PostDelayed(Action action, long delayMillis) { Host.PostDelayed(action, delayMillis); return true; }
         public void BringToFront() { }
         public void StartAnimation(Animations.Animation animation) { }
@@ -195,7 +192,7 @@ namespace Android.Views
 
     public class Display : Java.Lang.Object
     {
-        public void GetMetrics(Android.Util.DisplayMetrics outMetrics) => outMetrics.SetToDefaults();
+        public void GetMetrics(Android.Util.DisplayMetrics outMetrics) { }
     }
 }
 

@@ -26,7 +26,7 @@ namespace Android.Widget
         int maxLength = int.MaxValue;
         readonly List<ITextWatcher> watchers = new();
         public TextView(Context context) : base(context) { }
-        public enum BufferType { Normal, Editable, Spannable }
+        public enum BufferType { Normal }
 
         public string Text
         {
@@ -51,7 +51,6 @@ namespace Android.Widget
         public event EventHandler<AfterTextChangedEventArgs> AfterTextChanged;
 
         public void SetText(string text, BufferType type) => Text = text;
-        public void Append(string text) => Text += text;
         public void SetTextColor(Android.Graphics.Color color) { }
         public void SetTextSize(Android.Util.ComplexUnitType unit, float size) => TextSize = size;
         public void SetRawInputType(InputTypes type) => InputType = type;
@@ -82,7 +81,14 @@ namespace Android.Widget
         public bool Checked
         {
             get => isChecked;
-            set { if (isChecked == value) return; isChecked = value; CheckedChange?.Invoke(this, new CheckedChangeEventArgs(value)); }
+            set
+            {
+                if (isChecked == value) return;
+                isChecked = value;
+                if (value && this is RadioButton && Parent is RadioGroup g)
+                    foreach (var r in g.Descendants().OfType<RadioButton>().Where(r => r != this)) r.Checked = false;
+                CheckedChange?.Invoke(this, new CheckedChangeEventArgs(value));
+            }
         }
         public bool IsChecked => Checked;
         public event EventHandler<CheckedChangeEventArgs> CheckedChange;
@@ -121,18 +127,15 @@ namespace Android.Widget
     public class LinearLayout : ViewGroup { public LinearLayout(Context context) : base(context) { } }
     public class RelativeLayout : ViewGroup { public RelativeLayout(Context context) : base(context) { } }
     public class FrameLayout : ViewGroup { public FrameLayout(Context context) : base(context) { } }
-    public class ScrollView : FrameLayout { public ScrollView(Context context) : base(context) { } }
     public class RadioGroup : LinearLayout { public RadioGroup(Context context) : base(context) { } }
 
     public abstract class BaseAdapter : Java.Lang.Object
     {
-        internal readonly List<AdapterView> observers = new();
         public abstract int Count { get; }
         public abstract Java.Lang.Object GetItem(int position);
         public abstract long GetItemId(int position);
         public abstract View GetView(int position, View convertView, ViewGroup parent);
         public virtual View GetDropDownView(int position, View convertView, ViewGroup parent) => GetView(position, convertView, parent);
-        public void NotifyDataSetChanged() { foreach (var o in observers.ToList()) o.DataChanged(); }
     }
 
     public abstract class BaseAdapter<T> : BaseAdapter
@@ -174,9 +177,7 @@ namespace Android.Widget
             get => adapter;
             set
             {
-                adapter?.observers.Remove(this);
                 adapter = value;
-                adapter?.observers.Add(this);
                 AdapterChanged();
                 RequestLayout();
             }
@@ -209,7 +210,6 @@ namespace Android.Widget
         }
         protected void FireSelected(int position) => ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, GetChildAt(0), position, position < 0 ? -1 : adapter.GetItemId(position)));
 
-        internal void DataChanged() { AdapterChanged(); RequestLayout(); }
         protected virtual void AdapterChanged() { }
         void RequestLayout()
         {
@@ -250,7 +250,7 @@ namespace Android.Widget
     {
         int notified = -1;
         public Spinner(Context context) : base(context) { Focusable = true; }
-        protected override void AdapterChanged() { notified = -1; selected = Count > 0 ? Math.Min(Math.Max(selected, 0), Count - 1) : -1; }
+        protected override void AdapterChanged() { notified = -1; selected = Count > 0 ? 0 : -1; }
         protected override void Layout()
         {
             rows.Clear();
@@ -259,12 +259,15 @@ namespace Android.Widget
             notified = selected;
             if (selected >= 0) FireSelected(selected);
         }
-        public IEnumerable<View> DropDownRows() => Enumerable.Range(0, Count).Select(i => Adapter.GetDropDownView(i, null, this));
     }
 }
 
 namespace Android.Text
 {
+    public class ClipboardManager : Java.Lang.Object
+    {
+        public string Text { get; set; }
+    }
     public enum InputTypes { Null = 0, ClassText = 1, ClassNumber = 2 }
     public interface IEditable : Java.Lang.ICharSequence { }
     internal class Editable : Java.Lang.String, IEditable { public Editable(string s) : base(s) { } }
