@@ -76,7 +76,9 @@ namespace Android.App
         }
 
         static int Row(AdapterView v, string row) => int.TryParse(row, out int n) ? n : Host.Run(() =>
-            (v is Spinner s ? s.DropDownRows() : Enumerable.Range(0, v.ChildCount).Select(v.GetChildAt)).Select(RowText).ToList().FindIndex(t => t == row || t.StartsWith(row + " |"))) is int i and >= 0 ? i : throw new ArgumentException("no row " + row);
+            (v is Spinner s ? DropDown(s) : Enumerable.Range(0, v.ChildCount).Select(v.GetChildAt)).Select(RowText).ToList().FindIndex(t => t == row || t.StartsWith(row + " |"))) is int i and >= 0 ? i : throw new ArgumentException("no row " + row);
+
+        static IEnumerable<View> DropDown(Spinner s) => Enumerable.Range(0, s.Count).Select(i => s.Adapter.GetDropDownView(i, null, s));
 
         static string Label(string s) => s != null && s.StartsWith("@string/") ? Host.GetString(Host.ResId("string", Host.Ref(s))) : s;
 
@@ -118,7 +120,7 @@ namespace Android.App
                 sb.AppendLine();
                 if (v is Spinner s)
                 {
-                    var rows = s.DropDownRows().ToList();
+                    var rows = DropDown(s).ToList();
                     for (int r = 0; r < rows.Count; r++) sb.AppendLine($"     {(r == s.SelectedItemPosition ? ">" : " ")}{r}: {RowText(rows[r])}");
                 }
                 else if (v is AdapterView av)
