@@ -23,7 +23,7 @@ namespace Android.App
         public Android.Content.PM.ConfigChanges ConfigurationChanges { get; set; }
     }
 
-    public class Application : ContextWrapper
+    public partial class Application : ContextWrapper
     {
         public Application() : base(null) { }
     }

@@ -9,7 +9,7 @@ using Android.Content.Res;
 
 namespace Android.Content
 {
-    public class Context : Java.Lang.Object
+    public partial class Context : Java.Lang.Object
     {
         public const string InputMethodService = "input_method", TelephonyService = "phone", WifiService = "wifi",
             VibratorService = "vibrator", PowerService = "power", ClipboardService = "clipboard";
@@ -31,6 +31,7 @@ namespace Android.Content
             VibratorService => new Android.OS.Vibrator(),
             PowerService => new Android.OS.PowerManager(),
             ClipboardService => Host.Clipboard,
+            PrintService => new Android.Print.PrintManager(),
             _ => null
         };
 
@@ -53,7 +54,10 @@ namespace Android.Content
         public ContextWrapper(Context @base) { }
     }
 
-    public class AssetManager : Java.Lang.Object { }
+    public class AssetManager : Java.Lang.Object
+    {
+        public System.IO.Stream Open(string fileName) => System.IO.File.OpenRead(System.IO.Path.Combine(AppContext.BaseDirectory, "Assets", fileName));
+    }
 
     [Flags]
     public enum ActivityFlags { NewTask = 0x10000000, GrantReadUriPermission = 1, GrantWriteUriPermission = 2 }
@@ -109,6 +113,7 @@ namespace Android.Content
     public sealed class BroadcastReceiverAttribute : Attribute
     {
         public bool Enabled { get; set; }
+        public bool Exported { get; set; }
     }
 
     public class ContentResolver : Java.Lang.Object

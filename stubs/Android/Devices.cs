@@ -57,7 +57,7 @@ namespace Android.Bluetooth
             if (!BluetoothAdapter.DefaultAdapter.IsEnabled) throw new Java.IO.IOException("Bluetooth is off");
             Directory.CreateDirectory(Host.PrinterDir);
             OutputStream = new FileStream(Path.Combine(Host.PrinterDir, device.Address.Replace(':', '-') + ".prn"), FileMode.Append, FileAccess.Write);
-            InputStream = new MemoryStream();
+            InputStream = new SerialInput();
             IsConnected = true;
         }
         public void Close() { OutputStream?.Dispose(); InputStream?.Dispose(); IsConnected = false; }

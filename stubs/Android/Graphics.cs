@@ -4,7 +4,7 @@ using SkiaSharp;
 
 namespace Android.Graphics
 {
-    public struct Color
+    public partial struct Color
     {
         internal SKColor c;
         Color(SKColor c) { this.c = c; }

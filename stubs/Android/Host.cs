@@ -20,7 +20,7 @@ namespace Android.App
         public Intent Intent; public Activity Caller; public int RequestCode;
     }
 
-    public static class Host
+    public static partial class Host
     {
         static readonly BlockingCollection<Action> queue = new();
         public static readonly Thread UiThread;
@@ -48,7 +48,7 @@ namespace Android.App
             {
                 SynchronizationContext.SetSynchronizationContext(new UiContext());
                 foreach (var a in queue.GetConsumingEnumerable())
-                    try { a(); } catch (Exception e) { lock (Errors) Errors.Add(e); Console.Error.WriteLine(e); }
+                    try { a(); } catch (Exception e) { if (!Android.Runtime.AndroidEnvironment.Raise(e)) { lock (Errors) Errors.Add(e); Console.Error.WriteLine(e); } }
             }) { IsBackground = true, Name = "main" };
             UiThread.Start();
         }

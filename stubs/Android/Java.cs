@@ -9,7 +9,8 @@ namespace Java.Lang
     public class Object : IDisposable
     {
         public Class Class => new Class(GetType());
-        public void Dispose() { }
+        public void Dispose() => Dispose(true);
+        protected virtual void Dispose(bool disposing) { }
         public static implicit operator Object(string s) => new String(s);
         public static implicit operator Object(int i) => new Integer(i);
         public static explicit operator int(Object o) => ((Integer)o).value;

@@ -37,7 +37,7 @@ namespace Android.Views
         public ContextThemeWrapper(Context @base) : base(@base) { }
     }
 
-    public class View : Java.Lang.Object
+    public partial class View : Java.Lang.Object
     {
         public View(Context context) { Context = context; }
         public View(Context context, Android.Util.IAttributeSet attrs) : this(context) { }

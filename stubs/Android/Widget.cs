@@ -20,7 +20,7 @@ namespace Android.Widget
         public void Show() => Host.Toast(text);
     }
 
-    public class TextView : View
+    public partial class TextView : View
     {
         string text = "";
         int maxLength = int.MaxValue;

@@ -223,6 +223,7 @@ namespace ErpServer
                     if (path.EndsWith("/login4/of_get.ashx")) return Results.Text(OfGet(Arg(c, "action"), n => Arg(c, n)));
                     if (path.EndsWith("/login4/get.ashx")) return Results.Text(Get(Arg(c, "action"), Arg(c, "json")));
                     if (path.EndsWith("/apperp/cusqrcode/update.ashx")) return Results.Text(UpdateJson(Arg(c, "appid")));
+                    if (path.EndsWith("/push/appregister")) return Results.Text(AppRegister(n => Arg(c, n)));
                     using var cmd = Cmd("select content from httpfile where path=@p0", new object[] { path });
                     return cmd.ExecuteScalar() is byte[] body ? Results.Bytes(body, "application/octet-stream", enableRangeProcessing: true) : Results.NotFound();
                 }
@@ -238,6 +239,15 @@ namespace ErpServer
             Exec("insert into devicereq(driverno,comname,myname,mobile,company,reqdate,state) values(@p0,@p1,@p2,@p3,@p4,@p5,'N')",
                 arg("driverno"), arg("comname"), arg("myname"), arg("mobile"), arg("company"), Now());
             return "OK已提交,等待审核";
+        }
+
+        string AppRegister(Func<string, string> arg)
+        {
+            if (arg("action") != "register") return "-1未知操作:" + arg("action");
+            if (Scalar("select count(*) from appuser where mobile=@p0", arg("mobile")) != "0") return "手机号已注册:" + arg("mobile");
+            Exec("insert into appuser(mobile,username,password,comname,driverno,regdate) values(@p0,@p1,@p2,@p3,@p4,@p5)",
+                arg("mobile"), arg("username"), arg("pass"), arg("comname"), arg("driverno"), Now());
+            return "OK注册成功";
         }
 
         string Get(string action, string json)

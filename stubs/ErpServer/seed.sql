@@ -4,6 +4,7 @@ create table mygroup(comname text, gid text, groupname text, primary key(comname
 create table myuser(comname text, uid text, gid text, username text, password text, primary key(comname, username));
 create table device(driverno text, comname text, regdate text, primary key(driverno, comname));
 create table devicereq(id integer primary key, driverno text, comname text, myname text, mobile text, company text, reqdate text, state text);
+create table appuser(mobile text primary key, username text, password text, comname text, driverno text, regdate text);
 create table erpserver(id integer primary key, comname text, pcname text, host text, port integer);
 create table erpaccount(comname text, name text, dbname text, primary key(comname, name));
 create table appver(appid text, ver integer, vername text, filename text, filesize integer, downfilename text, downloadurl text, memo text, ismust text);

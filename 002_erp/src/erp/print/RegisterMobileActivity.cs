@@ -12,8 +12,6 @@ using Android.Views.InputMethods;
 using Android.Graphics;
 using Android.Content;
 using Android.Content.PM;
-using Android.Database.Sqlite;
-using Android.Hardware.Camera2;
 using Android.Graphics.Drawables;
 using Android.Text;
 

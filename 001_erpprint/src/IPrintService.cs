@@ -1,0 +1,9 @@
+using System.IO;
+
+namespace PDFPrintingSample
+{
+    interface IPrintService
+    {
+        void Print(Stream inputStream, string fileName);
+    }
+}
