@@ -1,59 +1,51 @@
 using Android.App;
-using Android.Widget;
 using baseclass;
 using erp.print;
-using Microsoft.Data.Sqlite;
 using Xunit;
 
-namespace tests
+[Collection("app")]
+public class V2Tests
 {
-    public class V2Tests : IDisposable
+    const string Scale = "00:11:22:33:44:55", Paired = "电子秤@" + Scale;
+    static readonly ErpServer.Server Server = App.Server;
+
+    [Fact]
+    public void BluetoothWeigh_FromMenu_ScaleLinesReadInGrams()
     {
-        const string Scale = "00:11:22:33:44:55";
-        readonly List<string> made = new[] { "/sdcard", "/sdcard/erp", "/sdcard/erp/stor", "/sdcard/erp/stor/db", "/sdcard/erp/stor/log" }.Where(d => !Directory.Exists(d)).ToList();
-        readonly string conn = MysysSet.dbConn;
-
-        public V2Tests()
+        Server.Exec("insert into menu values('pda',21,'0','21','蓝牙电子秤','蓝牙电子秤','bluetooth_96px','Y','BluetoothWeighActivity')");
+        Host.PairedDevices.Add(Paired);
+        try
         {
-            MysysSet.dbConn = BaseSql.baseDBConnect;
-            MysysSet.CreateSysParamTable();
-            Host.PairedDevices.Add("电子秤@" + Scale);
-        }
-
-        public void Dispose()
-        {
-            Host.Run(() => { foreach (var a in Host.Activities.ToList()) a.Finish(); });
-            Host.Run(() => Host.Dialogs.Clear());
-            Host.PairedDevices.Remove("电子秤@" + Scale);
-            MysysSet.of_DelMySysSet("bluetoothweigh");
-            MysysSet.dbConn = conn;
-            SqliteConnection.ClearAllPools();
-            foreach (var d in made.Where(Directory.Exists)) Directory.Delete(d, true);
-        }
-
-        static string Text(string id) => Host.Run(() => ((TextView)Host.Find(id)).Text);
-
-        [Fact]
-        public void BluetoothWeigh_ScaleLines_ReadInGrams()
-        {
-            Host.Start(typeof(BluetoothWeighActivity));
-            Assert.True(Host.WaitFor(() => Host.Current is BluetoothWeighActivity && ((ListView)Host.Find("view_bondDevices")).ChildCount == 1));
-            Host.Pick((ListView)Host.Find("view_bondDevices"), 0);
-            Assert.Equal("当前选择设备：电子秤", Text("txt_status"));
-            Host.Click(Host.Find("ccb_iskg"));
-            Host.Type(Host.Find("txt_split"), "=");
-            Host.Click(Host.Find("btn_testPrint"));
-            Assert.Equal("停止读数", Text("btn_testPrint"));
-            Host.Scale("=0.125=0.125=0.125");
-            Assert.True(Host.WaitFor(() => Text("txt_status") == "当前读数为: 125克"), Text("txt_status"));
-            Host.Click(Host.Find("btn_testPrint"));
-            Assert.Equal("测试读数", Text("btn_testPrint"));
+            App.ToMenu("v2w");
+            App.Do("pick gridview_ActivMain 蓝牙电子秤");
+            App.On("BluetoothWeighActivity");
+            App.Do("pick view_bondDevices 电子秤");
+            App.Wait("当前选择设备：电子秤");
+            App.Do("click ccb_iskg");
+            App.Do("type txt_split =");
+            App.Do("click btn_testPrint");
+            App.Wait("停止读数");
+            App.Do("scale =0.125=0.125=0.125");
+            App.Wait("当前读数为: 125克");
+            App.Do("click btn_testPrint");
+            App.Wait("测试读数");
             var set = MysysSet.of_GetMySysSetItem("bluetoothweigh");
             Assert.Equal(new[] { "电子秤", Scale, "Y", "N", "=" }, new[] { "name", "address", "iskg", "reverse", "split" }.Select(k => set[k]));
         }
+        finally
+        {
+            Server.Exec("delete from menu where netwinname='BluetoothWeighActivity'");
+            Host.PairedDevices.Remove(Paired);
+        }
+    }
 
-        [Fact]
-        public void MergeWeigh_ReversedScale_ContinueReadKeepsLastWeigh()
+    [Fact]
+    public void MergeWeigh_ReversedScale_ContinueReadKeepsLastWeigh()
+    {
+        MysysSet.dbConn = BaseSql.baseDBConnect;
+        MysysSet.CreateSysParamTable();
+        Host.PairedDevices.Add(Paired);
+        try
         {
             WeighInfo.DefaulBluetoothAddress = Scale;
             WeighInfo.DefaulWeighReverse = "Y";
@@ -68,37 +60,47 @@ namespace tests
             weigh.Disconnect();
             Assert.Equal(-1, weigh.LastWeigh);
         }
+        finally { Host.PairedDevices.Remove(Paired); }
+    }
 
-        [Fact]
-        public void RegisterMobile_BadMobile_Refused()
-        {
-            Host.Start(typeof(RegisterMobileActivity));
-            Assert.True(Host.WaitFor(() => Host.Current is RegisterMobileActivity));
-            foreach (var (id, text) in new[] { ("et_phone", "1380013800"), ("et_username", "张三"), ("et_password", "abc12345"), ("et_passwordagain", "abc12345") }) Host.Type(Host.Find(id), text);
-            Host.Click(Host.Find("button1"));
-            Assert.True(Host.WaitFor(() => (Host.Dialog as AlertDialog)?.Message == "手机号不正确"));
-            Assert.Equal("0", TransportServer.Instance.Server.Scalar("select count(*) from appuser where mobile='1380013800'"));
-        }
+    [Fact]
+    public void RegisterMobile_ChecksMobile_ServerStoresRegistration()
+    {
+        Server.Exec("insert into appuser(mobile,username) values('13900000000','李四')");
+        App.Company("v2r");
+        App.Start();
+        App.On("LoginActivity");
+        Host.Start(typeof(RegisterMobileActivity));
+        App.On("RegisterMobileActivity");
+        App.Do("type et_phone 1380013800");
+        App.Do("type et_username 张三");
+        App.Do("type et_password abc12345");
+        App.Do("type et_passwordagain abc12345");
+        App.Do("click button1");
+        App.Wait("手机号不正确");
+        App.Do("button 确定");
+        App.Do("type et_phone 13900000000");
+        App.Do("click button1");
+        App.Wait("手机号已注册:13900000000");
+        App.Do("button 确定");
+        App.Do("type et_phone 13800138000");
+        App.Do("click button1");
+        App.Wait("注册成功,即将跳转至登录页!");
+        var row = Server.Query("select username,password,comname,driverno from appuser where mobile='13800138000'");
+        Assert.Equal(new[] { "张三", "abc12345", "test2022", App.DeviceId }, row.Rows[0].ItemArray.Select(x => x.ToString()));
+        App.On("LoginActivity");
+    }
 
-        [Fact]
-        public void MyApplication_UiThreadException_LoggedAndToasted()
-        {
-            var app = Host.App;
-            try
-            {
-                System.Reflection.Assembly.Load("erp.print");
-                Host.StartProcess();
-                Assert.Equal("MyApplication", Host.App.GetType().Name);
-                Host.Post(() => throw new InvalidOperationException("秤读数异常"));
-                Assert.True(Host.WaitFor(() => { lock (Host.Toasts) return Host.Toasts.Any(t => t.StartsWith("很抱歉,程序出现异常,即将退出.秤读数异常")); }));
-                Assert.DoesNotContain(Host.Errors, e => e.Message == "秤读数异常");
-                Assert.Contains("秤读数异常", File.ReadAllText($"/sdcard/erp/stor/log/{DateTime.Now:yyyy-MM-dd}/global.txt"));
-            }
-            finally
-            {
-                Host.App.Dispose();
-                Host.App = app;
-            }
-        }
+    [Fact]
+    public void MyApplication_UiThreadException_LoggedAndToasted()
+    {
+        App.Company("v2a");
+        App.Start();
+        App.On("LoginActivity");
+        Assert.Equal("MyApplication", Host.App.GetType().Name);
+        Host.Post(() => throw new InvalidOperationException("秤读数异常"));
+        App.Wait("toast: 很抱歉,程序出现异常,即将退出.秤读数异常");
+        Assert.DoesNotContain(Host.Errors, e => e.Message == "秤读数异常");
+        Assert.Contains("秤读数异常", File.ReadAllText($"{App.Stor}log/{DateTime.Now:yyyy-MM-dd}/global.txt"));
     }
 }

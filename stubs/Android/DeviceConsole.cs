@@ -13,7 +13,7 @@ namespace Android.App
     public static class DeviceConsole
     {
         public const string Help = "commands: type <view> <text> | click <view> | longclick <view> | pick <view> <row number or text> | longpick <view> <row> | key <enter|back|tab|del|menu|num0..num9|...>"
-            + " | button <dialog button text> | item <dialog item row> | scan <code> (PDA) | camera <code> (camera scanner) | wait <text> | quit; <view> = id name, #number or text; empty line = screen";
+            + " | button <dialog button text> | item <dialog item row> | scan <code> (PDA) | camera <code> (camera scanner) | scale <line> (Bluetooth scale sends a line) | wait <text> | quit; <view> = id name, #number or text; empty line = screen";
         static int toastsShown;
 
         public static void Run(TextReader input, TextWriter output)
@@ -46,6 +46,7 @@ namespace Android.App
                 case "item": Host.Run(() => ((AlertDialog)Host.Dialog).Pick(int.Parse(rest))); break;
                 case "scan": Host.ScanPda(rest); break;
                 case "camera": Host.AnswerScan(rest); break;
+                case "scale": Host.Scale(rest); break;
                 case "wait": if (!Host.WaitFor(() => Screen(false).Contains(rest), 30000)) return "! not on screen: " + rest + "\n" + Screen(true); break;
                 default: return "! " + Help + "\n";
             }
