@@ -106,6 +106,7 @@ public class StartTests
             if (i == 0) { App.Wait("计算结果错误"); App.Do("button 确定"); }
         }
         App.Wait("已重置,正在重启应用");
+        App.On("StartPageActivity");
         App.On("LoginActivity");
         Assert.False(File.Exists(App.Stor + "down/old.apk"));
     }

@@ -33,14 +33,15 @@ namespace Android.App
             string cmd = p.Length > 0 ? p[0].ToLowerInvariant() : "", rest = p.Length > 1 ? p[1] : "";
             string[] vr = rest.Split(' ', 2);
             string arg2 = vr.Length > 1 ? vr[1] : "";
+            bool acted = true;
             switch (cmd)
             {
                 case "": break;
-                case "type": Host.Type(Find(vr[0]), arg2); break;
-                case "click": Host.Click(Find(rest)); break;
-                case "longclick": Host.LongClick(Find(rest)); break;
-                case "pick": { var v = (AdapterView)Find(vr[0]); Host.Pick(v, Row(v, arg2)); break; }
-                case "longpick": { var v = (AdapterView)Find(vr[0]); Host.LongPick(v, Row(v, arg2)); break; }
+                case "type": acted = Host.Type(Find(vr[0]), arg2); break;
+                case "click": acted = Host.Click(Find(rest)); break;
+                case "longclick": acted = Host.LongClick(Find(rest)); break;
+                case "pick": { var v = (AdapterView)Find(vr[0]); acted = Host.Pick(v, Row(v, arg2)); break; }
+                case "longpick": { var v = (AdapterView)Find(vr[0]); acted = Host.LongPick(v, Row(v, arg2)); break; }
                 case "key": Host.Key(Enum.Parse<Keycode>(rest, true)); break;
                 case "button": Host.Run(() => { var d = (AlertDialog)Host.Dialog; d.Press(d.Buttons.First(b => b.text == rest || b.which.ToString().Equals(rest, StringComparison.OrdinalIgnoreCase)).which); }); break;
                 case "item": Host.Run(() => ((AlertDialog)Host.Dialog).Pick(int.Parse(rest))); break;
@@ -51,7 +52,7 @@ namespace Android.App
             }
             Thread.Sleep(cmd == "" || cmd == "wait" ? 0 : 300);
             Host.Run(() => { });
-            return Screen(true);
+            return (acted ? "" : "! no effect\n") + Screen(true);
         }
 
         static List<View> Views() => Host.Run(() =>

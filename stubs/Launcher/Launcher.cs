@@ -11,6 +11,7 @@ public static class Launcher
     {
         Start();
         DeviceConsole.Run(Console.In, Console.Out);
+        Environment.Exit(0);
     }
 
     public static void Start()
