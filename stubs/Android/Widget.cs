@@ -20,7 +20,7 @@ namespace Android.Widget
         public void Show() => Host.Toast(text);
     }
 
-    public class TextView : View
+    public partial class TextView : View
     {
         string text = "";
         int maxLength = int.MaxValue;
@@ -259,6 +259,7 @@ namespace Android.Widget
             notified = selected;
             if (selected >= 0) FireSelected(selected);
         }
+        public IEnumerable<View> DropDownRows() => Enumerable.Range(0, Count).Select(i => Adapter.GetDropDownView(i, null, this));
     }
 }
 
