@@ -15,8 +15,9 @@ public sealed class App : IDisposable
     public static ErpServer.Server Server => TransportServer.Instance.Server;
     public static readonly string FtpRoot = Directory.CreateTempSubdirectory("erp-ftp").FullName;
     static readonly string hosts = File.ReadAllText("/etc/hosts");
-    static readonly bool hadSdcard = Directory.Exists("/sdcard");
+    static readonly string[] made = new[] { "/sdcard", "/sdcard/erp", "/sdcard/gardalin" }.Where(d => !Directory.Exists(d)).ToArray();
     static readonly string driverNo = baseclass.IM.Im2018.DriverNO;
+    static readonly Application app = Host.App;
     static readonly TcpListener probe = new TcpListener(IPAddress.Parse("8.8.8.8"), 53);
     readonly Process ftp;
 
@@ -28,8 +29,10 @@ public sealed class App : IDisposable
         probe.Stop();
         Directory.Delete(FtpRoot, true);
         SqliteConnection.ClearAllPools();
-        foreach (var d in hadSdcard ? new[] { Stor, "/sdcard/gardalin" } : new[] { "/sdcard" }) if (Directory.Exists(d)) Directory.Delete(d, true);
+        foreach (var d in made.Append(Stor)) if (Directory.Exists(d)) Directory.Delete(d, true);
         GyERP.DriverNo = driverNo;
+        Host.App.Dispose();
+        Host.App = app;
         Thread.Sleep(2500);
     }
 

@@ -28,6 +28,7 @@ public class StartTests
         Assert.True(Host.WaitFor(() => Host.Outside.Any(o => o.Intent.Type == "application/vnd.android.package-archive"), 30000), DeviceConsole.Screen());
         Assert.EndsWith("/sdcard/erp/stor/down/" + file, Host.Run(() => Host.Outside.Last().Intent.Data.ToString()));
         Assert.Equal(bytes, File.ReadAllBytes(App.Stor + "down/" + file));
+        Assert.Equal(100, ((Android.Widget.ProgressBar)Host.Find("ProgressBarLoading")).Progress);
     }
 
     static void NoUpdates() => Server.Exec("delete from appver; delete from downserver; delete from httpfile");

@@ -1,4 +1,4 @@
-// Stands in for Android's launcher: creates the manifest's application class, starts its MAIN activity and hands the screen to the device console
+// Stands in for Android's launcher: starts the app's process (application class, providers), its MAIN activity, and hands the screen to the device console
 using System.Reflection;
 using System.Xml.Linq;
 using Android.App;
@@ -17,14 +17,8 @@ public static class Launcher
     public static void Start()
     {
         Assembly.Load("erp.print");
+        Host.StartProcess();
         var app = Host.Manifest.Element("application");
-        var appType = Find((string)app?.Attribute(A + "name"));
-        if (appType != null) Host.Run(() =>
-        {
-            var ctor = appType.GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).OrderBy(c => c.GetParameters().Length).First();
-            Host.App = (Application)ctor.Invoke(ctor.GetParameters().Select(p => p.ParameterType.IsValueType ? Activator.CreateInstance(p.ParameterType) : null).ToArray());
-            appType.GetMethod("OnCreate", Type.EmptyTypes)?.Invoke(Host.App, null);
-        });
         var main = app.Elements("activity").First(x => x.Descendants("action").Any(y => (string)y.Attribute(A + "name") == "android.intent.action.MAIN"));
         Host.Start(Find((string)main.Attribute(A + "name")));
     }
