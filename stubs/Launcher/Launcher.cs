@@ -1,4 +1,4 @@
-// Stands in for Android's launcher: creates the process (the manifest's application and content providers), starts its MAIN activity and hands the screen to the device console
+// Stands in for Android's launcher: starts the app's process (application class, providers), its MAIN activity, and hands the screen to the device console
 using System.Reflection;
 using System.Xml.Linq;
 using Android.App;
@@ -11,6 +11,7 @@ public static class Launcher
     {
         Start();
         DeviceConsole.Run(Console.In, Console.Out);
+        Environment.Exit(0);
     }
 
     public static void Start()
