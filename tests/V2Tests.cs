@@ -8,6 +8,7 @@ public class V2Tests
 {
     const string Scale = "00:11:22:33:44:55", Paired = "电子秤@" + Scale;
     static readonly ErpServer.Server Server = App.Server;
+    static readonly string Prn = Path.Combine(Host.PrinterDir, Scale.Replace(':', '-') + ".prn");
 
     [Fact]
     public void BluetoothWeigh_FromMenu_ScaleLinesReadInGrams()
@@ -36,6 +37,7 @@ public class V2Tests
         {
             Server.Exec("delete from menu where netwinname='BluetoothWeighActivity'");
             Host.PairedDevices.Remove(Paired);
+            File.Delete(Prn);
         }
     }
 
@@ -60,7 +62,11 @@ public class V2Tests
             weigh.Disconnect();
             Assert.Equal(-1, weigh.LastWeigh);
         }
-        finally { Host.PairedDevices.Remove(Paired); }
+        finally
+        {
+            Host.PairedDevices.Remove(Paired);
+            File.Delete(Prn);
+        }
     }
 
     [Fact]
