@@ -651,7 +651,7 @@ namespace erp.print
                             return;
                         }
                         menu.ShowMessage("正在获取批次信息,请稍后...");
-                        string getresult = ERPGet.GetBackCheck(storecode, as_shoptype, goocode, SumInt, print_num, out as_batchseq, out as_validdate, out int detailid);
+                        string getresult = ERPGet.GetBackCheck(storecode, as_shoptype, goocode, SumInt, print_num, out as_batchseq, out as_validdate, out ai_detailid);
                         menu.HideMessage();
                         if (getresult != "OK")
                         {

@@ -836,7 +836,7 @@ namespace erp.print
         /// </summary>
         private void PrientQrCode()
         {
-            DataTable adt_main = SqliteHelper.ExecuteDataTable("select id,code as goo_code,num,seq,location,batchseq,validdate,isadd from checkone where isadd='Y'", new string[] { });
+            DataTable adt_main = SqliteHelper.ExecuteDataTable("select id,code as goo_code,num,seq,location,batchseq,validdate,isadd,(select specnum from goodsno where goo_code=checkone.code) as specnum from checkone where isadd='Y'", new string[] { });
             //取得本地打印数据
             if (adt_main == null || adt_main.Rows.Count == 0)
             {

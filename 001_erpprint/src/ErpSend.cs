@@ -419,7 +419,7 @@ namespace erp.print
                 {
                     string state = gydatatable.of_GetData(ldt_result, 0, "state", "");
                     string goo_code = gydatatable.of_GetData(ldt_sqlite, i, "goo_code", "");
-                    SqliteHelper.ExecuteNonQuery("update firstcheck set isup=@isup where goo_code=@goo_code", "@isup=Y", "@goo_code=" + goo_code);
+                    SqliteHelper.ExecuteNonQuery("update checkgoods set isup=@isup where code=@goo_code and no=@no", "@isup=Y", "@goo_code=" + goo_code, "@no=" + as_period);
                     if (state == "Y")
                         ok++;
                     else

@@ -44,7 +44,7 @@ namespace ErpServer
             ["n_batch_find.of_GetCheckNotice_Detail"] = CheckNoticeDetail,
             ["n_batch_find.of_BatchStockNum"] = BatchStockNum,
             ["n_cst_stockchange_ch.of_retrieve_datatable"] = StockChange,
-            ["n_cst_getMaterPlan.Of_GetPlanDetail"] = PlanDetail,
+            ["n_cst_getMaterPlan.Of_GetPlanDetail"] = PlanDetailBatches,
             ["n_cst_getmaterplanmain.Of_GetMaterPlan"] = MaterPlan,
             ["n_goodsno_photo.of_GoodsImg_User"] = c => Table(c, "select FtpHost,FtpPort,FtpUser,FtpPass,FtpRemotePath from ftpuser where usertype=@p0", c["usertype"]),
             ["n_goodsno_photo.of_Get_GoodsImg"] = c => Table(c, "select id,goo_code,filename,memo,insdate from goodsimg where goo_code=@p0", c["goocode"]),
