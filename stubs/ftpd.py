@@ -14,7 +14,8 @@ class Handler(FTPHandler):
             self._current_type = kind
 
 
-port, root, user, password = sys.argv[1:5]
+port, root = sys.argv[1:3]
 Handler.authorizer = DummyAuthorizer()
-Handler.authorizer.add_user(user, password, root, perm='elradfmw')
+for user, password in zip(sys.argv[3::2], sys.argv[4::2]):
+    Handler.authorizer.add_user(user, password, root, perm='elradfmw')
 FTPServer(('127.0.0.1', int(port)), Handler).serve_forever()

@@ -507,6 +507,7 @@ namespace erp.print
             public const int signtest = 0x7f030042;
             public const int Startpage = 0x7f030043;
             public const int titlebar = 0x7f030044;
+            public const int web = 0x7f030045;
         }
         public partial class Mipmap
         {

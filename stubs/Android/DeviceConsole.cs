@@ -109,7 +109,7 @@ namespace Android.App
                 var v = views[i];
                 if (v == dialogView) Dialog(sb);
                 string id = Host.ResName(v.Id);
-                string text = v is TextView tv ? tv.Text : null;
+                string text = v is TextView tv ? tv.Text : v is Android.Webkit.WebView w ? w.Content : null;
                 if (id == null && string.IsNullOrEmpty(text) && v is not AdapterView && v is not EditText) continue;
                 sb.Append($" #{i} {v.GetType().Name} {id}");
                 if (text != null) sb.Append($" \"{text.Replace("\n", "\\n")}\"");

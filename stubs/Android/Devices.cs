@@ -175,9 +175,21 @@ namespace Android.Webkit
 {
     public class WebView : Android.Views.View
     {
+        static readonly System.Net.Http.HttpClient http = new();
         public WebView(Context context) : base(context) { }
         public string Url { get; private set; }
-        public void LoadUrl(string url) => Url = url;
+        public string Content { get; private set; }
+        public void LoadUrl(string url)
+        {
+            Url = url;
+            if (!url.StartsWith("http")) return;
+            System.Threading.Tasks.Task.Run(async () =>
+            {
+                string s;
+                try { s = await http.GetStringAsync(url); } catch (Exception e) { s = e.Message; }
+                Host.Post(() => { if (Url == url) Content = s; });
+            });
+        }
     }
 }
 

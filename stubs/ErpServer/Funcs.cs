@@ -47,7 +47,7 @@ namespace ErpServer
             ["n_cst_getMaterPlan.Of_GetPlanDetail"] = PlanDetailBatches,
             ["n_cst_getmaterplanmain.Of_GetMaterPlan"] = MaterPlan,
             ["n_goodsno_photo.of_GoodsImg_User"] = c => Table(c, "select FtpHost,FtpPort,FtpUser,FtpPass,FtpRemotePath from ftpuser where usertype=@p0", c["usertype"]),
-            ["n_goodsno_photo.of_Get_GoodsImg"] = c => Table(c, "select id,goo_code,filename,memo,insdate from goodsimg where goo_code=@p0", c["goocode"]),
+            ["n_goodsno_photo.of_Get_GoodsImg"] = c => Table(c, "select id,goo_code,filename as imgname,row_number() over (order by insdate,id) as seq,memo,insdate from goodsimg where goo_code=@p0", c["goocode"]),
             ["n_goodsno_photo.of_Get_GoodsImgType"] = c => Table(c, "select itemvalue from mysysset where itemtype='goodsimgtype'"),
             ["n_goodsno_photo.of_Save_GoodsImg"] = SaveGoodsImg,
             ["n_printTask.GetPrintShare"] = c => Table(c, "select printname,username from printer"),
@@ -117,14 +117,15 @@ namespace ErpServer
         DataTable FindBy(Req q)
         {
             var w = new n_form_where();
-            w.of_SetSQL(q.Str("sql"));
+            var top = System.Text.RegularExpressions.Regex.Match(q.Str("sql"), @"^\s*select\s+top\s+(\d+)\s", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            w.of_SetSQL(top.Success ? "select " + q.Str("sql").Substring(top.Length) : q.Str("sql"));
             foreach (DataRow r in (q.Tb("dt_col") ?? new DataTable()).Rows)
             {
                 string v = r["value"].ToString(), type = r["valuetype"].ToString().ToLower().of_LeftStr(1);
                 string val = v.StartsWith("(") || (type == "n" && decimal.TryParse(v, out _)) ? v : "'" + GYstring.SQLEncode(v) + "'";
                 w.of_add_ons(r["objectname"].ToString(), r["dbfield"] + " " + r["oper"] + " " + val);
             }
-            string sql = ToSqlite(w.of_GetSQLselect_bypart());
+            string sql = ToSqlite(w.of_GetSQLselect_bypart("", top.Success ? int.Parse(top.Groups[1].Value) : 0));
             int size = GyConvert.of_ToInt32(q.Str("pagesize"), -1);
             var t = Query(size > 0 ? $"select * from ({sql}) limit {size} offset {GyConvert.of_ToInt32(q.Str("startrow"), 0)}" : sql);
             t.ExtendedProperties["rowcount"] = Scalar($"select count(*) from ({sql})");

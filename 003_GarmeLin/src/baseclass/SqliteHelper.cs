@@ -69,7 +69,9 @@ namespace baseclass
             {
                 for (int i = 0; i < lr.FieldCount; i++)
                 {
-                    ldt.Columns.Add(lr.GetName(i));
+                    string ls_name = lr.GetName(i);
+                    for (int n = 1; ldt.Columns.Contains(ls_name); n++) ls_name = lr.GetName(i) + n;
+                    ldt.Columns.Add(ls_name);
                 }
                 while (lr.Read())
                 {

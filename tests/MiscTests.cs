@@ -1,0 +1,145 @@
+using Android.App;
+using Android.Widget;
+using baseclass;
+using SkiaSharp;
+using Xunit;
+
+[Collection("app")]
+public class MiscTests
+{
+    static readonly ErpServer.Server Server = App.Server;
+
+    static void Open(string com, string cls, string text, Action before = null)
+    {
+        Server.Exec("insert into menu select 'pda',100,'0',@p0,@p1,@p1,'picture_96px','Y',@p0 where not exists(select 1 from menu where netwinname=@p0)", cls, text);
+        App.ToMenu(com);
+        before?.Invoke();
+        App.Do("pick gridview_ActivMain " + text);
+        App.On(cls);
+    }
+
+    static byte[] Jpeg(SKColor color)
+    {
+        using var b = new SKBitmap(40, 30);
+        b.Erase(color);
+        return b.Encode(SKEncodedImageFormat.Jpeg, 90).ToArray();
+    }
+
+    static string FtpGoods(string com, string code)
+    {
+        string dir = Path.Combine(App.FtpRoot, "base", com, "erp" + com + "1", "goodsno", code);
+        Directory.CreateDirectory(Path.GetDirectoryName(dir));
+        Server.Exec("delete from ftpuser; insert into ftpuser values('goodsno','127.0.0.1','21','<ftp-user>','<ftp-password>','/')");
+        return dir;
+    }
+
+    [Fact]
+    public void GoodsNo_SearchThenPhotos_DownloadsExistingByFtp()
+    {
+        var img = Jpeg(SKColors.Orange);
+        string dir = FtpGoods("mi1", "G001");
+        Directory.CreateDirectory(dir);
+        File.WriteAllBytes(dir + "/front.jpg", img);
+        Server.Exec("insert into goodsimg values('mi1-1','G001','front.jpg','正面',datetime('now'))");
+        Open("mi1", "GoodsNoActivity", "产品图片信息");
+        App.Do("type txt_speedout_goodsno_sarch 演示产品");
+        App.Wait("P-001");
+        App.Do("click speedout_goodno_check");
+        App.On("GoodsPhotoActivity");
+        App.Wait("图片已全部下载!");
+        Assert.Equal(img, File.ReadAllBytes(App.Stor + "img/goodsno/G001/front.jpg"));
+        Assert.Equal("正面", SqliteHelper.ExecuteScalar("select memo from goodsimg where goo_code='G001' and filename='front.jpg'"));
+        App.Wait("正面");
+    }
+
+    [Fact]
+    public void GoodsPhoto_CameraPhoto_UploadedAndRegistered()
+    {
+        string dir = FtpGoods("mi2", "M001");
+        Open("mi2", "GoodsNoActivity", "产品图片信息");
+        App.Do("type txt_speedout_goodsno_sarch R-001");
+        App.Wait("演示原料");
+        App.Do("click speedout_goodno_check");
+        App.On("GoodsPhotoActivity");
+        App.Wait("该产品未上传图片");
+        App.Do("click lly_photo");
+        var req = Host.Run(() => Host.Outside.Last());
+        Assert.Equal("android.media.action.IMAGE_CAPTURE", req.Intent.Action);
+        string photo = ((Android.Net.Uri)req.Intent.Extras.Get("output")).Path, name = Path.GetFileName(photo);
+        var img = Jpeg(SKColors.Teal);
+        File.WriteAllBytes(photo, img);
+        try
+        {
+            Host.Answer(req, Result.Ok, null);
+            App.Wait("请选择图片备注");
+            App.Do("item 1");
+            App.Wait("背面");
+            App.Do("click chk_check");
+            App.Do("click lly_up");
+            App.Wait("选择的照片上传成功!");
+            Assert.Equal(img, File.ReadAllBytes(Path.Combine(dir, name)));
+            Assert.Equal("背面", Server.Scalar("select memo from goodsimg where goo_code='M001' and filename=@p0", name));
+            Assert.Equal("背面", SqliteHelper.ExecuteScalar("select memo from goodsimg where goo_code='M001' and localname=@p0", "@p0=" + name));
+        }
+        finally { File.Delete(photo); }
+    }
+
+    [Fact]
+    public void PlanMain_Download_DetailOpensPhotoBrowse()
+    {
+        string now = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+        Server.Exec("delete from getproducemain; delete from getproduceplan");
+        Server.Exec("insert into getproducemain(planno,human,insdate,ischeck) values('PL-1','张三',@p0,'Y'),('PL-2','李四',@p1,'N')", now, DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd HH:mm:ss"));
+        Server.Exec("insert into getproduceplan(planno,plannum,goo_code) values('PL-1',24,'G001'),('PL-2',10,'M001')");
+        var img = Jpeg(SKColors.Navy);
+        Directory.CreateDirectory(App.FtpRoot + "/2019-07-03/testuser");
+        File.WriteAllBytes(App.FtpRoot + "/2019-07-03/testuser/20180502.png", img);
+        Open("mi3", "PlanMainActivity", "生产单");
+        App.Wait("必须先下载生产单");
+        App.Do("item 0");
+        App.Wait("录入人:李四");
+        Assert.Equal(2, SqliteHelper.ExecuteScalarNum("select count(*) from getproducemain"));
+        Assert.Equal(2, SqliteHelper.ExecuteScalarNum("select count(*) from getproduceplan"));
+        Assert.Equal("P-001", SqliteHelper.ExecuteScalar("select goo_no from goodsno where goo_code='G001'"));
+        App.Do("click o_submit");
+        App.On("PlanDetailActivity");
+        App.Wait("演示产品");
+        App.Do("click btn_photoactivity");
+        App.On("PhotoBrowseActivity");
+        App.Wait("演示产品");
+        App.Do("click btn_getphotos");
+        App.Wait("照片下载成功!");
+        Assert.Equal(img, File.ReadAllBytes(App.Stor + "20180502.png"));
+    }
+
+    [Fact]
+    public void BuyMain_ListRowSubmitsTypedQuantity()
+    {
+        Open("mi4", "BuyMainActivity", "采购到货");
+        Assert.True(Host.WaitFor(() => ((ListView)Host.Find("listview")).ChildCount == 20));
+        App.Do("type num 7");
+        App.Do("click submit");
+        App.Wait("商品名称：测试商品0，到货数量:7");
+    }
+
+    [Fact]
+    public void Signtest_DrawView_SavesStrokesAndClears()
+    {
+        Open("mi5", "SigntestActivity", "手写板");
+        Assert.True(Host.Touch(Host.Find("dr"), 100, 100, 400, 300, 700, 200));
+        App.Do("click clear");
+        static int Dark() { using var b = SKBitmap.Decode(App.Stor + "sign.png"); return b.Pixels.Count(p => p.Red < 100); }
+        Assert.True(Dark() > 500);
+        App.Do("click back");
+        App.Do("click clear");
+        Assert.Equal(0, Dark());
+    }
+
+    [Fact]
+    public void Web_ErpRow_ShowsPageFetchedFromUrl()
+    {
+        Server.Exec("delete from httpfile where path='/apperp/mi6.htm'; insert into httpfile values('/apperp/mi6.htm',@p0)", System.Text.Encoding.UTF8.GetBytes("<html>ERP首页</html>"));
+        Open("mi6", "WebActivity", "ERP", () => MysysSet.of_SetMySysSet("app", "app.url", "http://app1.example/apperp/mi6.htm", ""));
+        App.Wait("WebView webView \"<html>ERP首页</html>\"");
+    }
+}
