@@ -211,7 +211,6 @@ namespace erp.print
             txt_num = FindViewById<TextView>(Resource.Id.num_2);
             txt_msg = FindViewById<TextView>(Resource.Id.tongji);
 
-            cb_end.Visibility = ViewStates.Gone;
             string ls_storename = MysysSet.of_GetMySysSet("instortmp", "defaultstor");
             int li_index = -1;
             DataTable adt_store = SqliteHelper.ExecuteDataTable(
@@ -493,7 +492,7 @@ namespace erp.print
                 });
                 build.SetNeutralButton("重新打印", delegate
                 {
-                    PrintQrcode(ls_code, li_specnum);
+                    PrintQrcode(ls_id, li_specnum);
                 });
                 build.SetCancelable(false);
                 UIBuilderShow(this, build);
@@ -510,7 +509,7 @@ namespace erp.print
             sql.of_AddCol("code", ls_code);
             sql.of_AddCol("num", li_pieceno);
             sql.of_AddCol("piece", ld_piece);
-            sql.of_AddCol("seq", "9999");
+            sql.of_AddCol("seq", 0);
             sql.of_AddCol("insdate", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
             sql.of_AddCol("isup", "N");
             sql.of_AddCol("store", ls_sto_code);
@@ -523,7 +522,7 @@ namespace erp.print
             b.SetMessage("尾数已保存, 是否打印标贴?");
             b.SetNegativeButton("打印", delegate
             {
-                PrintQrcode(ls_code, li_specnum);
+                PrintQrcode(ls_id, li_specnum);
             });
             b.SetNeutralButton("取消", delegate
             {

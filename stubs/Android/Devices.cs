@@ -1,8 +1,9 @@
-// Stand-in for Mono.Android's device APIs: Bluetooth (paired devices from ANDROID_BT_PAIRED, RFCOMM written to files), sound, speech, phone, wifi, providers, webkit
+// Stand-in for Mono.Android's device APIs: Bluetooth (paired devices from ANDROID_BT_PAIRED, unpaired ones in reach from ANDROID_BT_NEARBY, printers' GB18030 text written to files as UTF-8), sound, speech, phone, wifi, providers, webkit
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 using Android.App;
 using Android.Content;
 
@@ -22,7 +23,8 @@ namespace Android.Bluetooth
         public bool Enable() { enabled = true; return true; }
         public bool Disable() { enabled = false; return true; }
         public ICollection<BluetoothDevice> BondedDevices => enabled ? Devices().Where(d => d.BondState == Bond.Bonded).ToList() : new List<BluetoothDevice>();
-        static IEnumerable<BluetoothDevice> Devices() => Host.PairedDevices.Select(p => p.Split('@')).Select(p => new BluetoothDevice(p[0], p.Length > 1 ? p[1] : p[0]));
+        static IEnumerable<BluetoothDevice> Devices() => Host.PairedDevices.Select(p => Device(p, Bond.Bonded)).Concat(Host.NearbyDevices.Select(p => Device(p, Bond.None))).ToList();
+        static BluetoothDevice Device(string p, Bond bond) { var s = p.Split('@'); return new BluetoothDevice(s[0], s.Length > 1 ? s[1] : s[0], bond); }
         public bool StartDiscovery()
         {
             if (!enabled) return false;
@@ -37,11 +39,18 @@ namespace Android.Bluetooth
     public class BluetoothDevice : Java.Lang.Object
     {
         public const string ActionFound = "android.bluetooth.device.action.FOUND", ActionBondStateChanged = "android.bluetooth.device.action.BOND_STATE_CHANGED", ExtraDevice = "android.bluetooth.device.extra.DEVICE";
-        internal BluetoothDevice(string name, string address) { Name = name; Address = address; }
+        internal BluetoothDevice(string name, string address, Bond bond) { Name = name; Address = address; BondState = bond; }
         public string Name { get; }
         public string Address { get; }
-        public Bond BondState => Bond.Bonded;
-        public bool CreateBond() => false;
+        public Bond BondState { get; private set; }
+        public bool CreateBond()
+        {
+            if (BondState != Bond.None) return false;
+            Host.NearbyDevices.Remove(Name + "@" + Address);
+            Host.PairedDevices.Add(Name + "@" + Address);
+            BondState = Bond.Bonded;
+            return true;
+        }
         public BluetoothSocket CreateRfcommSocketToServiceRecord(Java.Util.UUID uuid) => new BluetoothSocket(this);
     }
 
@@ -56,11 +65,33 @@ namespace Android.Bluetooth
         {
             if (!BluetoothAdapter.DefaultAdapter.IsEnabled) throw new Java.IO.IOException("Bluetooth is off");
             Directory.CreateDirectory(Host.PrinterDir);
-            OutputStream = new FileStream(Path.Combine(Host.PrinterDir, device.Address.Replace(':', '-') + ".prn"), FileMode.Append, FileAccess.Write);
+            OutputStream = new PrinterStream(Path.Combine(Host.PrinterDir, device.Address.Replace(':', '-') + ".prn"));
             InputStream = new MemoryStream();
             IsConnected = true;
         }
         public void Close() { OutputStream?.Dispose(); InputStream?.Dispose(); IsConnected = false; }
+    }
+
+    class PrinterStream : Stream
+    {
+        readonly string path;
+        readonly Decoder gb = Encoding.GetEncoding(54936).GetDecoder();
+        public PrinterStream(string path) { this.path = path; }
+        public override void Write(byte[] buffer, int offset, int count)
+        {
+            var chars = new char[gb.GetCharCount(buffer, offset, count)];
+            gb.GetChars(buffer, offset, count, chars, 0);
+            File.AppendAllText(path, new string(chars));
+        }
+        public override bool CanRead => false;
+        public override bool CanSeek => false;
+        public override bool CanWrite => true;
+        public override long Length => throw new NotSupportedException();
+        public override long Position { get => throw new NotSupportedException(); set => throw new NotSupportedException(); }
+        public override void Flush() { }
+        public override int Read(byte[] buffer, int offset, int count) => throw new NotSupportedException();
+        public override long Seek(long offset, SeekOrigin origin) => throw new NotSupportedException();
+        public override void SetLength(long value) => throw new NotSupportedException();
     }
 }
 

@@ -37,6 +37,7 @@ namespace Android.App
         public static string ResDir = Path.Combine(AppContext.BaseDirectory, "Resources");
         public static string ManifestPath = Path.Combine(AppContext.BaseDirectory, "Properties", "AndroidManifest.xml");
         public static List<string> PairedDevices = Setting("ANDROID_BT_PAIRED", "").Split(';', StringSplitOptions.RemoveEmptyEntries).ToList();
+        public static List<string> NearbyDevices = Setting("ANDROID_BT_NEARBY", "").Split(';', StringSplitOptions.RemoveEmptyEntries).ToList();
         public static string PrinterDir = Setting("ANDROID_BT_OUT", Path.Combine(Path.GetTempPath(), "android-bluetooth"));
         public static string AndroidId = Setting("ANDROID_ID", Environment.MachineName);
         public static string Imei = Setting("ANDROID_IMEI", "");

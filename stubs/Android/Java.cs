@@ -12,7 +12,7 @@ namespace Java.Lang
         public void Dispose() { }
         public static implicit operator Object(string s) => new String(s);
         public static implicit operator Object(int i) => new Integer(i);
-        public static explicit operator int(Object o) => ((Integer)o).value;
+        public static explicit operator int(Object o) => o == null ? 0 : ((Integer)o).value;
         public static explicit operator string(Object o) => o?.ToString();
     }
     internal class Integer : Object

@@ -16,7 +16,7 @@ namespace baseclass
 
         public static DateTime of_ToDatetime(string as_value)
         {
-            return DateTime.TryParse(as_value, out DateTime ldt_value) ? ldt_value : DateTime.MinValue;
+            return DateTime.TryParse(as_value, out DateTime ldt_value) || DateTime.TryParseExact(as_value, "yyyyMMdd", null, System.Globalization.DateTimeStyles.None, out ldt_value) ? ldt_value : DateTime.MinValue;
         }
     }
 }
