@@ -66,7 +66,7 @@ namespace Android.Bluetooth
             if (!BluetoothAdapter.DefaultAdapter.IsEnabled) throw new Java.IO.IOException("Bluetooth is off");
             Directory.CreateDirectory(Host.PrinterDir);
             OutputStream = new PrinterStream(Path.Combine(Host.PrinterDir, device.Address.Replace(':', '-') + ".prn"));
-            InputStream = new MemoryStream();
+            InputStream = new SerialInput();
             IsConnected = true;
         }
         public void Close() { OutputStream?.Dispose(); InputStream?.Dispose(); IsConnected = false; }
