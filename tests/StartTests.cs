@@ -28,6 +28,7 @@ public class StartTests
         Assert.True(Host.WaitFor(() => Host.Outside.Any(o => o.Intent.Type == "application/vnd.android.package-archive"), 30000), DeviceConsole.Screen());
         Assert.EndsWith("/sdcard/erp/stor/down/" + file, Host.Run(() => Host.Outside.Last().Intent.Data.ToString()));
         Assert.Equal(bytes, File.ReadAllBytes(App.Stor + "down/" + file));
+        Assert.Equal(100, ((Android.Widget.ProgressBar)Host.Find("ProgressBarLoading")).Progress);
     }
 
     static void NoUpdates() => Server.Exec("delete from appver; delete from downserver; delete from httpfile");
@@ -106,6 +107,7 @@ public class StartTests
             if (i == 0) { App.Wait("计算结果错误"); App.Do("button 确定"); }
         }
         App.Wait("已重置,正在重启应用");
+        App.On("StartPageActivity");
         App.On("LoginActivity");
         Assert.False(File.Exists(App.Stor + "down/old.apk"));
     }
