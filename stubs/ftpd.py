@@ -1,4 +1,5 @@
-# Stand-in for the app's FTP file servers (files.example and the download servers): pyftpdlib, answering SIZE in ASCII mode as those servers do
+# Stand-in for the app's FTP file servers (files.example and the download servers): pyftpdlib, answering SIZE in ASCII mode and making a nested MKD's parents as those servers do
+import os
 import sys
 from pyftpdlib.authorizers import DummyAuthorizer
 from pyftpdlib.handlers import FTPHandler
@@ -12,6 +13,10 @@ class Handler(FTPHandler):
             return FTPHandler.ftp_SIZE(self, path)
         finally:
             self._current_type = kind
+
+    def ftp_MKD(self, path):
+        os.makedirs(os.path.dirname(path), exist_ok=True)
+        return FTPHandler.ftp_MKD(self, path)
 
 
 port, root = sys.argv[1:3]

@@ -9,7 +9,7 @@ mkdir -p "$bin/config" "$ftp" && printf '[server]\nchina=127.0.0.1:%s\n' "$udp" 
 grep -q files.example /etc/hosts || echo "127.0.0.1 files.example" >> /etc/hosts
 ip addr add 8.8.8.8/32 dev lo 2>/dev/null || true
 /usr/bin/python3 -m http.server -b 8.8.8.8 53 >/dev/null 2>&1 & probe=$!
-/usr/bin/python3 stubs/ftpd.py 21 "$ftp" '<ftp-user>' '<ftp-password>' FTP_USER FTP_PASSWORD >/dev/null 2>&1 & ftpd=$!
+/usr/bin/python3 stubs/ftpd.py 21 "$ftp" '<ftp-user>' '<ftp-password>' FTP_USER FTP_PASSWORD '<FTP_USER>' '<FTP_PASSWORD>' >/dev/null 2>&1 & ftpd=$!
 dotnet stubs/ErpServer/bin/Debug/net10.0/ErpServer.dll "$db" "$udp" "$http" "$@" >/dev/null & server=$!
 trap 'kill $probe $ftpd $server' EXIT
 sleep 3

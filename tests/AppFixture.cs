@@ -44,7 +44,7 @@ public sealed class App : IDisposable
         Process.Start("ip", "addr add 8.8.8.8/32 dev lo").WaitForExit();
         probe.Start();
         var psi = new ProcessStartInfo("/usr/bin/python3") { RedirectStandardError = true };
-        foreach (var a in new[] { Path.Combine(AppContext.BaseDirectory, "../../../../stubs/ftpd.py"), "21", FtpRoot, "<ftp-user>", "<ftp-password>", "FTP_USER", "FTP_PASSWORD" }) psi.ArgumentList.Add(a);
+        foreach (var a in new[] { Path.Combine(AppContext.BaseDirectory, "../../../../stubs/ftpd.py"), "21", FtpRoot, "<ftp-user>", "<ftp-password>", "FTP_USER", "FTP_PASSWORD", "<FTP_USER>", "<FTP_PASSWORD>" }) psi.ArgumentList.Add(a);
         ftp = Process.Start(psi);
         ftp.BeginErrorReadLine();
         Assert.True(SpinWait.SpinUntil(() => { try { new TcpClient("127.0.0.1", 21).Dispose(); return true; } catch { return false; } }, 10000), "ftp server");

@@ -74,7 +74,7 @@ namespace tests
             Assert.Equal(2, ls_msgs.Length);
             Assert.Contains("已扫描", ls_msgs[0]);
             Assert.Contains("超出", ls_msgs[1]);
-            Assert.Equal("q1 12 B b1", SqliteHelper.ExecuteScalar("select group_concat(barcode || ' ' || num || ' ' || type || ' ' || batchseq) from pda_outmany"));
+            Assert.Equal("q1-1 12 B b1", SqliteHelper.ExecuteScalar("select group_concat(barcode || ' ' || num || ' ' || type || ' ' || batchseq) from pda_outmany"));
             Assert.Equal("12", SqliteHelper.ExecuteScalar("select totalnum from pda_outone where out_no='CK1'"));
         }
 

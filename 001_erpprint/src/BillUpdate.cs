@@ -122,6 +122,7 @@ namespace erp.print
                 as_err = "出货数量必须大于0";
                 return false;
             }
+            if (as_type == "B") as_barcode += "-" + aht_qr["seq"];
             string[] ls_key = { "@outmanyid=" + as_outmanyid, "@barcode=" + as_barcode, "@type=" + as_type };
             decimal ldc_have = GyConvert.of_ToDecimal(SqliteHelper.ExecuteScalar("select num from pda_outmany where outmanyid=@outmanyid and barcode=@barcode and type=@type", ls_key));
             if (as_type != "Y" && ldc_have > 0)

@@ -888,7 +888,7 @@ namespace erp.print
                     string outmanyid = row["outmanyid"] == null ? "" : row["outmanyid"].ToString();
                     string barcode = row["barcode"] == null ? "" : row["barcode"].ToString();
                     string type = row["type"] == null ? "" : row["type"].ToString();
-                    SqliteHelper.ExecuteNonQuery("update pda_outmany set pda_upload='Y' where outmanyid=@outmanyid and barcode=@barcode and type=@type", "@outmanyid=" + outmanyid, "@barcode=" + barcode, "@type=" + type);
+                    SqliteHelper.ExecuteNonQuery("update pda_outmany set pda_upload=@isup where outmanyid=@outmanyid and barcode=@barcode and type=@type", "@isup=" + state, "@outmanyid=" + outmanyid, "@barcode=" + barcode, "@type=" + type);
                     switch (state)
                     {
                         case "C":
@@ -974,7 +974,7 @@ namespace erp.print
                     string outmanyid = row["outmanyid"] == null ? "" : row["outmanyid"].ToString();
                     string barcode = row["barcode"] == null ? "" : row["barcode"].ToString();
                     string type = row["type"] == null ? "" : row["type"].ToString();
-                    SqliteHelper.ExecuteNonQuery("update pda_outmany set pda_upload='Y' where outmanyid=@outmanyid and barcode=@barcode and type=@type", "@outmanyid=" + outmanyid, "@barcode=" + barcode, "@type=" + type);
+                    SqliteHelper.ExecuteNonQuery("update pda_outmany set pda_upload=@isup where outmanyid=@outmanyid and barcode=@barcode and type=@type", "@isup=" + state, "@outmanyid=" + outmanyid, "@barcode=" + barcode, "@type=" + type);
                     switch (state)
                     {
                         case "C":

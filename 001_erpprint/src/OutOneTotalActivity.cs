@@ -9,6 +9,7 @@ using Android.Widget;
 using baseclass;
 using System;
 using System.Data;
+using System.Linq;
 using System.Text;
 using ZXing;
 using ZXing.Mobile;
@@ -170,6 +171,7 @@ namespace erp.print
                                      Intent intent = new Intent();
                                      Bundle bundle = new Bundle();
                                      bundle.PutString("out_no",ls_billno );
+                                     bundle.PutString("totalnum", ldt_table.AsEnumerable().Sum(r => GyConvert.of_ToDecimal(r["num"].ToString())).ToString());
                                         intent.PutExtras(bundle);
                                          intent.SetClass(this, typeof(OutManyActivity));
                                          this.StartActivity(intent);

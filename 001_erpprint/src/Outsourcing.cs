@@ -154,7 +154,7 @@ namespace erp.print
             DataTable tmp_from = this.adt_main;
             if (txt_sarch.Text.Trim() != "")
             {
-                var rows = adt_main.Select("out_no like '%" + txt_sarch.Text.Trim().Replace("'", "''") + "%'");
+                var rows = adt_main.Select("buyno like '%" + txt_sarch.Text.Trim().Replace("'", "''") + "%'");
                 if (rows.Length > 0)
                 {
                     tmp_from = rows[0].Table.Clone();
@@ -184,8 +184,8 @@ namespace erp.print
                 {
                     Intent intent = new Intent();
                     Bundle bundle = new Bundle();
-                    bundle.PutString("out_no", tmp_from.Rows[0]["out_no"].ToString());
-                    bundle.PutString("totalnum", tmp_from.Rows[0]["totalpiecenum"].ToString());
+                    bundle.PutString("out_no", tmp_from.Rows[0]["buyno"].ToString());
+                    bundle.PutString("totalnum", tmp_from.Rows[0]["quanty"].ToString());
                     intent.PutExtras(bundle);
                     intent.SetClass(this, typeof(OutManyActivity));
                     StartActivity(intent);

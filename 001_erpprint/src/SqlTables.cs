@@ -296,6 +296,7 @@ namespace erp.print
                                     haveend  VARCHAR(30) NULL,
                                     stocknum  DECIMAL(20,10) NULL,
                                     buydate  VARCHAR(30) NULL,
+                                    comname  VARCHAR(30) NULL,
                                     primary key (buydetailid)
                                     );  ";
                 return SqliteHelper.ExecuteNonQuery(sqlstr);

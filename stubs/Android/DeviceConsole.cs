@@ -13,7 +13,7 @@ namespace Android.App
     public static class DeviceConsole
     {
         public const string Help = "commands: type <view> <text> | click <view> | longclick <view> | pick <view> <row number or text> | longpick <view> <row> | key <enter|back|tab|del|menu|num0..num9|...>"
-            + " | button <dialog button text> | item <dialog item row> | scan <code> (PDA) | camera <code> (camera scanner) | scale <line> (Bluetooth scale sends a line) | wait <text> | quit; <view> = id name, #number or text; empty line = screen";
+            + " | button <dialog button text> | item <dialog item row> | scan <code> (PDA) | camera <code> (camera scanner) | scale <line> (Bluetooth scale sends a line) | photo <file> (camera or gallery answer) | wait <text> | quit; <view> = id name, #number or text; empty line = screen";
         static int toastsShown;
 
         public static void Run(TextReader input, TextWriter output)
@@ -48,12 +48,20 @@ namespace Android.App
                 case "scan": Host.ScanPda(rest); break;
                 case "camera": Host.AnswerScan(rest); break;
                 case "scale": Host.Scale(rest); break;
+                case "photo": Photo(rest); break;
                 case "wait": if (!Host.WaitFor(() => Screen(false).Contains(rest), 30000)) return "! not on screen: " + rest + "\n" + Screen(true); break;
                 default: return "! " + Help + "\n";
             }
             Thread.Sleep(cmd == "" || cmd == "wait" ? 0 : 300);
             Host.Run(() => { });
             return (acted ? "" : "! no effect\n") + Screen(true);
+        }
+
+        static void Photo(string file)
+        {
+            var req = Host.Run(() => Host.Outside.Last());
+            if (req.Intent.Action == Android.Provider.MediaStore.ActionImageCapture) File.Copy(file, ((Android.Net.Uri)req.Intent.Extras.Get(Android.Provider.MediaStore.ExtraOutput)).Path, true);
+            Host.Answer(req, Result.Ok, new Android.Content.Intent().SetData(Android.Net.Uri.FromFile(new Java.IO.File(file))));
         }
 
         static List<View> Views() => Host.Run(() =>
