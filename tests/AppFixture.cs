@@ -41,7 +41,7 @@ public sealed class App : IDisposable
         Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + Server.HttpPort);
         Host.Imei = Imei;
         if (!hosts.Contains("files.example")) File.AppendAllText("/etc/hosts", "127.0.0.1 files.example\n");
-        Process.Start("ip", "addr add 8.8.8.8/32 dev lo").WaitForExit();
+        Process.Start("ip", "addr replace 8.8.8.8/32 dev lo").WaitForExit();
         probe.Start();
         var psi = new ProcessStartInfo("/usr/bin/python3") { RedirectStandardError = true };
         foreach (var a in new[] { Path.Combine(AppContext.BaseDirectory, "../../../../stubs/ftpd.py"), "21", FtpRoot, "<ftp-user>", "<ftp-password>", "FTP_USER", "FTP_PASSWORD" }) psi.ArgumentList.Add(a);

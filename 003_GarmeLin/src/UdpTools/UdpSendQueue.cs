@@ -108,7 +108,7 @@ namespace UdpTools
                     if (idy_HaveSend.ContainsKey(ls_Key))
                     {
                         SendMsgInfo sendInfo = idy_HaveSend[ls_Key];
-                        if (sendInfo.HaveReceive)
+                        if (sendInfo == null || sendInfo.HaveReceive)
                         {
                             idy_HaveSend.Remove(ls_Key);
                         }
