@@ -132,8 +132,9 @@ public class CountTests : IDisposable
         string prn = Printer("00:11:22:33:96:03");
         App.Do("pick sp_store 原料仓");
         App.Do("type outone_edit_location A-01");
-        App.Do("scan " + Qr("7101", "9603", 10, 1, 10, "96030101"));
+        App.Do("scan " + Qr("7101", "9603", 10, 1, 10, "96030102"));
         App.Wait("已盘:10");
+        App.Wait("账面库存:20");
         App.Do("click outone_add");
         Host.Type(((AlertDialog)Host.Dialog).View, "4");
         App.Do("button 确定");
@@ -141,7 +142,7 @@ public class CountTests : IDisposable
         App.Do("button 确定");
         App.Do("click btn_submit");
         App.Do("button 上传");
-        Printed(prn, "id=7101;code=9603;num=4;seq=-1;s=10;b=96030101;v=20270101;");
+        Printed(prn, "id=7101;code=9603;num=4;seq=-1;s=10;b=96030102;v=20270101;");
         Assert.Equal(new[] { "7101|-1", "7101|1" }, Rows(Server.Query("select rowkey from pdaupload where func='n_barcode_profile_comm.profilemain' and rowkey like '7101|%' order by rowkey")));
         Assert.True(Host.WaitFor(() => SqliteHelper.ExecuteScalarNum("select count(*) from checkone") == 0));
     }

@@ -232,8 +232,8 @@ namespace ErpServer
 
         string CheckNoticeDetail(Call c) => Table(c, "select detailid as id,goo_code,cus_code,batchseq,validdate,isquality,noticenum,stockcode from checknotice where detailid=@p0", c["detailid"]);
 
-        string BatchStockNum(Call c) => Table(c, @"select s.stockcode,st.sto_name as stoname,s.location,s.goo_code,g.goo_no,g.goo_name,g.goo_unit,g.specnum,g.spec,g.content,s.batchseq,s.validdate,s.stocknum,s.stocknum as num
-            from stock s left join goodsno g on g.goo_code=s.goo_code left join store st on st.sto_code=s.stockcode where s.goo_code=@p0 and s.stocknum<>0 order by s.validdate", c["goocode"]);
+        string BatchStockNum(Call c) => Table(c, @"select s.stockcode,st.sto_name as stoname,s.location,s.goo_code,g.goo_no,g.goo_name,g.goo_unit,g.specnum,g.spec,g.content,s.batchseq,s.validdate,s.stocknum,s.stocknum as num,s.stocknum as notconfirmnum,
+            (select ifnull(sum(noticenum),0) from checknotice n where n.goo_code=s.goo_code and n.stockcode=s.stockcode and ifnull(n.finished,'N')<>'Y') as notinnum from stock s left join goodsno g on g.goo_code=s.goo_code left join store st on st.sto_code=s.stockcode where s.goo_code=@p0 and s.stocknum<>0 order by s.validdate", c["goocode"]);
 
         string StockChange(Call c) => Table(c, @"select s.*,st.sto_name,s.chdate as changedate,s.billtype as itemName,(select ifnull(sum(stocknum),0) from stock where goo_code=s.goo_code and stockcode=s.stockcode)
             -(select ifnull(sum(innum-outnum),0) from stockchange x where x.goo_code=s.goo_code and x.stockcode=s.stockcode and x.id>s.id) as nowstocknum from stockchange s left join store st on st.sto_code=s.stockcode
