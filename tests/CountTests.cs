@@ -171,6 +171,9 @@ public class CountTests : IDisposable
         Assert.Equal("y", Server.Scalar("select haveout from getmatermain where gm_no='GM9604'"));
         Assert.Equal("Y|Y", SqliteHelper.ExecuteScalar("select group_concat(isup,'|') from pdagetmaterdetail where gm_no='GM9604'"));
         Assert.Equal("Y", SqliteHelper.ExecuteScalar("select pda_upload from pdagetmatermain where gm_no='GM9604'"));
+        App.Do("button 确定");
+        App.Do("click titlebar_left_btn");
+        App.On("GetMaterMainActivity");
     }
 
     [Fact]
@@ -186,7 +189,8 @@ public class CountTests : IDisposable
         Scan("txt_sarch", Qr("7301", "9605", 10, 1, 10, "96050101"));
         Assert.True(Host.WaitFor(() => SqliteHelper.ExecuteScalarNum("select count(*) from pdagetpackplandetail") == 1));
         Scan("txt_sarch", Qr("7301", "9605", 10, 2, 10, "96050101"));
-        Assert.True(Host.WaitFor(() => SqliteHelper.ExecuteScalar("select group_concat(isup,'|') from pdagetpackplandetail where billno='PP9605'") == "Y|Y", 30000));
+        App.Wait("没有查询到相关记录,该单可能已出仓");
+        Assert.Equal("Y|Y", SqliteHelper.ExecuteScalar("select group_concat(isup,'|') from pdagetpackplandetail where billno='PP9605'"));
         Assert.Equal("20", Server.Scalar("select factgetnum from materplan where billno='PP9605'"));
     }
 

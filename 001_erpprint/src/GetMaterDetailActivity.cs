@@ -62,7 +62,7 @@ namespace erp.print
                 Bundle bundle = new Bundle();
                 bundle.PutString("gm_no", gm_no);
                 intent.PutExtras(bundle);
-                intent.SetClass(this, typeof(GetPackPlanMainActivity));
+                intent.SetClass(this, typeof(GetMaterMainActivity));
                 this.StartActivity(intent);
                 this.Finish();
             };
@@ -77,7 +77,7 @@ namespace erp.print
                 Bundle bundle = new Bundle();
                 bundle.PutString("gm_no", gm_no);
                 intent.PutExtras(bundle);
-                intent.SetClass(this, typeof(GetPackPlanMainActivity));
+                intent.SetClass(this, typeof(GetMaterMainActivity));
                 this.StartActivity(intent);
                 this.Finish();
             };
