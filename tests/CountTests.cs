@@ -132,8 +132,9 @@ public class CountTests : IDisposable
         string prn = Printer("00:11:22:33:96:03");
         App.Do("pick sp_store 原料仓");
         App.Do("type outone_edit_location A-01");
-        App.Do("scan " + Qr("7101", "9603", 10, 1, 10, "96030101"));
+        App.Do("scan " + Qr("7101", "9603", 10, 1, 10, "96030102"));
         App.Wait("已盘:10");
+        App.Wait("账面库存:20");
         App.Do("click outone_add");
         Host.Type(((AlertDialog)Host.Dialog).View, "4");
         App.Do("button 确定");
@@ -141,7 +142,7 @@ public class CountTests : IDisposable
         App.Do("button 确定");
         App.Do("click btn_submit");
         App.Do("button 上传");
-        Printed(prn, "id=7101;code=9603;num=4;seq=-1;s=10;b=96030101;v=20270101;");
+        Printed(prn, "id=7101;code=9603;num=4;seq=-1;s=10;b=96030102;v=20270101;");
         Assert.Equal(new[] { "7101|-1", "7101|1" }, Rows(Server.Query("select rowkey from pdaupload where func='n_barcode_profile_comm.profilemain' and rowkey like '7101|%' order by rowkey")));
         Assert.True(Host.WaitFor(() => SqliteHelper.ExecuteScalarNum("select count(*) from checkone") == 0));
     }
@@ -170,6 +171,9 @@ public class CountTests : IDisposable
         Assert.Equal("y", Server.Scalar("select haveout from getmatermain where gm_no='GM9604'"));
         Assert.Equal("Y|Y", SqliteHelper.ExecuteScalar("select group_concat(isup,'|') from pdagetmaterdetail where gm_no='GM9604'"));
         Assert.Equal("Y", SqliteHelper.ExecuteScalar("select pda_upload from pdagetmatermain where gm_no='GM9604'"));
+        App.Do("button 确定");
+        App.Do("click titlebar_left_btn");
+        App.On("GetMaterMainActivity");
     }
 
     [Fact]
@@ -185,7 +189,8 @@ public class CountTests : IDisposable
         Scan("txt_sarch", Qr("7301", "9605", 10, 1, 10, "96050101"));
         Assert.True(Host.WaitFor(() => SqliteHelper.ExecuteScalarNum("select count(*) from pdagetpackplandetail") == 1));
         Scan("txt_sarch", Qr("7301", "9605", 10, 2, 10, "96050101"));
-        Assert.True(Host.WaitFor(() => SqliteHelper.ExecuteScalar("select group_concat(isup,'|') from pdagetpackplandetail where billno='PP9605'") == "Y|Y", 30000));
+        App.Wait("没有查询到相关记录,该单可能已出仓");
+        Assert.Equal("Y|Y", SqliteHelper.ExecuteScalar("select group_concat(isup,'|') from pdagetpackplandetail where billno='PP9605'"));
         Assert.Equal("20", Server.Scalar("select factgetnum from materplan where billno='PP9605'"));
     }
 
