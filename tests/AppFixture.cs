@@ -104,6 +104,19 @@ public sealed class App : IDisposable
         On("MainActivity");
     }
 
+    public static void Open(string com, string item, string activity)
+    {
+        ToMenu(com);
+        Do("pick gridview_ActivMain " + item);
+        On(activity);
+    }
+
+    public static void Alert(string text)
+    {
+        Wait(text);
+        Do("button 确定");
+    }
+
     public static string Do(string command) => DeviceConsole.Do(command);
 
     public static void Wait(string text, int ms = 30000) =>

@@ -45,13 +45,6 @@ public class CountTests : IDisposable
         return File.ReadAllText(file);
     }
 
-    static void Open(string com, string item, string activity)
-    {
-        App.ToMenu(com);
-        App.Do("pick gridview_ActivMain " + item);
-        App.On(activity);
-    }
-
     static void Scan(string view, string code)
     {
         App.Do($"type {view} {code}");
@@ -67,7 +60,7 @@ public class CountTests : IDisposable
     {
         Goods("9601", 10, "96010101", "2027-03-01 00:00:00", 5);
         Server.Exec("insert into printer values('共享打印机9','仓库')");
-        Open("cnt1", "期初盘点", "FirstcheckActivity");
+        App.Open("cnt1", "期初盘点", "FirstcheckActivity");
         string prn = Printer("00:11:22:33:96:01");
         App.Do("pick firstcheck_spinner_store01 原料仓");
         App.Do("type firstcheck_edit_location A-01");
@@ -103,7 +96,7 @@ public class CountTests : IDisposable
         Goods("9602", 12);
         Server.Exec("insert into store values('C9','盘点仓九',9,'Y','Y','','Y')");
         Server.Exec("insert into checkprofile values('CG9','C9','2025-01-01 00:00:00','N')");
-        Open("cnt2", "盘点", "CheckGoodsActivity");
+        App.Open("cnt2", "盘点", "CheckGoodsActivity");
         App.Wait("盘点仓九 时间:2025/01/01");
         Item("盘点仓九 时间:2025/01/01");
         App.Do("type outone_edit_location C9-01");
@@ -128,7 +121,7 @@ public class CountTests : IDisposable
     public void CheckOne_ScansQrAddsItemWithoutQrUploadsAndPrintsItsLabel()
     {
         Goods("9603", 10, "96030101", "2027-02-01 00:00:00", 20);
-        Open("cnt3", "复盘", "CheckOneActivity");
+        App.Open("cnt3", "复盘", "CheckOneActivity");
         string prn = Printer("00:11:22:33:96:03");
         App.Do("pick sp_store 原料仓");
         App.Do("type outone_edit_location A-01");
@@ -156,7 +149,7 @@ public class CountTests : IDisposable
         Server.Exec("insert into getmaterdetail(gm_no,goo_code,quanty,otherno,seq,batchseq,validdate,location) values('GM9604','9604',20,'',1,'','','')");
         Server.Exec("insert into repairmain values('RP9604',@p0,'','补料','02','S1','李四','','n')", today);
         Server.Exec("insert into repairdetail(repairno,goo_code,num,otherno,batchseq,validdate,location) values('RP9604','9604',5,'','','','')");
-        Open("cnt4", "领料", "GetMaterMainActivity");
+        App.Open("cnt4", "领料", "GetMaterMainActivity");
         App.Wait("必须先下载领料单");
         App.Do("item 0");
         App.Wait("RP9604");
@@ -181,7 +174,7 @@ public class CountTests : IDisposable
     {
         Goods("9605", 10, "96050101", "2027-01-01 00:00:00", 100);
         Server.Exec("insert into materplan(billno,billtype,mainplanno,goo_code,plangetnum,factgetnum,isbarcode,stockcode) values('PP9605','P','MP1','9605',20,0,'Y','02')");
-        Open("cnt5", "包材领料计划", "GetPackPlanDetailActivity");
+        App.Open("cnt5", "包材领料计划", "GetPackPlanDetailActivity");
         App.Do("pick sp_store 原料仓");
         Scan("txt_sarch", "PP9605");
         App.Wait("计划单号:PP9605");
@@ -200,7 +193,7 @@ public class CountTests : IDisposable
         Goods("9606", 25);
         Server.Exec("insert into materplan(billno,billtype,mainplanno,goo_code,plangetnum,factgetnum,isbarcode,stockcode) values('MP9606','M','MP2','9606',30,0,'Y','02')");
         string detailid = Server.Scalar("select detailid from materplan where billno='MP9606'");
-        Open("cnt6", "原料领料计划", "GetMaterPlanDetailActivity");
+        App.Open("cnt6", "原料领料计划", "GetMaterPlanDetailActivity");
         string prn = Printer("00:11:22:33:96:06");
         App.Do("pick getmatermaindetail_sp_store 原料仓");
         Scan("getoutountdetail_saoma", "MP9606");
@@ -216,7 +209,7 @@ public class CountTests : IDisposable
     public void BackMater_SearchesProductGetsBatchUploadsAndPrintsLabels()
     {
         Goods("9607", 10, "96070101", "2027-05-01 00:00:00", 50);
-        Open("cnt7", "退料", "BackMaterActivity");
+        App.Open("cnt7", "退料", "BackMaterActivity");
         string prn = Printer("00:11:22:33:96:07");
         App.Do("pick backmater_spinner_store 原料仓");
         App.Do("pick backmater_spinner_shop 一车间");
@@ -238,7 +231,7 @@ public class CountTests : IDisposable
     public void EmulsifyCheck_EquipmentThenMaterialIsSent()
     {
         Server.Exec("insert into facility values('EQ9608','乳化锅九')");
-        Open("cnt8", "乳化投料", "EmulsifyCheckActivity");
+        App.Open("cnt8", "乳化投料", "EmulsifyCheckActivity");
         App.Do("type edit_location EQ9608");
         Scan("editText1", Qr("7501", "9608", 10, 1, 10, "96080101"));
         App.Wait("已确认");
@@ -248,7 +241,7 @@ public class CountTests : IDisposable
     [Fact]
     public void EmulsifyCheck_MaterialBeforeEquipment_Refused()
     {
-        Open("cnt9", "乳化投料", "EmulsifyCheckActivity");
+        App.Open("cnt9", "乳化投料", "EmulsifyCheckActivity");
         Scan("editText1", Qr("7502", "9609", 10, 1, 10, "96090101"));
         App.Wait("请先扫描乳化锅编码");
         Assert.Equal("0", Server.Scalar("select count(*) from emulsify where qrcode like 'id=7502;%'"));

@@ -21,15 +21,7 @@ public class ShipTests
         Server.Exec(@"insert or ignore into goodsno(goo_code,goo_no,goo_name,goo_unit,specnum,modifydate,visible,goo_type) values
             ('7001','P-7001','发货产品甲','瓶',12,'2024-01-01 00:00:00','Y','7'),('7002','P-7002','发货产品乙','箱',1,'2024-01-01 00:00:00','Y','7'),('7003','P-7003','发货产品丙','瓶',6,'2024-01-01 00:00:00','Y','7')");
         if (menuClass != null) Server.Exec("insert into menu select 'pda',30,'0',@p1,@p0,@p0,'storehouse_96px','Y',@p1 where not exists(select 1 from menu where netwinname=@p1)", item, menuClass);
-        App.ToMenu(com);
-        App.Do("pick gridview_ActivMain " + item);
-        App.On(activity);
-    }
-
-    static void Refused(string text)
-    {
-        App.Wait(text);
-        App.Do("button 确定");
+        App.Open(com, item, activity);
     }
 
     [Fact]
@@ -58,18 +50,18 @@ public class ShipTests
         App.Wait("发货产品甲");
         App.Do("type tleditText1 id=9;code=7003;num=6;seq=1;s=6;b=B1;v=20270101;");
         App.Do("click tlbtn1");
-        Refused("不在当前的发货明细内,扫描的产品为:\\n发货产品丙");
+        App.Alert("不在当前的发货明细内,扫描的产品为:\\n发货产品丙");
         foreach (string seq in new[] { "1", "2" })
         {
             App.Do($"type tleditText1 id=5;code=7001;num=12;seq={seq};s=12;b=B1;v=20270101;");
             App.Do("click tlbtn1");
         }
         App.Do("click tlbtn_end");
-        Refused("该单明细未发完,无法出仓");
+        App.Alert("该单明细未发完,无法出仓");
         App.Do("click outmany_list_item_submit");
         App.Do("type outmany_hint_num 6");
         App.Do("click outmany_hint_submit");
-        Refused("出货数量超出");
+        App.Alert("出货数量超出");
         App.Do("click outmany_list_item_submit");
         App.Do("click radio_lack");
         App.Do("type outmany_hint_num 2");
@@ -148,7 +140,7 @@ public class ShipTests
         App.Do("key enter");
         App.Do("type txt_sarch A1_9003");
         App.Do("key enter");
-        Refused("扫描的二维码不是防窜码");
+        App.Alert("扫描的二维码不是防窜码");
         Assert.Equal("http://fw.cn/?c=A1_9001 12 F,http://fw.cn/?c=A1_1002 1 F", Local("select group_concat(barcode||' '||num||' '||type) from pda_outmany"));
         App.Do("click btn_end");
         App.Wait("共上传2条明细记录\\n其中成功同步2条记录");
@@ -163,10 +155,10 @@ public class ShipTests
         Open("sh6", "快递单扫描", "QRSendActivity");
         App.Do("type txt_account " + new string('9', 201));
         App.Do("key enter");
-        Refused("扫描的码不正确,请重新扫描");
+        App.Alert("扫描的码不正确,请重新扫描");
         App.Do("type txt_account SF-6");
         App.Do("key enter");
-        Refused("该单已提交:SF-6");
+        App.Alert("该单已提交:SF-6");
         Assert.Equal("0 other", Server.Scalar("select (select count(*) from haveout where length(billno)>200)||' '||username from haveout where billno='SF-6'"));
     }
 

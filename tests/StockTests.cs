@@ -12,18 +12,9 @@ public class StockTests
     const string Prn = "StockPrn@00:11:22:33:44:66";
     static readonly string PrnFile = Path.Combine(Host.PrinterDir, "00-11-22-33-44-66.prn");
 
-    static void Open(string com, string item, string activity)
-    {
-        App.ToMenu(com);
-        App.Do("pick gridview_ActivMain " + item);
-        App.On(activity);
-    }
-
     static void Menu(string item) { App.Do("click titlebar_right_btn"); App.Do("click " + item); }
 
     static void Scan(string view, string code) { App.Do($"type {view} {code}"); App.Do("key enter"); }
-
-    static void Alert(string text) { App.Wait(text); App.Do("button 确定"); }
 
     static void Goods(string code) => Server.Exec("insert into goodsno values(@p0,'P'||@p0,'库存测试'||@p0,'瓶',12,'500ml','500ml*12','1','',@p1,'2024-01-01 00:00:00','Y','N','')", code, "02");
 
@@ -68,7 +59,7 @@ public class StockTests
         Host.NearbyDevices.Add("扫描枪@66:77:88:99:AA:BB");
         try
         {
-            Open("sk1", "蓝牙设置", "BluetoothActivity");
+            App.Open("sk1", "蓝牙设置", "BluetoothActivity");
             App.Wait("StockPrn");
             App.Do("click btn_openBluetooth");
             Assert.False(BluetoothAdapter.DefaultAdapter.IsEnabled);
@@ -84,7 +75,7 @@ public class StockTests
             App.Wait("当前选择设备：StockPrn");
             App.Do("click cb_zp");
             App.Do("click btn_openPrint");
-            Alert("成功连接打印机StockPrn");
+            App.Alert("成功连接打印机StockPrn");
             Assert.Equal(new[] { "00:11:22:33:44:66", "StockPrn", "zp" }, new[] { "address", "name", "type" }.Select(k => MysysSet.of_GetMySysSet("bluetooth", k)));
         }
         finally
@@ -102,7 +93,7 @@ public class StockTests
         Host.PairedDevices.Add(Prn);
         try
         {
-            Open("sk2", "蓝牙设置", "BluetoothActivity");
+            App.Open("sk2", "蓝牙设置", "BluetoothActivity");
             App.Do("pick listView1 StockPrn");
             foreach (var type in new[] { "jb", "zp", "tsc" })
             {
@@ -155,7 +146,7 @@ public class StockTests
         Host.PairedDevices.Add(Prn);
         try
         {
-            Open("sk4", "待检入库", "InStorTmpActivity");
+            App.Open("sk4", "待检入库", "InStorTmpActivity");
             Printer();
             App.Do("pick tempsto 原料仓");
             App.Do("type outone_edit_location A-01");
@@ -175,11 +166,11 @@ public class StockTests
             App.Do("click titlebar_left_btn");
             App.On("InStorTmpActivity");
             App.Do("click submit");
-            Alert("其中成功同步2条记录");
+            App.Alert("其中成功同步2条记录");
             Assert.Equal(2, Local("select count(*) from instortmp where isup='Y'"));
             Assert.Equal("2", Server.Scalar("select count(*) from pdaupload where func='n_barcode_inputone.inputone' and rowkey like @p0", id + "|%"));
             App.Do("click end");
-            Alert("已完成");
+            App.Alert("已完成");
             Assert.Equal("17", Server.Scalar("select inm_quanty from inputgoods g join inputone o on o.inp_no=g.inp_no where o.detailid=@p0", id));
             Assert.Equal("17", Server.Scalar("select stocknum from stock where stockcode='02' and goo_code='82001'"));
             App.Do("type outone_edit_location A-01");
@@ -200,13 +191,13 @@ public class StockTests
     {
         Goods("83001");
         long bad = Notice("83001", "X"), raw = Notice("83001", "N"), ok = Notice("83001", "Y");
-        Open("sk5", "正式入库", "InStorActivity");
+        App.Open("sk5", "正式入库", "InStorActivity");
         App.Do("pick sp_store 原料仓");
         App.Do("type outone_edit_location A-02");
         Scan("txt_sarch", Qr(bad, "83001", 12, 1));
-        Alert("此二维码质检不合格，不允许进仓");
+        App.Alert("此二维码质检不合格，不允许进仓");
         Scan("txt_sarch", Qr(raw, "83001", 12, 1));
-        Alert("此二维码未质检，不允许进仓");
+        App.Alert("此二维码未质检，不允许进仓");
         Scan("txt_sarch", Qr(ok, "83001", 12, 1));
         Assert.True(Host.WaitFor(() => Local("select count(*) from instor") == 1), DeviceConsole.Screen());
         Menu("查看明细");
@@ -214,7 +205,7 @@ public class StockTests
         App.Do("click titlebar_left_btn");
         App.On("InStorActivity");
         App.Do("click btn_submit");
-        Alert("其中成功同步1条记录");
+        App.Alert("其中成功同步1条记录");
         Assert.Equal(1, Local("select count(*) from instor where isup='Y' and location='A-02'"));
         Assert.Equal("24", Server.Scalar("select stocknum from stock where stockcode='02' and location='A-02' and goo_code='83001'"));
     }
@@ -223,14 +214,14 @@ public class StockTests
     public void OutStor_RefusesRepeatedBox_UploadsThroughBarcodeOut()
     {
         Goods("84001");
-        Open("sk6", "出库", "OutStorActivity");
+        App.Open("sk6", "出库", "OutStorActivity");
         Scan("txt_sarch", Qr(84001901, "84001", 12, 1));
         App.Wait("规格:1*12 库存测试84001");
         App.Do("click btn_save");
         Scan("txt_sarch", Qr(84001901, "84001", 12, 1));
-        Alert("此二维码已经出库,不能重复扫描");
+        App.Alert("此二维码已经出库,不能重复扫描");
         App.Do("click btn_submit");
-        Alert("其中成功同步1条记录");
+        App.Alert("其中成功同步1条记录");
         Assert.Equal(1, Local("select count(*) from outstor where isup='Y' and num=12"));
         Assert.Equal("1", Server.Scalar("select count(*) from pdaupload where func='C-barcodeout' and rowkey='84001901|1'"));
     }
@@ -240,14 +231,14 @@ public class StockTests
     {
         Goods("85001");
         Server.Exec("insert into stock values('01','','85001','b5','2027-01-01 00:00:00',100)");
-        Open("sk7", "库位调拨", "MoveLocationActivity");
+        App.Open("sk7", "库位调拨", "MoveLocationActivity");
         App.Do("pick sp_store_out 成品仓");
         App.Do("pick sp_store 原料仓");
         App.Do("type edit_locationno A-02");
         Scan("txt_sarch", Qr(85001901, "85001", 12, 1, "b5"));
         App.Wait("库存测试85001");
         App.Do("click btn_submit");
-        Alert("其中成功同步1条记录");
+        App.Alert("其中成功同步1条记录");
         Assert.Equal(0, Local("select count(*) from movelocation"));
         Assert.Equal(new[] { "88", "12" }, new[] { "01", "02" }.Select(s => Server.Scalar("select sum(stocknum) from stock where goo_code='85001' and stockcode=@p0 and ifnull(location,'')=@p1", s, s == "02" ? "A-02" : "")));
     }
@@ -258,7 +249,7 @@ public class StockTests
         Goods("86001");
         Server.Exec("insert into stock values('02','A-01','86001','b6','2027-03-01 00:00:00',40),('01','','86001','b7','2027-05-01 00:00:00',8)");
         Server.Exec("insert into stockchange(stockcode,location,goo_code,batchseq,validdate,billtype,billno,innum,outnum,chdate) values('01','','86001','b7','2027-05-01','入库','IN-86',8,0,datetime('now','localtime'))");
-        Open("sk8", "库存查询", "BatchStockNumActivity");
+        App.Open("sk8", "库存查询", "BatchStockNumActivity");
         Scan("bs_edit_search", Qr(1, "86001", 12, 1));
         App.Wait("(2条批次记录)");
         App.Wait("库位:A-01 | 账面库存:40");
@@ -278,7 +269,7 @@ public class StockTests
         Host.PairedDevices.Add(Prn);
         try
         {
-            Open("sk9", "补打二维码", "RePrintActivity");
+            App.Open("sk9", "补打二维码", "RePrintActivity");
             Printer();
             Goods("87001");
             App.Do("scan " + Qr(87001901, "87001", 12, 1, "b8"));
