@@ -92,7 +92,10 @@ public class StartTests
     public void Login_MenuResetData_AsksArithmeticThenClears()
     {
         App.Company("st5");
-        App.Start();
+        App.Login(remember: true);
+        App.On("MainActivity");
+        App.Do("click titlebar_left_btn");
+        App.Alert("确认退出登录吗");
         App.On("LoginActivity");
         Directory.CreateDirectory(App.Stor + "down");
         File.WriteAllText(App.Stor + "down/old.apk", "x");
@@ -110,6 +113,16 @@ public class StartTests
         App.On("StartPageActivity");
         App.On("LoginActivity");
         Assert.False(File.Exists(App.Stor + "down/old.apk"));
+        Assert.Equal("", ((Android.Widget.EditText)Host.Find("et_passWord")).Text);
+        App.Wait("仓库组");
+        App.Do("pick sp_Group 仓库组");
+        App.Do("pick sp_userName admin");
+        App.Do("type et_passWord 123456");
+        App.Do("click cb_RememberPassword");
+        App.Do("click btn_login");
+        App.On("MainActivity");
+        App.Start(fresh: false);
+        App.On("MainActivity");
     }
 
     [Fact]
@@ -227,6 +240,11 @@ public class StartTests
     {
         App.ToMenu("st13");
         string day = DateTime.Now.ToString("yyyy-MM-dd"), remote = Path.Combine(App.FtpRoot, "pdaexception", day, "st13", App.DeviceId);
+        if (Directory.Exists("/sdcard/gardalin")) Directory.Delete("/sdcard/gardalin", true);
+        Assert.False(Directory.Exists(App.Stor + "log"));
+        Menu("上报异常");
+        App.Do("button 确定");
+        App.Alert("异常信息已上报!");
         foreach (var d in new[] { "/sdcard/gardalin/" + day, App.Stor + "log/" + day, remote + "/sqlitelog", remote + "/log" }) Directory.CreateDirectory(d);
         File.WriteAllText("/sdcard/gardalin/" + day + "/sql.txt", "sql log");
         File.WriteAllText(App.Stor + "log/" + day + "/app.txt", "app log");

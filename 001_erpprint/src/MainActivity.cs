@@ -388,6 +388,7 @@ namespace erp.print
                 if (!UploadException("sqlite", "sqlite", dbFiles3, comname, MEID))
                     return;
 
+                Directory.CreateDirectory("/sdcard/gardalin/");
                 string[] sqliteLog = Directory.GetDirectories("/sdcard/gardalin/", "*.*", SearchOption.TopDirectoryOnly);
                 foreach (string folder in sqliteLog)
                 {
@@ -402,6 +403,7 @@ namespace erp.print
                         return;
                 }
 
+                Directory.CreateDirectory("/sdcard/erp/stor/log/");
                 string[] log = Directory.GetDirectories("/sdcard/erp/stor/log/", "*.*", SearchOption.TopDirectoryOnly);
                 foreach (string folder in log)
                 {

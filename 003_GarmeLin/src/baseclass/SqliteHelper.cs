@@ -26,7 +26,7 @@ namespace baseclass
         internal static string of_Connect(string as_path)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(as_path));
-            return "Data Source=" + as_path;
+            return "Data Source=" + as_path + ";Pooling=False";
         }
 
         internal static SqliteCommand of_Command(SqliteConnection ac_conn, string as_sql, string[] as_args)
