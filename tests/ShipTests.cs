@@ -9,6 +9,7 @@ public class ShipTests
     static ErpServer.Server Server => App.Server;
     static string Now => DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
     static string Local(string sql) => SqliteHelper.ExecuteScalar(sql);
+    static string Text(string id) => Host.Run(() => ((TextView)Host.Find(id)).Text);
 
     static void Order(string no, string totalno, params (string code, int num)[] lines)
     {
@@ -36,7 +37,7 @@ public class ShipTests
         App.Wait("单号:SO-1");
         Assert.Equal("SO-1", Local("select group_concat(out_no) from outone"));
         Assert.Equal("7001 24,7002 5", Local("select group_concat(goods_code||' '||num) from (select * from outmany order by seq)"));
-        Assert.Equal("29", Host.Run(() => ((TextView)Host.Find("outonemain_totalnum")).Text));
+        Assert.Equal("29", Text("outonemain_totalnum"));
     }
 
     [Fact]
@@ -69,6 +70,7 @@ public class ShipTests
         App.Do("click outmany_list_item_submit");
         App.Wait("\"3\"");
         App.Do("click outmany_hint_submit");
+        Assert.Equal("29", Text("outonemain_totalpda"));
         Assert.Equal("5-1 12 B,5-2 12 B,-1 2 Y,0 3 Y", Local("select group_concat(barcode||' '||num||' '||type) from pda_outmany"));
         App.Do("click tlbtn_end");
         App.Wait("共上传4条明细记录\\n其中成功同步4条记录");
@@ -108,22 +110,30 @@ public class ShipTests
     }
 
     [Fact]
-    public void OutOneTotal_ScanTotalNo_OpensOutManyWithIt()
+    public void OutOneTotal_ScanTotalNo_ShipsItsOrdersInOutMany()
     {
         Order("SO-4A", "TT-4", ("7001", 12));
-        Order("SO-4B", "TT-4", ("7001", 12), ("7002", 5));
+        Order("SO-4B", "TT-4", ("7003", 6), ("7002", 5));
         Open("sh4", "汇总发货", "OutOneTotalActivity");
         App.Do("type txt_sarch TT-4");
         App.Do("key enter");
         App.On("OutManyActivity");
         App.Wait("单号:TT-4");
-        Assert.Equal("29", Host.Run(() => ((TextView)Host.Find("outonemain_totalnum")).Text));
+        Assert.Equal("23", Text("outonemain_totalnum"));
+        foreach (string qr in new[] { "41;code=7001;num=12;seq=1;s=12", "42;code=7003;num=6;seq=1;s=6", "43;code=7002;num=5;seq=1;s=5" })
+        {
+            App.Do($"type tleditText1 id={qr};b=B1;v=20270101;");
+            App.Do("click tlbtn1");
+        }
+        App.Do("click tlbtn_end");
+        App.Wait("共上传3条明细记录\\n其中成功同步3条记录");
+        Assert.Equal("SO-4A Y,SO-4B Y", Server.Scalar("select group_concat(out_no||' '||haveoutstock) from (select * from outone where totalno='TT-4' order by out_no)"));
     }
 
     [Fact]
     public void OutManyFw_UrlCodesAddedAndSent_OtherCodeRefused()
     {
-        Order("SO-5", "", ("7001", 24));
+        Order("SO-5", "", ("7001", 24), ("7002", 2));
         Open("sh5", "防窜出货", "OutOneFwActivity", "OutOneFwActivity");
         App.Do("type txt_sarch SO-5");
         App.Do("key enter");
@@ -141,9 +151,18 @@ public class ShipTests
         App.Do("type txt_sarch A1_9003");
         App.Do("key enter");
         App.Alert("扫描的二维码不是防窜码");
-        Assert.Equal("http://fw.cn/?c=A1_9001 12 F,http://fw.cn/?c=A1_1002 1 F", Local("select group_concat(barcode||' '||num||' '||type) from pda_outmany"));
+        Assert.Equal("13", Text("txt_totalpda"));
+        SqliteHelper.ExecuteNonQuery("insert into pda_outmany(outmanyid,out_no,goo_code,barcode,num,pda_upload,type) select outmanyid,out_no,goods_code,'0',num,'N','Y' from outmany where goods_code='7002'");
+        Host.Click(Host.Run(() => ((ListView)Host.Find("list_main")).GetChildAt(1).FindViewById(Host.ResId("id", "submit"))));
+        App.Wait("该明细已录完");
+        App.Do("click outmany_hint_cancel");
+        App.Do("click submit");
+        App.Wait("请填出货数量或缺货数量");
+        App.Do("click outmany_hint_submit");
+        Assert.Equal("24", Text("txt_totalpda"));
+        Assert.Equal("http://fw.cn/?c=A1_9001 12 F,http://fw.cn/?c=A1_1002 1 F,0 2 Y,0 11 Y", Local("select group_concat(barcode||' '||num||' '||type) from pda_outmany"));
         App.Do("click btn_end");
-        App.Wait("共上传2条明细记录\\n其中成功同步2条记录");
+        App.Wait("共上传4条明细记录\\n其中成功同步4条记录");
         Assert.Equal("2", Server.Scalar("select count(*) from pdaupload where func='C-barcodeoutone' and rowkey like '%|http://fw.cn/?c=A1_%|F'"));
         Assert.Equal("Y", Local("select group_concat(distinct pda_upload) from pda_outmany"));
     }

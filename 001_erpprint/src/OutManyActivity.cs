@@ -320,6 +320,9 @@ namespace erp.print
                 return;
             }
 
+            Decimal total;
+            Decimal.TryParse(txt_totalpda.Text, out total);
+            txt_totalpda.Text = (total + iReceiveNum).ToString("0.###");
             GetData();
             list_main.Adapter = new OutManyAdapter(this, adt_main);
         }

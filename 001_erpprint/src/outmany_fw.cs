@@ -240,6 +240,7 @@ namespace erp.print
             if (totalnum < 0) totalnum = 0;
             if (num > totalnum)//没有完成
             {
+                this.outmany_hint_submit.Enabled = true;
                 this.outmany_hint_complete.Checked = true;
                 this.outmany_hint_title.Text = "请填出货数量或缺货数量";
                 this.outmany_hint_num.Text = (num - totalnum).ToString("0.###");
@@ -255,6 +256,35 @@ namespace erp.print
 
         private void Outmany_hint_submit_Click(object sender, EventArgs e)
         {
+            this.UIVisibility(layer_main, ViewStates.Gone);
+            Tools.HideKeyboard(this);
+            DataRow dr = adt_main.Rows[position];
+            gooname = dr["goo_name"]?.ToString();
+            outmanyid = dr["outmanyid"]?.ToString();
+            string goocode = dr["goo_code"]?.ToString();
+
+            string s_num = this.outmany_hint_num.Text;
+            if (s_num == "")
+            {
+                ShowAlter(this, "出货数量不能为空", "提示：");
+                return;
+            }
+            decimal receiveNum;
+            decimal.TryParse(s_num, out receiveNum);
+            string radiotype = "0";
+            if (this.outmany_hint_complete.Checked) radiotype = "0";
+            if (this.outmany_hint_lack.Checked) radiotype = "-1";
+            //提交手动出货数量
+            if (!BillUpdate.AddOutMany(out_no, outmanyid, s_num, goocode, radiotype, "Y", new System.Collections.Hashtable(), out string errText))
+            {
+                ShowAlter(this, errText, "提示：");
+                return;
+            }
+            decimal totalPdla = 0;
+            decimal.TryParse(txt_totalpda.Text, out totalPdla);
+            txt_totalpda.Text = (totalPdla + receiveNum).ToString("0.###");
+            GetData();
+            list_main.Adapter = new OutManyFwAdapter(this, adt_main);
         }
         /// <summary>
         /// 快递
@@ -431,7 +461,7 @@ namespace erp.print
                         //保存成功，更新总pda
                         decimal totalPdla = 0;
                         decimal.TryParse(txt_totalpda.Text, out totalPdla);
-                        txt_totalpda.Text = (totalPdla + speceNum).ToString("0.###");
+                        txt_totalpda.Text = (totalPdla + (filenumber.StartsWith("9") ? speceNum : 1)).ToString("0.###");
                         txt_sarch.RequestFocus();
                         //更新列表
                         GetData();
