@@ -160,6 +160,8 @@ public class StockTests
             App.Do("click outmany_hint_submit");
             App.Do("button 打印");
             Assert.True(Host.WaitFor(() => Printed().Contains($"QRCODE 350,180,L,5,A,0,\"id={id};code=82001;num=5;seq=0;s=12;b=b1;v=20270101;\"")), Printed());
+            App.Wait("num_1 \"1.4\"");
+            App.Wait("num_2 \"17\"");
             Menu("查看明细");
             App.On("BillDetailActivity");
             App.Wait("库存测试82001");
@@ -199,31 +201,48 @@ public class StockTests
         Scan("txt_sarch", Qr(raw, "83001", 12, 1));
         App.Alert("此二维码未质检，不允许进仓");
         Scan("txt_sarch", Qr(ok, "83001", 12, 1));
-        Assert.True(Host.WaitFor(() => Local("select count(*) from instor") == 1), DeviceConsole.Screen());
+        App.Wait("txt_num \"24\"");
+        foreach (var n in new[] { 5, 7 })
+        {
+            App.Do("click cb_end");
+            Scan("txt_sarch", Qr(ok, "83001", 12, 2));
+            Assert.True(Host.WaitFor(() => Host.Find("outmany_hint_num").IsShown), DeviceConsole.Screen());
+            App.Do("type outmany_hint_num " + n);
+            App.Do("click outmany_hint_submit");
+        }
+        App.Alert("当前产品已录过尾数");
+        App.Wait("txt_piece \"2.4\"");
+        App.Wait("txt_num \"29\"");
         Menu("查看明细");
         App.Wait("库存测试83001");
         App.Do("click titlebar_left_btn");
         App.On("InStorActivity");
         App.Do("click btn_submit");
-        App.Alert("其中成功同步1条记录");
-        Assert.Equal(1, Local("select count(*) from instor where isup='Y' and location='A-02'"));
-        Assert.Equal("24", Server.Scalar("select stocknum from stock where stockcode='02' and location='A-02' and goo_code='83001'"));
+        App.Alert("其中成功同步2条记录");
+        Assert.Equal(2, Local("select count(*) from instor where isup='Y' and location='A-02'"));
+        Assert.Equal("29", Server.Scalar("select stocknum from stock where stockcode='02' and location='A-02' and goo_code='83001'"));
     }
 
     [Fact]
-    public void OutStor_RefusesRepeatedBox_UploadsThroughBarcodeOut()
+    public void OutStor_RefusesRepeatedBoxUnlessBulk_UploadsBatchThroughBarcodeOut()
     {
         Goods("84001");
+        Server.Exec("insert into stock values('01','','84001','b4','2027-01-01 00:00:00',100)");
         App.Open("sk6", "出库", "OutStorActivity");
-        Scan("txt_sarch", Qr(84001901, "84001", 12, 1));
+        Scan("txt_sarch", Qr(84001901, "84001", 12, 1, "b4"));
         App.Wait("规格:1*12 库存测试84001");
         App.Do("click btn_save");
-        Scan("txt_sarch", Qr(84001901, "84001", 12, 1));
+        Scan("txt_sarch", Qr(84001901, "84001", 12, 1, "b4"));
         App.Alert("此二维码已经出库,不能重复扫描");
+        Scan("txt_sarch", Qr(84001901, "84001", 12, 2, "b4"));
+        App.Do("click ccb_bulk");
+        Scan("txt_sarch", Qr(84001901, "84001", 12, 1, "b4"));
+        App.Do("click btn_save");
         App.Do("click btn_submit");
-        App.Alert("其中成功同步1条记录");
-        Assert.Equal(1, Local("select count(*) from outstor where isup='Y' and num=12"));
-        Assert.Equal("1", Server.Scalar("select count(*) from pdaupload where func='C-barcodeout' and rowkey='84001901|1'"));
+        App.Alert("其中成功同步2条记录");
+        Assert.Equal(2, Local("select count(*) from outstor where isup='Y' and num=12 and batchseq='b4' and validdate='20270101'"));
+        Assert.Equal("2", Server.Scalar("select count(*) from pdaupload where func='C-barcodeout' and rowkey in ('84001901|1','84001901|-1')"));
+        Assert.Equal("76", Server.Scalar("select sum(stocknum) from stock where goo_code='84001' and stockcode='01' and batchseq='b4'"));
     }
 
     [Fact]
@@ -232,8 +251,10 @@ public class StockTests
         Goods("85001");
         Server.Exec("insert into stock values('01','','85001','b5','2027-01-01 00:00:00',100)");
         App.Open("sk7", "库位调拨", "MoveLocationActivity");
-        App.Do("pick sp_store_out 成品仓");
         App.Do("pick sp_store 原料仓");
+        App.Do("pick sp_store_out 成品仓");
+        Scan("txt_sarch", Qr(85001901, "85001", 12, 1, "b5"));
+        App.Alert("当前仓库需要管理库位");
         App.Do("type edit_locationno A-02");
         Scan("txt_sarch", Qr(85001901, "85001", 12, 1, "b5"));
         App.Wait("库存测试85001");

@@ -431,7 +431,7 @@ namespace erp.print
 
             int i_specNum = 0;
             int.TryParse(ls_goonspecnum, out i_specNum);
-            dec_piece = i_num / i_specNum;
+            dec_piece = (decimal)i_num / i_specNum;
 
 
 
@@ -455,7 +455,7 @@ namespace erp.print
             insert_sql.of_AddCol("code", ls_gooCode);
             insert_sql.of_AddCol("num", i_num);
             insert_sql.of_AddCol("piece", dec_piece);
-            insert_sql.of_AddCol("seq", "9999");
+            insert_sql.of_AddCol("seq", 0);
             insert_sql.of_AddCol("insdate", System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
             insert_sql.of_AddCol("isup", "N");
             insert_sql.of_AddCol("store", ls_store);
@@ -760,7 +760,7 @@ namespace erp.print
 
                 lastGooCode = ls_gooCode;
 
-                UIText(txt_num, (Decimal.Parse(txt_num.Text) + dec_num).ToString("0.#"));
+                UIText(txt_num, (Decimal.Parse(txt_num.Text) + dec_specnum).ToString("0.#"));
                 UIText(txt_piece, (Decimal.Parse(txt_piece.Text) + dec_piece).ToString("0.#"));
 
 

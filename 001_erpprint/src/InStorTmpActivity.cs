@@ -475,7 +475,7 @@ namespace erp.print
             int li_specnum;
             int.TryParse(ls_specnum, out li_specnum);
 
-            ld_piece = li_pieceno / li_specnum;
+            ld_piece = (decimal)li_pieceno / li_specnum;
             //查询是否已扫描过该箱的尾数
             int li_num = SqliteHelper.ExecuteScalarNum(
                 "select sum(num) from instortmp where id=@id and seq=0",
@@ -499,7 +499,6 @@ namespace erp.print
                 return;
             }
 
-            ShowNum();
             MP3Sound(true);
             string ls_sto_code = SqliteHelper.ExecuteScalar(
                 $"select sto_code from store where sto_name=@name",
@@ -517,6 +516,7 @@ namespace erp.print
             sql.of_AddCol("batchseq", ls_batchseq);
             sql.of_AddCol("validdate", ls_validdate);
             sql.of_execute();
+            ShowNum();
             AlertDialog.Builder b = new AlertDialog.Builder(this);
             b.SetTitle("提示");
             b.SetMessage("尾数已保存, 是否打印标贴?");

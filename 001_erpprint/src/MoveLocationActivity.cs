@@ -325,11 +325,9 @@ namespace erp.print
         #region 调出仓库选择
         private void Sp_store_out_ItemSelected(object sender, AdapterView.ItemSelectedEventArgs e)
         {
-            IsMustLocation = false;
             string ls_sp_store = sp_store_out.SelectedItem?.ToString();
             if (ls_sp_store == "请选择")
             {
-                UIVisibility(this.outone_lay_location, ViewStates.Gone);
                 return;
             }
             string ls_store = baseclass.SqliteHelper.ExecuteScalar("select sto_code from store where sto_name=@name", "@name=" + ls_sp_store);

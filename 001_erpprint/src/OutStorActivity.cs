@@ -24,7 +24,7 @@ namespace erp.print
 
         ImageView btn_scan;
 
-        private string ls_id, ls_code, ls_seq;
+        private string ls_id, ls_code, ls_seq, ls_batchseq, ls_validdate;
         private int li_specnum = 0;
 
         protected override void OnCreate(Bundle savedInstanceState)
@@ -229,6 +229,8 @@ namespace erp.print
             lsql_create.of_AddCol("num", li_num);
             lsql_create.of_AddCol("piece", ldec_piece);
             lsql_create.of_AddCol("seq", ls_seq);
+            lsql_create.of_AddCol("batchseq", ls_batchseq);
+            lsql_create.of_AddCol("validdate", ls_validdate);
             lsql_create.of_AddCol("insdate", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
             lsql_create.of_AddCol("isup", "N");
             lsql_create.of_execute();
@@ -281,6 +283,8 @@ namespace erp.print
                 string ls_goo_num = goodsImfo["num"]?.ToString();
                 ls_seq = goodsImfo["seq"]?.ToString();
                 string ls_specnum = goodsImfo["specnum"]?.ToString();//规格
+                ls_batchseq = goodsImfo["batchseq"]?.ToString();
+                ls_validdate = goodsImfo["validdate"]?.ToString();
 
                 if (!string.IsNullOrEmpty(ls_code) && !string.IsNullOrEmpty(ls_goo_num) && !string.IsNullOrEmpty(ls_seq))
                 {
@@ -315,6 +319,7 @@ namespace erp.print
                             btn_save.Enabled = true;
                             ext_piece.Enabled = true;
                             ext_num.Enabled = true;
+                            ccb_bulk.Enabled = true;
 
                             ext_piece.Text = "";
                             ext_num.Text = ls_specnum;
