@@ -32,6 +32,7 @@ public class CountTests : IDisposable
     string Printer(string address)
     {
         printers.Add(address);
+        Directory.CreateDirectory(Host.PrinterDir);
         Host.PairedDevices.Add("prn@" + address);
         DefaultPrinter(address);
         string file = Path.Combine(Host.PrinterDir, address.Replace(':', '-') + ".prn");
@@ -124,7 +125,9 @@ public class CountTests : IDisposable
         App.Open("cnt3", "复盘", "CheckOneActivity");
         string prn = Printer("00:11:22:33:96:03");
         App.Do("pick sp_store 原料仓");
-        App.Do("type outone_edit_location A-01");
+        App.Do("scan " + Qr("7101", "9603", 10, 1, 10, "96030102"));
+        App.Alert("请先扫描库位码");
+        App.Do("scan A-01");
         App.Do("scan " + Qr("7101", "9603", 10, 1, 10, "96030102"));
         App.Wait("已盘:10");
         App.Wait("账面库存:20");
@@ -145,14 +148,25 @@ public class CountTests : IDisposable
     {
         Goods("9604", 10);
         string today = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-        Server.Exec("insert into getmatermain values('GM9604',@p0,'','领料','02','C001','张三','','n','n')", today);
-        Server.Exec("insert into getmaterdetail(gm_no,goo_code,quanty,otherno,seq,batchseq,validdate,location) values('GM9604','9604',20,'',1,'','','')");
+        Server.Exec("insert into getmatermain values('GM9604',@p0,'','领料','02','C001','张三','','n','n')", DateTime.Now.AddMonths(-2).ToString("yyyy-MM-dd"));
+        Server.Exec("insert into getmaterdetail(gm_detailid,gm_no,goo_code,quanty,otherno,seq,batchseq,validdate,location) values(96040,'GM9604','9604',20,'',1,'','','')");
         Server.Exec("insert into repairmain values('RP9604',@p0,'','补料','02','S1','李四','','n')", today);
-        Server.Exec("insert into repairdetail(repairno,goo_code,num,otherno,batchseq,validdate,location) values('RP9604','9604',5,'','','','')");
+        Server.Exec("insert into repairdetail(gm_detailid,repairno,goo_code,num,otherno,batchseq,validdate,location) values(96040,'RP9604','9604',5,'','','','')");
+        Server.Exec("insert into repairmain values('RP9614',@p0,'','补料','02','S1','李四','','n')", today);
+        Server.Exec("insert into repairdetail(repairno,goo_code,num,otherno,batchseq,validdate,location) values('RP9614','9604',5,'','','','')");
         App.Open("cnt4", "领料", "GetMaterMainActivity");
         App.Wait("必须先下载领料单");
         App.Do("item 0");
         App.Wait("RP9604");
+        Assert.True(Host.WaitFor(() => !DeviceConsole.Screen().Contains("正在加载")));
+        App.Do("click titlebar_right_btn");
+        App.Do("click 下载领料单");
+        App.Do("item 2");
+        App.Wait("GM9604");
+        App.Do("click checkBoxoutall");
+        Scan("txt_msg", "GM9604");
+        App.Alert("该单可能已出仓");
+        App.Do("click checkBoxoutall");
         Assert.Equal(new[] { "GM9604|Y|20", "RP9604|U|5" }, Rows(SqliteHelper.ExecuteDataTable("select gm_no,downtype,totalnum from getmatermain where gm_no like '%9604' order by gm_no")));
         Scan("txt_msg", "GM9604");
         App.On("GetMaterDetailActivity");
@@ -167,6 +181,23 @@ public class CountTests : IDisposable
         App.Do("button 确定");
         App.Do("click titlebar_left_btn");
         App.On("GetMaterMainActivity");
+        Scan("txt_msg", "RP9604");
+        App.On("GetMaterDetailActivity");
+        App.Wait("未处理");
+        Scan("getmane_sarch", Qr("7202", "9604", 4, 1, 10, "96040101"));
+        App.Wait("taper_totalpda \"4\"");
+        Scan("getmane_sarch", Qr("7202", "9604", 10, 2, 10, "96040101"));
+        App.Wait("当前数量还差1");
+        App.Do("click outmany_hint_btncomfirm");
+        App.Do("click getmane_check");
+        App.Wait("其中成功同步2条记录");
+        Assert.Equal("4|1", SqliteHelper.ExecuteScalar("select group_concat(num,'|') from pdagetmaterdetail where gm_no='RP9604'"));
+        App.Do("button 确定");
+        App.Do("click titlebar_left_btn");
+        App.On("GetMaterMainActivity");
+        App.Do("click checkBoxoutall");
+        Scan("txt_msg", "GM9604");
+        App.Wait("单号:GM9604");
     }
 
     [Fact]

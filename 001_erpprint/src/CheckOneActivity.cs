@@ -630,6 +630,11 @@ namespace erp.print
         /// <param name="scantext">二维码内容</param>
         private void ScanOne(string scantext = "")
         {
+            if (!string.IsNullOrEmpty(scantext))
+            {
+                txt_sarch.Text = scantext;
+            }
+
             //先检查有无设置需要输入库位
             if (IsMustLocation && outone_txt_location.Text == "")
             {
@@ -649,11 +654,6 @@ namespace erp.print
                 //扫描框失效,直接切换至库位框
                 outone_txt_location.RequestFocus();
                 return;
-            }
-
-            if (!string.IsNullOrEmpty(scantext))
-            {
-                txt_sarch.Text = scantext;
             }
 
             if (txt_sarch.Text.Trim() != "")

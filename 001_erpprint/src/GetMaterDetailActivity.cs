@@ -165,7 +165,7 @@ namespace erp.print
 
         private void GetData()
         {
-            string ls_sql = "select getmaterdetail.gm_no,getmaterdetail.gm_detailid,getmaterdetail.quanty,getmaterdetail.seq,getmaterdetail.batchseq,getmaterdetail.validdate,getmaterdetail.location,\r\n                    goodsno.goo_code,goodsno.goo_no,goodsno.goo_name,goodsno.goo_unit,goodsno.specnum,goodsno.spec,goodsno.content,goodsno.goodfunc,goodsno.barcode,\r\n                    (select ifnull(SUM(num),0) from pdagetmaterdetail where pdagetmaterdetail.gm_detailid=getmaterdetail.gm_detailid) as pdanum\r\n                    from getmaterdetail LEFT OUTER JOIN goodsno \r\n                    on getmaterdetail.goo_code=goodsno.goo_code \r\n                    where gm_no=@gm_no \r\n                    order by getmaterdetail.seq asc";
+            string ls_sql = "select getmaterdetail.gm_no,getmaterdetail.gm_detailid,getmaterdetail.quanty,getmaterdetail.seq,getmaterdetail.batchseq,getmaterdetail.validdate,getmaterdetail.location,\r\n                    goodsno.goo_code,goodsno.goo_no,goodsno.goo_name,goodsno.goo_unit,goodsno.specnum,goodsno.spec,goodsno.content,goodsno.goodfunc,goodsno.barcode,\r\n                    (select ifnull(SUM(num),0) from pdagetmaterdetail where pdagetmaterdetail.gm_no=getmaterdetail.gm_no and pdagetmaterdetail.gm_detailid=getmaterdetail.gm_detailid) as pdanum\r\n                    from getmaterdetail LEFT OUTER JOIN goodsno \r\n                    on getmaterdetail.goo_code=goodsno.goo_code \r\n                    where gm_no=@gm_no \r\n                    order by getmaterdetail.seq asc";
             adt_main = new DataTable();
             adt_main = SqliteHelper.ExecuteDataTable(ls_sql, new string[] { "@gm_no=" + gm_no });
         }
@@ -245,7 +245,7 @@ namespace erp.print
             decimal.TryParse(quanty, out specnum);
             this.txt_checkgooname.Text = gooname;
             this.outmany_hint_lack.Text = gooname;
-            decimal pdanum = (decimal)SqliteHelper.ExecuteScalarNum("select SUM(num) from pdagetmaterdetail where gm_detailid=@gm_detailid", new string[] { "@gm_detailid=" + gm_detailid });
+            decimal pdanum = (decimal)SqliteHelper.ExecuteScalarNum("select SUM(num) from pdagetmaterdetail where gm_no=@gm_no and gm_detailid=@gm_detailid", new string[] { "@gm_no=" + gm_no, "@gm_detailid=" + gm_detailid });
             if (pdanum < 0)
             {
                 pdanum = 0;
@@ -392,7 +392,7 @@ namespace erp.print
                     }
                   
                     string ls_msg;
-                    if (BillUpdate.AddGetMaterDetail(gm_no, ls_gmdid,ls_specnum, ls_goocode, ls_id, ls_seq, ht, out ls_msg) == false)
+                    if (BillUpdate.AddGetMaterDetail(gm_no, ls_gmdid,ls_num, ls_goocode, ls_id, ls_seq, ht, out ls_msg) == false)
                     {
                         MP3Sound(false);
                         if (string.IsNullOrEmpty(BillUpdate.GetMaterDetailID) == false)
@@ -430,7 +430,7 @@ namespace erp.print
                             decimal ldc_pdanum;
                             ldc_pdanum = 0;
                             decimal.TryParse(this.txt_totalpda.Text, out ldc_pdanum);
-                            this.txt_totalpda.Text = (ldc_pdanum + decimal.Parse(ls_specnum)).ToString("0.###");
+                            this.txt_totalpda.Text = (ldc_pdanum + decimal.Parse(ls_num)).ToString("0.###");
 
                             this.txt_sarch.Focusable = true;
                             this.txt_sarch.RequestFocus();

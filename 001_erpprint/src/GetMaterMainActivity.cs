@@ -118,7 +118,7 @@ namespace erp.print
             //列表中只显示100笔
             ls_sql = @"select gm_no,gm_date,selfno,type,sto_name,cus_code,
 	                                    cus_name,human,memo,totalnum,
-                                      (select ifnull(sum(num),0) from pdagetmaterdetail where pdagetmaterdetail.gm_no=getmatermain.gm_no) as pdanum
+                                      (select ifnull(sum(num),0) from pdagetmaterdetail where pdagetmaterdetail.gm_no=getmatermain.gm_no) as pdanum,(select isend from pdagetmatermain where pdagetmatermain.gm_no=getmatermain.gm_no) as isend
                                       from getmatermain,store
                                       where getmatermain.store=store.sto_code
                                       limit 100";
@@ -251,7 +251,7 @@ namespace erp.print
             //本地领料单列表SQL
             string ls_sql_list = @"select gm_no,gm_date,selfno,type,sto_name,cus_code,
 	                                    cus_name,human,memo,totalnum,
-                                      (select ifnull(sum(num),0) from pdagetmaterdetail where pdagetmaterdetail.gm_no=getmatermain.gm_no) as pdanum
+                                      (select ifnull(sum(num),0) from pdagetmaterdetail where pdagetmaterdetail.gm_no=getmatermain.gm_no) as pdanum,(select isend from pdagetmatermain where pdagetmatermain.gm_no=getmatermain.gm_no) as isend
                                       from getmatermain,store
                                       where getmatermain.store=store.sto_code
                                       limit 100";
@@ -273,7 +273,7 @@ new System.Threading.Thread(new ThreadStart(() => {
     menu.ShowMessage(string.Format("正在下载{0},请稍后...", "领料主表"));
     DataTable rev = new DataTable();
     rev = findby.ExecuteDataTable(-1);
-    if (rev == null || rev.Rows.Count == 0)
+    if (rev == null)
     {
         MP3Sound(false);
         menu.HideMessage();
@@ -281,6 +281,8 @@ new System.Threading.Thread(new ThreadStart(() => {
         return;
     }
 
+    if (rev.Rows.Count != 0)
+    {
     //领料明细表
     menu.ShowMessage(string.Format("正在下载{0},请稍后...", "领料明细表"));
     string ls_in_nos = Tools.DataTableColumnsToString(rev, "gm_no", ",", "'");//开单查询的out_no串一个
@@ -338,6 +340,7 @@ new System.Threading.Thread(new ThreadStart(() => {
         MySC.of_execute();
     }
     MyDB.CommitAndClose();
+    }
 
     //供应商补料，补料主表
     n_findby_From findby_supp = new n_findby_From();
@@ -376,7 +379,7 @@ new System.Threading.Thread(new ThreadStart(() => {
         }
         //补料单主表存入数据库
         menu.ShowMessage(string.Format("正在保存{0}...", "补料主表"));
-        MyDB = new SqliteDbca();
+        SqliteDbca MyDB = new SqliteDbca();
         foreach (DataRow dr in rev_supp.Rows)
         {
             Sqlite_create_sql MySC = new Sqlite_create_sql(MyDB, "getmatermain");
