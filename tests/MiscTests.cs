@@ -9,20 +9,19 @@ public class MiscTests
 {
     static readonly ErpServer.Server Server = App.Server;
 
-    static void Open(string com, string cls, string text, Action before = null)
+    static void Open(string com, string cls, string text)
     {
         Server.Exec("insert into menu select 'pda',100,'0',@p0,@p1,@p1,'picture_96px','Y',@p0 where not exists(select 1 from menu where netwinname=@p0)", cls, text);
         App.ToMenu(com);
-        before?.Invoke();
         App.Do("pick gridview_ActivMain " + text);
         App.On(cls);
     }
 
-    static byte[] Jpeg(SKColor color)
+    static byte[] Image(SKColor color, SKEncodedImageFormat format = SKEncodedImageFormat.Jpeg)
     {
         using var b = new SKBitmap(40, 30);
         b.Erase(color);
-        return b.Encode(SKEncodedImageFormat.Jpeg, 90).ToArray();
+        return b.Encode(format, 90).ToArray();
     }
 
     static string FtpGoods(string com, string code)
@@ -36,7 +35,7 @@ public class MiscTests
     [Fact]
     public void GoodsNo_SearchThenPhotos_DownloadsExistingByFtp()
     {
-        var img = Jpeg(SKColors.Orange);
+        var img = Image(SKColors.Orange);
         string dir = FtpGoods("mi1", "G001");
         Directory.CreateDirectory(dir);
         File.WriteAllBytes(dir + "/front.jpg", img);
@@ -66,7 +65,7 @@ public class MiscTests
         var req = Host.Run(() => Host.Outside.Last());
         Assert.Equal("android.media.action.IMAGE_CAPTURE", req.Intent.Action);
         string photo = ((Android.Net.Uri)req.Intent.Extras.Get("output")).Path, name = Path.GetFileName(photo);
-        var img = Jpeg(SKColors.Teal);
+        var img = Image(SKColors.Teal, SKEncodedImageFormat.Png);
         File.WriteAllBytes(photo, img);
         try
         {
@@ -91,7 +90,7 @@ public class MiscTests
         Server.Exec("delete from getproducemain; delete from getproduceplan");
         Server.Exec("insert into getproducemain(planno,human,insdate,ischeck) values('PL-1','张三',@p0,'Y'),('PL-2','李四',@p1,'N')", now, DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd HH:mm:ss"));
         Server.Exec("insert into getproduceplan(planno,plannum,goo_code) values('PL-1',24,'G001'),('PL-2',10,'M001')");
-        var img = Jpeg(SKColors.Navy);
+        var img = Image(SKColors.Navy);
         Directory.CreateDirectory(App.FtpRoot + "/2019-07-03/testuser");
         File.WriteAllBytes(App.FtpRoot + "/2019-07-03/testuser/20180502.png", img);
         Open("mi3", "PlanMainActivity", "生产单");
@@ -139,7 +138,9 @@ public class MiscTests
     public void Web_ErpRow_ShowsPageFetchedFromUrl()
     {
         Server.Exec("delete from httpfile where path='/apperp/mi6.htm'; insert into httpfile values('/apperp/mi6.htm',@p0)", System.Text.Encoding.UTF8.GetBytes("<html>ERP首页</html>"));
-        Open("mi6", "WebActivity", "ERP", () => MysysSet.of_SetMySysSet("app", "app.url", "http://app1.example/apperp/mi6.htm", ""));
+        Server.Exec("delete from mysysset where itemtype='app.url'; insert into mysysset values('app.url','url','http://app1.example/apperp/mi6-all.htm'),('app.url','gid.1','http://app1.example/apperp/mi6.htm')");
+        Open("mi6", "WebActivity", "ERP");
         App.Wait("WebView webView \"<html>ERP首页</html>\"");
+        Assert.Equal("http://app1.example/apperp/mi6.htm", MysysSet.of_GetMySysSet("app", "app.url"));
     }
 }

@@ -649,6 +649,7 @@ namespace erp.print
             {
                 Connect();
             }
+            SetTransferType(TransferType.Binary);//设定传输模式2进制
             //打开一个文件流 (System.IO.FileStream) 去读上传的文件
             FileStream input = new FileStream(strFileName, FileMode.Open);
             transferLength = 0;
