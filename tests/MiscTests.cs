@@ -61,26 +61,30 @@ public class MiscTests
         App.Do("click speedout_goodno_check");
         App.On("GoodsPhotoActivity");
         App.Wait("该产品未上传图片");
-        App.Do("click lly_photo");
-        var req = Host.Run(() => Host.Outside.Last());
-        Assert.Equal("android.media.action.IMAGE_CAPTURE", req.Intent.Action);
-        string photo = ((Android.Net.Uri)req.Intent.Extras.Get("output")).Path, name = Path.GetFileName(photo);
-        var img = Image(SKColors.Teal, SKEncodedImageFormat.Png);
-        File.WriteAllBytes(photo, img);
+        var photos = new List<string>();
         try
         {
-            Host.Answer(req, Result.Ok, null);
-            App.Wait("请选择图片备注");
-            App.Do("item 1");
-            App.Wait("背面");
-            App.Do("click chk_check");
+            foreach (var color in new[] { SKColors.Teal, SKColors.Red })
+            {
+                App.Do("click lly_photo");
+                var req = Host.Run(() => Host.Outside.Last());
+                Assert.Equal("android.media.action.IMAGE_CAPTURE", req.Intent.Action);
+                photos.Add(((Android.Net.Uri)req.Intent.Extras.Get("output")).Path);
+                File.WriteAllBytes(photos[^1], Image(color, SKEncodedImageFormat.Png));
+                Host.Answer(req, Result.Ok, null);
+                App.Wait("请选择图片备注");
+                App.Do("item 1");
+            }
+            App.Do("click chk_check@0");
+            App.Do("click chk_check@1");
             App.Do("click lly_up");
             App.Wait("选择的照片上传成功!");
-            Assert.Equal(img, File.ReadAllBytes(Path.Combine(dir, name)));
+            foreach (var p in photos) Assert.Equal(File.ReadAllBytes(p), File.ReadAllBytes(Path.Combine(dir, Path.GetFileName(p))));
+            string name = Path.GetFileName(photos[0]);
             Assert.Equal("背面", Server.Scalar("select memo from goodsimg where goo_code='M001' and filename=@p0", name));
             Assert.Equal("背面", SqliteHelper.ExecuteScalar("select memo from goodsimg where goo_code='M001' and localname=@p0", "@p0=" + name));
         }
-        finally { File.Delete(photo); }
+        finally { photos.ForEach(File.Delete); }
     }
 
     [Fact]
@@ -116,16 +120,16 @@ public class MiscTests
     {
         Open("mi4", "BuyMainActivity", "采购到货");
         Assert.True(Host.WaitFor(() => ((ListView)Host.Find("listview")).ChildCount == 20));
-        App.Do("type num 7");
-        App.Do("click submit");
-        App.Wait("商品名称：测试商品0，到货数量:7");
+        App.Do("type num@1 7");
+        App.Do("click submit@1");
+        App.Wait("商品名称：测试商品1，到货数量:7");
     }
 
     [Fact]
     public void Signtest_DrawView_SavesStrokesAndClears()
     {
         Open("mi5", "SigntestActivity", "手写板");
-        Assert.True(Host.Touch(Host.Find("dr"), 100, 100, 400, 300, 700, 200));
+        App.Do("touch dr 100 100 400 300 700 200");
         App.Do("click clear");
         static int Dark() { using var b = SKBitmap.Decode(App.Stor + "sign.png"); return b.Pixels.Count(p => p.Red < 100); }
         Assert.True(Dark() > 500);

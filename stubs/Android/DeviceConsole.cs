@@ -12,8 +12,8 @@ namespace Android.App
 {
     public static class DeviceConsole
     {
-        public const string Help = "commands: type <view> <text> | click <view> | longclick <view> | pick <view> <row number or text> | longpick <view> <row> | key <enter|back|tab|del|menu|num0..num9|...>"
-            + " | button <dialog button text> | item <dialog item row> | scan <code> (PDA) | camera <code> (camera scanner) | scale <line> (Bluetooth scale sends a line) | photo <file> (camera or gallery answer) | wait <text> | quit; <view> = id name, #number or text; empty line = screen";
+        public const string Help = "commands: type <view> <text> | click <view> | longclick <view> | touch <view> <x> <y> [<x> <y> ...] (a stroke: down, moves, up) | pick <view> <row number or text> | longpick <view> <row> | key <enter|back|tab|del|menu|num0..num9|...>"
+            + " | button <dialog button text> | item <dialog item row> | scan <code> (PDA) | camera <code> (camera scanner) | scale <line> (Bluetooth scale sends a line) | photo <file> (camera or gallery answer) | wait <text> | quit; <view> = id name, #number or text, <view>@<row> inside a list row; empty line = screen";
         static int toastsShown;
 
         public static void Run(TextReader input, TextWriter output)
@@ -40,6 +40,7 @@ namespace Android.App
                 case "type": acted = Host.Type(Find(vr[0]), arg2); break;
                 case "click": acted = Host.Click(Find(rest)); break;
                 case "longclick": acted = Host.LongClick(Find(rest)); break;
+                case "touch": acted = Host.Touch(Find(vr[0]), arg2.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(float.Parse).ToArray()); break;
                 case "pick": { var v = (AdapterView)Find(vr[0]); acted = Host.Pick(v, Row(v, arg2)); break; }
                 case "longpick": { var v = (AdapterView)Find(vr[0]); acted = Host.LongPick(v, Row(v, arg2)); break; }
                 case "key": Host.Key(Enum.Parse<Keycode>(rest, true)); break;
@@ -81,9 +82,15 @@ namespace Android.App
         static View Find(string key)
         {
             var views = Views();
+            int at = key.LastIndexOf('@');
+            string name = at > 0 ? key.Substring(0, at) : key;
+            if (at > 0 && int.TryParse(key.Substring(at + 1), out int row)) return Host.Run(() => views.OfType<AdapterView>().Where(a => a is not Spinner && row < a.ChildCount)
+                .SelectMany(a => All(a.GetChildAt(row))).FirstOrDefault(v => Host.ResName(v.Id) == name || v is TextView t && t.Text == name)) ?? throw new ArgumentException("no view " + key);
             if (key.StartsWith("#") && int.TryParse(key.Substring(1), out int n)) return views[n];
             return Host.Find(key) ?? Host.Run(() => views.LastOrDefault(v => v.IsShown && v is TextView t && t.Text == key)) ?? throw new ArgumentException("no view " + key);
         }
+
+        static IEnumerable<View> All(View v) => v is ViewGroup g ? Enumerable.Range(0, g.ChildCount).SelectMany(i => All(g.GetChildAt(i))).Prepend(v) : new[] { v };
 
         static int Row(AdapterView v, string row) => int.TryParse(row, out int n) ? n : Host.Run(() =>
             (v is Spinner s ? DropDown(s) : Enumerable.Range(0, v.ChildCount).Select(v.GetChildAt)).Select(RowText).ToList().FindIndex(t => t == row || t.StartsWith(row + " |"))) is int i and >= 0 ? i : throw new ArgumentException("no row " + row);
