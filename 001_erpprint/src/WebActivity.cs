@@ -12,16 +12,19 @@ namespace erp.print
             base.OnCreate(savedInstanceState);
             SetContentView(Resource.Layout.web);
             WebView webView = FindViewById<WebView>(Resource.Id.webView);
-            string gs_website = baseclass.MysysSet.of_GetMySysSet("app", "app.url", "");
-            if (string.IsNullOrEmpty(gs_website))
+            new System.Threading.Thread(() =>
             {
-                string gid = baseclass.BaseSql.ExecuteScalar("select gid from myuser where comname=@comname and username=@username",
-                    new string[] { "@comname=" + ErpEntity.ComName, "@username=" + ErpEntity.UserName });
-                string gs_weburl = Tools.ExecServerSqlStr("select itemvalue from mysysset where itemtype='app.url' and itemname='gid." + gid?.Replace("'", "''") + "'");
-                gs_website = string.IsNullOrEmpty(gs_weburl) ? Tools.ExecServerSqlStr("select itemvalue from mysysset where itemtype='app.url' and itemname='url'") ?? "" : gs_weburl;
-                baseclass.MysysSet.of_SetMySysSet("app", "app.url", gs_website, "");
-            }
-            webView.LoadUrl(gs_website);
+                string gs_website = baseclass.MysysSet.of_GetMySysSet("app", "app.url", "");
+                if (string.IsNullOrEmpty(gs_website))
+                {
+                    string gid = baseclass.BaseSql.ExecuteScalar("select gid from myuser where comname=@comname and username=@username",
+                        new string[] { "@comname=" + ErpEntity.ComName, "@username=" + ErpEntity.UserName });
+                    string gs_weburl = Tools.ExecServerSqlStr("select itemvalue from mysysset where itemtype='app.url' and itemname='gid." + gid?.Replace("'", "''") + "'");
+                    gs_website = string.IsNullOrEmpty(gs_weburl) ? Tools.ExecServerSqlStr("select itemvalue from mysysset where itemtype='app.url' and itemname='url'") ?? "" : gs_weburl;
+                    baseclass.MysysSet.of_SetMySysSet("app", "app.url", gs_website, "");
+                }
+                RunOnUiThread(() => webView.LoadUrl(gs_website));
+            }).Start();
         }
     }
 }
