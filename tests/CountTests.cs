@@ -60,6 +60,7 @@ public class CountTests : IDisposable
     {
         Goods("9601", 10, "96010101", "2027-03-01 00:00:00", 5);
         Server.Exec("insert into printer values('共享打印机9','仓库')");
+        int before = int.Parse(Server.Scalar("select ifnull(max(detailid),0) from printdetail"));
         App.Open("cnt1", "期初盘点", "FirstcheckActivity");
         string prn = Printer("00:11:22:33:96:01");
         App.Do("pick firstcheck_spinner_store01 原料仓");
@@ -72,6 +73,7 @@ public class CountTests : IDisposable
         App.Do("button 现在打印");
         Assert.True(Host.WaitFor(() => SqliteHelper.ExecuteScalarNum("select count(*) from firstcheck") == 1, 30000));
         string id = SqliteHelper.ExecuteScalar("select id from firstcheck");
+        Assert.Equal(before + 3, int.Parse(id));
         Assert.Equal("96010101|2027-03-01 00:00:00|25|10|02|A-01|N", Rows(SqliteHelper.ExecuteDataTable("select batchseq,validdate,num,specnum,store,location,isup from firstcheck"))[0]);
         string labels = Printed(prn, $"id={int.Parse(id) - 2};code=9601;num=5;seq=0;s=10;b=96010101;v=20270301;");
         Assert.Contains($"id={id};code=9601;num=10;seq=1;s=10;b=96010101;v=20270301;", labels);
@@ -148,7 +150,7 @@ public class CountTests : IDisposable
         Server.Exec("insert into getmatermain values('GM9604',@p0,'','领料','02','C001','张三','','n','n')", today);
         Server.Exec("insert into getmaterdetail(gm_no,goo_code,quanty,otherno,seq,batchseq,validdate,location) values('GM9604','9604',20,'',1,'','','')");
         Server.Exec("insert into repairmain values('RP9604',@p0,'','补料','02','S1','李四','','n')", today);
-        Server.Exec("insert into repairdetail(repairno,goo_code,num,otherno,batchseq,validdate,location) values('RP9604','9604',5,'','','','')");
+        Server.Exec("insert into repairdetail(gm_detailid,repairno,goo_code,num,otherno,batchseq,validdate,location) values(96040,'RP9604','9604',5,'','','','')");
         App.Open("cnt4", "领料", "GetMaterMainActivity");
         App.Wait("必须先下载领料单");
         App.Do("item 0");
@@ -167,6 +169,14 @@ public class CountTests : IDisposable
         App.Do("button 确定");
         App.Do("click titlebar_left_btn");
         App.On("GetMaterMainActivity");
+        Scan("txt_msg", "RP9604");
+        App.On("GetMaterDetailActivity");
+        Scan("getmane_sarch", Qr("7202", "9604", 5, 1, 10, "96040101"));
+        App.Do("click outmany_hint_btncomfirm");
+        Assert.True(Host.WaitFor(() => SqliteHelper.ExecuteScalarNum("select sum(num) from pdagetmaterdetail where gm_no='RP9604'") == 5));
+        App.Do("click getmane_check");
+        App.Wait("其中成功同步1条记录");
+        Assert.Equal("y", Server.Scalar("select haveout from repairmain where repairno='RP9604'"));
     }
 
     [Fact]
@@ -191,18 +201,26 @@ public class CountTests : IDisposable
     public void GetMaterPlan_ScansPlanSendsEachQrAndPrintsKgLabel()
     {
         Goods("9606", 25);
-        Server.Exec("insert into materplan(billno,billtype,mainplanno,goo_code,plangetnum,factgetnum,isbarcode,stockcode) values('MP9606','M','MP2','9606',30,0,'Y','02')");
-        string detailid = Server.Scalar("select detailid from materplan where billno='MP9606'");
+        Goods("96061", 1);
+        Goods("96062", 1);
+        Server.Exec(@"insert into materplan(billno,billtype,mainplanno,goo_code,plangetnum,factgetnum,isbarcode,stockcode,facilityno,shop,halfcode)
+            values('MP9606','M','MP2','9606',100,0,'Y','02','EQ9606','S1','96062'),('MP9606','M','MP2','96061',5,5,'Y','02','EQ9606','S1','96062')");
+        string detailid = Server.Scalar("select detailid from materplan where billno='MP9606' and goo_code='9606'");
         App.Open("cnt6", "原料领料计划", "GetMaterPlanDetailActivity");
         string prn = Printer("00:11:22:33:96:06");
         App.Do("pick getmatermaindetail_sp_store 原料仓");
         Scan("getoutountdetail_saoma", "MP9606");
-        App.Wait("计划领用:30 实际领用:0");
+        App.Wait("计划领用:100 实际领用:0");
         Scan("getoutountdetail_saoma", Qr("7401", "9606", 12.5, 1, 25, "96060101"));
         string label = Printed(prn, $"no=MP9606;code=9606;s=25;id={detailid};num=12.5;");
         Assert.Contains("\"KG\"", label);
-        Assert.Equal("12.5", Server.Scalar("select factgetnum from materplan where billno='MP9606'"));
-        App.Wait("计划领用:30 实际领用:12.5");
+        Assert.Contains("生产设备:eq9606  生产车间:一车间", label);
+        Assert.Contains("半成品:测试品96062", label);
+        Assert.Equal("12.5", Server.Scalar("select factgetnum from materplan where billno='MP9606' and goo_code='9606'"));
+        App.Wait("计划领用:100 实际领用:12.5");
+        App.Do("pick getmatermaindetail_sp_jindu 已领完");
+        App.Wait("计划领用:5 实际领用:5 | 0 | 已领完");
+        Assert.DoesNotContain("计划领用:100", DeviceConsole.Screen());
     }
 
     [Fact]

@@ -37,25 +37,25 @@ public class MiscTests
     public void GoodsNo_SearchThenPhotos_DownloadsExistingByFtp()
     {
         var img = Jpeg(SKColors.Orange);
-        string dir = FtpGoods("mi1", "G001");
+        string dir = FtpGoods("mi1", "6001");
         Directory.CreateDirectory(dir);
         File.WriteAllBytes(dir + "/front.jpg", img);
-        Server.Exec("insert into goodsimg values('mi1-1','G001','front.jpg','正面',datetime('now'))");
+        Server.Exec("insert into goodsimg values('mi1-1','6001','front.jpg','正面',datetime('now'))");
         Open("mi1", "GoodsNoActivity", "产品图片信息");
         App.Do("type txt_speedout_goodsno_sarch 演示产品");
         App.Wait("P-001");
         App.Do("click speedout_goodno_check");
         App.On("GoodsPhotoActivity");
         App.Wait("图片已全部下载!");
-        Assert.Equal(img, File.ReadAllBytes(App.Stor + "img/goodsno/G001/front.jpg"));
-        Assert.Equal("正面", SqliteHelper.ExecuteScalar("select memo from goodsimg where goo_code='G001' and filename='front.jpg'"));
+        Assert.Equal(img, File.ReadAllBytes(App.Stor + "img/goodsno/6001/front.jpg"));
+        Assert.Equal("正面", SqliteHelper.ExecuteScalar("select memo from goodsimg where goo_code='6001' and filename='front.jpg'"));
         App.Wait("正面");
     }
 
     [Fact]
     public void GoodsPhoto_CameraPhoto_UploadedAndRegistered()
     {
-        string dir = FtpGoods("mi2", "M001");
+        string dir = FtpGoods("mi2", "6002");
         Open("mi2", "GoodsNoActivity", "产品图片信息");
         App.Do("type txt_speedout_goodsno_sarch R-001");
         App.Wait("演示原料");
@@ -78,8 +78,8 @@ public class MiscTests
             App.Do("click lly_up");
             App.Wait("选择的照片上传成功!");
             Assert.Equal(img, File.ReadAllBytes(Path.Combine(dir, name)));
-            Assert.Equal("背面", Server.Scalar("select memo from goodsimg where goo_code='M001' and filename=@p0", name));
-            Assert.Equal("背面", SqliteHelper.ExecuteScalar("select memo from goodsimg where goo_code='M001' and localname=@p0", "@p0=" + name));
+            Assert.Equal("背面", Server.Scalar("select memo from goodsimg where goo_code='6002' and filename=@p0", name));
+            Assert.Equal("背面", SqliteHelper.ExecuteScalar("select memo from goodsimg where goo_code='6002' and localname=@p0", "@p0=" + name));
         }
         finally { File.Delete(photo); }
     }
@@ -90,7 +90,7 @@ public class MiscTests
         string now = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
         Server.Exec("delete from getproducemain; delete from getproduceplan");
         Server.Exec("insert into getproducemain(planno,human,insdate,ischeck) values('PL-1','张三',@p0,'Y'),('PL-2','李四',@p1,'N')", now, DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd HH:mm:ss"));
-        Server.Exec("insert into getproduceplan(planno,plannum,goo_code) values('PL-1',24,'G001'),('PL-2',10,'M001')");
+        Server.Exec("insert into getproduceplan(planno,plannum,goo_code) values('PL-1',30,'6001'),('PL-2',10,'6002')");
         var img = Jpeg(SKColors.Navy);
         Directory.CreateDirectory(App.FtpRoot + "/2019-07-03/testuser");
         File.WriteAllBytes(App.FtpRoot + "/2019-07-03/testuser/20180502.png", img);
@@ -98,9 +98,10 @@ public class MiscTests
         App.Wait("必须先下载生产单");
         App.Do("item 0");
         App.Wait("录入人:李四");
+        App.Wait("| 30 | 2.5 |");
         Assert.Equal(2, SqliteHelper.ExecuteScalarNum("select count(*) from getproducemain"));
         Assert.Equal(2, SqliteHelper.ExecuteScalarNum("select count(*) from getproduceplan"));
-        Assert.Equal("P-001", SqliteHelper.ExecuteScalar("select goo_no from goodsno where goo_code='G001'"));
+        Assert.Equal("P-001", SqliteHelper.ExecuteScalar("select goo_no from goodsno where goo_code='6001'"));
         App.Do("click o_submit");
         App.On("PlanDetailActivity");
         App.Wait("演示产品");

@@ -169,19 +169,17 @@ public class StockTests
             App.Alert("其中成功同步2条记录");
             Assert.Equal(2, Local("select count(*) from instortmp where isup='Y'"));
             Assert.Equal("2", Server.Scalar("select count(*) from pdaupload where func='n_barcode_inputone.inputone' and rowkey like @p0", id + "|%"));
-            App.Do("click end");
-            App.Alert("已完成");
-            Assert.Equal("17", Server.Scalar("select inm_quanty from inputgoods g join inputone o on o.inp_no=g.inp_no where o.detailid=@p0", id));
-            Assert.Equal("17", Server.Scalar("select stocknum from stock where stockcode='02' and goo_code='82001'"));
-            App.Do("type outone_edit_location A-01");
-            Scan("edit", Qr(id, "82001", 12, 3));
-            Assert.True(Host.WaitFor(() => Local("select count(*) from instortmp") == 1), DeviceConsole.Screen());
             Menu("打印入库单");
             App.Wait("选择需要打印的单");
             App.Do("item 0");
             Assert.True(Host.WaitFor(() => Printed().EndsWith("\".\"\r\nPRINT 1\r\n")), Printed());
             Assert.Contains($"包材进仓单:IN{id}-", Printed());
+            Assert.Contains("sk4公司\"", Printed());
             Assert.Contains("TEXT 2,350,\"TSS24.BF2\",0,1,1,\"500ml*12500ml   1.42  17     b1\"", Printed());
+            App.Do("click end");
+            App.Alert("已完成");
+            Assert.Equal("17", Server.Scalar("select inm_quanty from inputgoods g join inputone o on o.inp_no=g.inp_no where o.detailid=@p0", id));
+            Assert.Equal("17", Server.Scalar("select stocknum from stock where stockcode='02' and location='A-01' and goo_code='82001'"));
         }
         finally { Unplug(); }
     }

@@ -53,12 +53,12 @@ public class TransportTests
         TransportServer.Login();
         Assert.Equal("admin", gnv_app.MyUser.Rows[0]["username"]);
         Server.Exec("insert into outone(out_no,out_date,cus_code,outtype,haveoutstock) values('OUT-T1','2024-05-01 08:00:00','C001','b','N')");
-        Server.Exec("insert into outmany(out_no,goods_code,num,seq) values('OUT-T1','G001',24,1),('OUT-T1','M001',5,2)");
+        Server.Exec("insert into outmany(out_no,goods_code,num,seq) values('OUT-T1','6001',24,1),('OUT-T1','6002',5,2)");
         var args = new SafeDictionary<string, DataTable>();
         args.Add("main", gydatatable.of_AddColumn(new DataTable(), "billno", "OUT-T1"));
         Assert.Equal("OK", ERPcommClient.RunSrc_DictDatatable("n_outone_pda", "Of_GetOutOne", args, "pda.获取出货单", out var ret));
         Assert.Equal("C001", ret["main"].Rows[0]["cus_code"]);
-        Assert.Equal(new[] { "G001", "M001" }, ret["detail"].Rows.Cast<DataRow>().Select(r => r["goods_code"].ToString()));
+        Assert.Equal(new[] { "6001", "6002" }, ret["detail"].Rows.Cast<DataRow>().Select(r => r["goods_code"].ToString()));
         args["main"] = gydatatable.of_AddColumn(new DataTable(), "billno", "NO-SUCH");
         Assert.Contains("不存在", ERPcommClient.RunSrc_DictDatatable("n_outone_pda", "Of_GetOutOne", args, "pda.获取出货单", out _));
     }
@@ -77,11 +77,11 @@ public class TransportTests
         TransportServer.Login();
         var find = new n_findby_From();
         find.SetSQL("select goo_code,goo_name,stock=(select sum(stocknum) from stock where stock.goo_code=goodsno.goo_code) from goodsno where isnull(visible,'Y')='Y' and len(goo_code)<=4");
-        find.of_SetCol("goo_code", "goo_code", "=", "M001");
+        find.of_SetCol("goo_code", "goo_code", "=", "6002");
         DataTable t = find.ExecuteDataTable();
         Assert.Equal("", find.ErrStr);
         Assert.Single(t.Rows);
-        Assert.Equal("500", t.Rows[0]["stock"]);
+        Assert.Equal(500L, t.Rows[0]["stock"]);
         Assert.Equal(1, find.RowCount);
     }
 
@@ -107,7 +107,7 @@ public class TransportTests
         DataTable rows = new DataTable();
         foreach (string c in new[] { "id", "code", "num", "seq", "batchseq", "validdate" }) rows.Columns.Add(c);
         string id = Guid.NewGuid().ToString("N");
-        rows.Rows.Add(id, "G001", "12", "1", "20240101", "2027-01-01 00:00:00");
+        rows.Rows.Add(id, "6001", "12", "1", "20240101", "2027-01-01 00:00:00");
         DataTable run = gydatatable.of_AddColumn(new DataTable(), "datamd5", DES.of_Md5(Json.DataTableToJson(rows)).ToUpper());
         run = gydatatable.of_AddColumn_byte(run, "barcodetable", rows);
         foreach (string state in new[] { "Y", "C" })
@@ -118,7 +118,7 @@ public class TransportTests
             Assert.Equal(state, rc.Rows[0]["state"]);
         }
         Assert.Equal("1", Server.Scalar("select count(*) from pdaupload where func='C-barcodeout' and rowkey=@p0", id + "|1"));
-        Assert.Equal("108", Server.Scalar("select stocknum from stock where stockcode='01' and goo_code='G001'"));
+        Assert.Equal("108", Server.Scalar("select stocknum from stock where stockcode='01' and goo_code='6001'"));
     }
 
     [Fact]

@@ -56,7 +56,7 @@ namespace ErpServer
             ["n_outone_pda.Of_GetOutOneTotal"] = GetOutOneTotal,
             ["n_inputone_print.of_GetInputOne"] = GetInputOne,
             ["n_CheckProfileMain.GetResult"] = c => Table(c, "select c.period,c.stockcode,s.sto_name,c.begindate from checkprofile c left join store s on s.sto_code=c.stockcode where ifnull(c.isend,'N')<>'Y'"),
-            ["n_barcode_inputone.inputone"] = c => Bill(c, "n_barcode_inputone.inputone", "id,seq", 0),
+            ["n_barcode_inputone.inputone"] = c => InputOne(c, Bill(c, "n_barcode_inputone.inputone", "id,seq", 0)),
             ["n_barcode_movemain.movemain"] = c => Bill(c, "n_barcode_movemain.movemain", "id,seq", 1),
             ["n_barcode_profile.profilemain"] = c => Bill(c, "n_barcode_profile.profilemain", "goo_code,batchseq,location", 1),
             ["n_barcode_profile_comm.profilemain"] = c => Bill(c, "n_barcode_profile_comm.profilemain", "id,seq", 0),
@@ -195,7 +195,7 @@ namespace ErpServer
             {
                 if (r["state"].ToString() != "Y") continue;
                 if (func == "C-barcodeoutone") Exec("update outone set haveoutstock='Y' where out_no=@p0", r["out_no"]);
-                if (func == "C-barcodegetmater") Exec("update getmatermain set haveout='y' where gm_no=@p0", r["gm_no"]);
+                if (func == "C-barcodegetmater") Exec("update getmatermain set haveout='y' where gm_no=@p0; update repairmain set haveout='y' where repairno=@p0", r["gm_no"]);
                 if (func == "C-barcodeout")
                     Stock(Scalar("select stockcode from stock where goo_code=@p0 and ifnull(batchseq,'')=@p1 order by stocknum desc limit 1", r["code"], r["batchseq"].ToString()),
                         "", r["code"].ToString(), r["batchseq"].ToString(), r["validdate"].ToString(), -GyConvert.of_ToDecimal(r["num"].ToString()), func, r["id"].ToString());
@@ -224,8 +224,8 @@ namespace ErpServer
         {
             var b = Query("select batchseq,validdate from stock where stockcode=@p0 and goo_code=@p1 and stocknum>0 order by validdate " + (c["asc"] == "Y" ? "asc" : "desc") + " limit 1", c["stockcode"], c["goo_code"]);
             string batch = gydatatable.of_GetData(b, 0, "batchseq"), valid = gydatatable.of_GetData(b, 0, "validdate");
-            Exec("insert into printdetail(kind,stockcode,goo_code,shop,num,printnum,batchseq,validdate,username,insdate) values(@p0,@p1,@p2,@p3,@p4,@p5,@p6,@p7,@p8,@p9)",
-                kind, c["stockcode"], c["goo_code"], c["shop"], c["num"], c["printnum"], batch, valid, c.S["username"], Now());
+            Exec("insert into printdetail(detailid,kind,stockcode,goo_code,shop,num,printnum,batchseq,validdate,username,insdate) values((select ifnull(max(detailid),0)+max(@p10,1) from printdetail),@p0,@p1,@p2,@p3,@p4,@p5,@p6,@p7,@p8,@p9)",
+                kind, c["stockcode"], c["goo_code"], c["shop"], c["num"], c["printnum"], batch, valid, c.S["username"], Now(), GyConvert.of_ToInt32(c["printnum"], 1));
             c.Out["table"] = One("BatchSeq", batch, "ValidDate", valid, "detailid", Scalar("select last_insert_rowid()"));
             return "OK";
         }
@@ -246,11 +246,12 @@ namespace ErpServer
         string MaterPlan(Call c)
         {
             string billno = gydatatable.of_GetData(c.T.GetValueOrDefault("main"), 0, "billno");
-            c.Out["main"] = Query("select billno as BillNo,mainplanno as MainPlanNo,stockcode,count(*) as items from materplan where billno=@p0 and billtype='M' group by billno", billno);
+            c.Out["main"] = Query(@"select billno as BillNo,mainplanno as MainPlanNo,stockcode,count(*) as items,m.facilityno,s.sho_name as schedulingshopname,g.goo_name as HalfName
+                from materplan m left join shop s on s.sho_code=m.shop left join goodsno g on g.goo_code=m.halfcode where billno=@p0 and billtype='M' group by billno", billno);
             if (c.Out["main"].Rows.Count == 0) throw new Exception("领料计划不存在:" + billno);
             c.Out["detail"] = Query(@"select m.billno as BillNo,m.detailid as DetailID,m.mainplanno as MainPlanNo,m.goo_code as MaterCode,g.goo_no as MaterNo,g.goo_name as MaterName,
                 g.goo_unit as materunit,m.plangetnum as PlanGetNum,m.factgetnum as FactGetNum,m.batchseq as BatchSeq,m.validdate as ValidDate,m.location as Location,
-                (select sum(stocknum) from stock where goo_code=m.goo_code) as StockNum from materplan m left join goodsno g on g.goo_code=m.goo_code where m.billno=@p0", billno);
+                (select sum(stocknum) from stock where goo_code=m.goo_code) as StockNum,case when m.factgetnum>=m.plangetnum then 'Y' else 'N' end as HaveGeted from materplan m left join goodsno g on g.goo_code=m.goo_code where m.billno=@p0", billno);
             return "OK";
         }
 
@@ -290,7 +291,7 @@ namespace ErpServer
         string GetInputOne(Call c)
         {
             string detailid = gydatatable.of_GetData(c.T.GetValueOrDefault("main"), 0, "detailid");
-            c.Out["inputone"] = Query("select i.*,cu.cus_name,st.sto_name from inputone i left join customer cu on cu.cus_code=i.cus_code left join store st on st.sto_code=i.stockcode where i.detailid=@p0", detailid);
+            c.Out["inputone"] = Query("select i.*,cu.cus_name,st.sto_name,(select fullname from company where comname=@p1) as companyname from inputone i left join customer cu on cu.cus_code=i.cus_code left join store st on st.sto_code=i.stockcode where i.detailid=@p0", detailid, c.S["comname"]);
             c.Out["inputgoods"] = Query("select g.*,gn.goo_no,gn.goo_name,gn.goo_unit,gn.spec from inputgoods g left join goodsno gn on gn.goo_code=g.inm_goods where g.inp_no in (select inp_no from inputone where detailid=@p0)", detailid);
             if (c.Out["inputone"].Rows.Count == 0) throw new Exception("没有入库单:" + detailid);
             return "OK";
@@ -303,12 +304,26 @@ namespace ErpServer
             var rows = Query("select rowdata from pdaupload where func='n_barcode_inputone.inputone' and rowkey like @p0", c["detailid"] + "|%");
             decimal num = rows.Rows.Cast<DataRow>().Sum(r => GyConvert.of_ToDecimal(JsonConvert.DeserializeObject<Dictionary<string, string>>(r[0].ToString())["num"]));
             if (num == 0) return "没有已上传的待检入库记录";
-            string inp_no = "IN" + c["detailid"] + "-" + DateTime.Now.ToString("yyMMddHHmmss");
-            Exec("insert into inputone(inp_no,inp_date,detailid,cus_code,inp_human,stockcode) values(@p0,@p1,@p2,@p3,@p4,@p5)", inp_no, Now(), c["detailid"], n.Rows[0]["cus_code"], c.S["username"], c["stockcode"]);
-            Exec("insert into inputgoods(inp_no,inm_goods,inm_quanty,batchseq,validdate) values(@p0,@p1,@p2,@p3,@p4)", inp_no, n.Rows[0]["goo_code"], num, n.Rows[0]["batchseq"], n.Rows[0]["validdate"]);
             Exec("update checknotice set finished='Y' where detailid=@p0", c["detailid"]);
-            Stock(c["stockcode"], "", n.Rows[0]["goo_code"].ToString(), n.Rows[0]["batchseq"].ToString(), n.Rows[0]["validdate"].ToString(), num, "inputone", inp_no);
             return "OK";
+        }
+
+        string InputOne(Call c, string rc)
+        {
+            foreach (DataRow r in c.Out["barcode"].Select("state='Y'"))
+            {
+                string id = r["id"].ToString(), inp_no = Scalar("select inp_no from inputone where detailid=@p0", id);
+                if (inp_no == "")
+                {
+                    inp_no = "IN" + id + "-" + DateTime.Now.ToString("yyMMddHHmmss");
+                    Exec("insert into inputone(inp_no,inp_date,detailid,cus_code,inp_human,stockcode) values(@p0,@p1,@p2,(select cus_code from checknotice where detailid=@p2),@p3,@p4)", inp_no, Now(), id, c.S["username"], r["store"]);
+                    Exec("insert into inputgoods(inp_no,inm_goods,inm_quanty,batchseq,validdate) values(@p0,@p1,0,@p2,@p3)", inp_no, r["code"], r["batchseq"], r["validdate"]);
+                }
+                decimal num = GyConvert.of_ToDecimal(r["num"].ToString());
+                Exec("update inputgoods set inm_quanty=inm_quanty+@p1 where inp_no=@p0", inp_no, num);
+                Stock(r["store"].ToString(), r["location"].ToString(), r["code"].ToString(), r["batchseq"].ToString(), r["validdate"].ToString(), num, "inputone", inp_no);
+            }
+            return rc;
         }
 
         string MoveLocation(Call c)

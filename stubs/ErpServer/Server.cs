@@ -98,16 +98,20 @@ namespace ErpServer
             using var c = Cmd(sql, args);
             using var r = c.ExecuteReader();
             var t = new DataTable();
+            t.ExtendedProperties[Pre_Str.GY_COL_BACKTYPE] = "Y";
+            var rows = new List<object[]>();
+            while (r.Read()) rows.Add(Enumerable.Range(0, r.FieldCount).Select(i => r.IsDBNull(i) ? DBNull.Value : r.GetValue(i)).ToArray());
             for (int i = 0; i < r.FieldCount; i++)
             {
                 string n = r.GetName(i);
                 while (t.Columns.Contains(n)) n += "_1";
-                t.Columns.Add(n);
+                bool num = rows.Any(v => v[i] is long or double) && rows.All(v => v[i] is long or double or DBNull);
+                t.Columns.Add(n, !num ? typeof(string) : rows.Any(v => v[i] is double) ? typeof(decimal) : typeof(long));
             }
-            while (r.Read())
+            foreach (var v in rows)
             {
                 var row = t.NewRow();
-                for (int i = 0; i < r.FieldCount; i++) row[i] = r.IsDBNull(i) ? DBNull.Value : Convert.ToString(r.GetValue(i), CultureInfo.InvariantCulture);
+                for (int i = 0; i < r.FieldCount; i++) row[i] = v[i] is DBNull || t.Columns[i].DataType != typeof(string) ? v[i] : Convert.ToString(v[i], CultureInfo.InvariantCulture);
                 t.Rows.Add(row);
             }
             return t;
@@ -125,7 +129,7 @@ namespace ErpServer
         {
             sql = Regex.Replace(sql, "--[^\r\n]*", "");
             sql = Regex.Replace(sql, @"\bisnull\s*\(", "ifnull(", RegexOptions.IgnoreCase);
-            sql = Regex.Replace(sql, @"\bdbo\.fun_getspecnum\s*\(([^()]*)\)", "(select ifnull(nullif(specnum,0),1) from goodsno where goo_code=$1)", RegexOptions.IgnoreCase);
+            sql = Regex.Replace(sql, @"\bdbo\.fun_getspecnum\s*\(([^()]*)\)", "(select ifnull(nullif(specnum,0),1)*1.0 from goodsno where goo_code=$1)", RegexOptions.IgnoreCase);
             sql = sql.Replace("*=", "=");
             var top = Regex.Match(sql, @"^\s*select\s+top\s+(\d+)\s", RegexOptions.IgnoreCase);
             if (top.Success) sql = "select " + sql.Substring(top.Length) + " limit " + top.Groups[1].Value;

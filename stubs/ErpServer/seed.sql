@@ -48,7 +48,7 @@ create table buymain(buyno text primary key, buydate text, supplyno text, haveou
 create table buydetail(buydetailid integer primary key, buyno text, goo_code text, supplyno text, cus_name text, quanty numeric, haveget numeric, comedate text, haveend text);
 create table getmater_cause(getmatercause text, cause text, getmatertype text);
 create table materplan(detailid integer primary key, billno text, billtype text, mainplanno text, goo_code text, plangetnum numeric, factgetnum numeric,
-  batchseq text, validdate text, location text, isbarcode text, stockcode text);
+  batchseq text, validdate text, location text, isbarcode text, stockcode text, facilityno text, shop text, halfcode text);
 create table checkprofile(period text primary key, stockcode text, begindate text, isend text);
 create table goodsimg(id text primary key, goo_code text, filename text, memo text, insdate text);
 create table ftpuser(usertype text, FtpHost text, FtpPort text, FtpUser text, FtpPass text, FtpRemotePath text);
@@ -95,7 +95,7 @@ insert into location values('02', 'A-01', ''), ('02', 'A-02', '');
 insert into shop values('S1', '一车间', '', '', '', 'Y');
 insert into customer values('C001', '演示客户');
 insert into goodfunc values('1', '成品'), ('2', '原料');
-insert into goodsno values('G001', 'P-001', '演示产品', '瓶', 12, '500ml', '500ml*12', '1', '6900000000011', '01', '2024-01-01 00:00:00', 'Y', 'N', ''),
- ('M001', 'R-001', '演示原料', 'kg', 1, '25kg', '25kg/袋', '2', '6900000000028', '02', '2024-01-01 00:00:00', 'Y', 'N', '');
-insert into stock values('01', '', 'G001', '20240101', '2027-01-01 00:00:00', 120), ('02', 'A-01', 'M001', '20240105', '2026-06-01 00:00:00', 500);
+insert into goodsno values('6001', 'P-001', '演示产品', '瓶', 12, '500ml', '500ml*12', '1', '6900000000011', '01', '2024-01-01 00:00:00', 'Y', 'N', ''),
+ ('6002', 'R-001', '演示原料', 'kg', 1, '25kg', '25kg/袋', '2', '6900000000028', '02', '2024-01-01 00:00:00', 'Y', 'N', '');
+insert into stock values('01', '', '6001', '20240101', '2027-01-01 00:00:00', 120), ('02', 'A-01', '6002', '20240105', '2026-06-01 00:00:00', 500);
 insert into getmater_cause values('1', '生产退料', 'B'), ('2', '质量退料', 'B');
