@@ -240,7 +240,7 @@ public class StockTests
         App.Alert("其中成功同步2条记录");
         Assert.Equal(2, Local("select count(*) from outstor where isup='Y' and num=12 and batchseq='b4' and validdate='20270101'"));
         Assert.Equal("2", Server.Scalar("select count(*) from pdaupload where func='C-barcodeout' and rowkey in ('84001901|1','84001901|-1')"));
-        Assert.Equal("76", Server.Scalar("select sum(stocknum) from stock where goo_code='84001' and stockcode='01' and batchseq='b4'"));
+        Assert.Equal("76", Server.Scalar("select group_concat(stocknum) from stock where goo_code='84001'"));
     }
 
     [Fact]

@@ -181,6 +181,7 @@ namespace ErpServer
 
         void Stock(string store, string location, string goo, string batch, string valid, decimal num, string billtype, string billno)
         {
+            if (valid != "") valid = GyConvert.of_ToDatetime(valid).ToString("yyyy-MM-dd HH:mm:ss");
             if (Exec("update stock set stocknum=stocknum+@p5 where stockcode=@p0 and ifnull(location,'')=@p1 and goo_code=@p2 and ifnull(batchseq,'')=@p3 and ifnull(validdate,'')=@p4",
                 store, location, goo, batch, valid, num) == 0)
                 Exec("insert into stock(stockcode,location,goo_code,batchseq,validdate,stocknum) values(@p0,@p1,@p2,@p3,@p4,@p5)", store, location, goo, batch, valid, num);
