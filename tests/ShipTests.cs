@@ -153,7 +153,7 @@ public class ShipTests
         App.Alert("扫描的二维码不是防窜码");
         Assert.Equal("13", Text("txt_totalpda"));
         SqliteHelper.ExecuteNonQuery("insert into pda_outmany(outmanyid,out_no,goo_code,barcode,num,pda_upload,type) select outmanyid,out_no,goods_code,'0',num,'N','Y' from outmany where goods_code='7002'");
-        Host.Click(Host.Run(() => ((ListView)Host.Find("list_main")).GetChildAt(1).FindViewById(Host.ResId("id", "submit"))));
+        App.Do("click submit@1");
         App.Wait("该明细已录完");
         App.Do("click outmany_hint_cancel");
         App.Do("click submit");
