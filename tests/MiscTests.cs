@@ -108,6 +108,7 @@ public class MiscTests
         App.Do("click o_submit");
         App.On("PlanDetailActivity");
         App.Wait("演示产品");
+        App.Wait("| 2.5件 | 30 |");
         App.Do("click btn_photoactivity");
         App.On("PhotoBrowseActivity");
         App.Wait("演示产品");

@@ -252,8 +252,8 @@ namespace erp.print
 			holder.cus.Text = Items.Rows[position]["goo_no"]?.ToString() + "-" + Items.Rows[position]["content"]?.ToString() + "/" + Items.Rows[position]["goo_unit"]?.ToString();
 			holder.outdate.Text = "批次:";
 			holder.barcode.Text = "条码:" + barcode;
-			holder.totalpiece.Text = (pn / sn).ToString("0.###") + "件";
-			holder.totalnum.Text = pn.ToString("0.###");
+			holder.totalpiece.Text = pn.ToString("0.###") + "件";
+			holder.totalnum.Text = (pn * sn).ToString("0.###");
 			holder.pdanum.Text = "1";
 
 			holder.submit.Text = "查看图片";
