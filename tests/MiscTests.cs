@@ -143,10 +143,19 @@ public class MiscTests
     [Fact]
     public void Web_ErpRow_ShowsPageFetchedFromUrl()
     {
-        Server.Exec("delete from httpfile where path='/apperp/mi6.htm'; insert into httpfile values('/apperp/mi6.htm',@p0)", System.Text.Encoding.UTF8.GetBytes("<html>ERP首页</html>"));
+        Server.Exec("delete from httpfile where path like '/apperp/mi6%'; insert into httpfile values('/apperp/mi6.htm',@p0),('/apperp/mi6-all.htm',@p1)", System.Text.Encoding.UTF8.GetBytes("<html>ERP首页</html>"), System.Text.Encoding.UTF8.GetBytes("<html>全员首页</html>"));
         Server.Exec("delete from mysysset where itemtype='app.url'; insert into mysysset values('app.url','url','http://app1.example/apperp/mi6-all.htm'),('app.url','gid.1','http://app1.example/apperp/mi6.htm')");
         Open("mi6", "WebActivity", "ERP");
         App.Wait("WebView webView \"<html>ERP首页</html>\"");
         Assert.Equal("http://app1.example/apperp/mi6.htm", MysysSet.of_GetMySysSet("app", "app.url"));
+        App.Start(fresh: false);
+        App.Wait("财务组");
+        App.Do("pick sp_Group 财务组");
+        App.Do("pick sp_userName cashier");
+        App.Do("type et_passWord 654321");
+        App.Do("click btn_login");
+        App.On("MainActivity");
+        App.Do("pick gridview_ActivMain ERP");
+        App.Wait("WebView webView \"<html>全员首页</html>\"");
     }
 }

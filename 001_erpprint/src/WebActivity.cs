@@ -14,15 +14,15 @@ namespace erp.print
             WebView webView = FindViewById<WebView>(Resource.Id.webView);
             new System.Threading.Thread(() =>
             {
-                string gs_website = baseclass.MysysSet.of_GetMySysSet("app", "app.url", "");
+                string gid = baseclass.BaseSql.ExecuteScalar("select gid from myuser where comname=@comname and username=@username",
+                    new string[] { "@comname=" + ErpEntity.ComName, "@username=" + ErpEntity.UserName });
+                string gs_weburl = Tools.ExecServerSqlStr("select itemvalue from mysysset where itemtype='app.url' and itemname='gid." + gid?.Replace("'", "''") + "'");
+                string gs_website = string.IsNullOrEmpty(gs_weburl) ? Tools.ExecServerSqlStr("select itemvalue from mysysset where itemtype='app.url' and itemname='url'") : gs_weburl;
                 if (string.IsNullOrEmpty(gs_website))
                 {
-                    string gid = baseclass.BaseSql.ExecuteScalar("select gid from myuser where comname=@comname and username=@username",
-                        new string[] { "@comname=" + ErpEntity.ComName, "@username=" + ErpEntity.UserName });
-                    string gs_weburl = Tools.ExecServerSqlStr("select itemvalue from mysysset where itemtype='app.url' and itemname='gid." + gid?.Replace("'", "''") + "'");
-                    gs_website = string.IsNullOrEmpty(gs_weburl) ? Tools.ExecServerSqlStr("select itemvalue from mysysset where itemtype='app.url' and itemname='url'") ?? "" : gs_weburl;
-                    baseclass.MysysSet.of_SetMySysSet("app", "app.url", gs_website, "");
+                    gs_website = baseclass.MysysSet.of_GetMySysSet("app", "app.url", "");
                 }
+                baseclass.MysysSet.of_SetMySysSet("app", "app.url", gs_website, "");
                 RunOnUiThread(() => webView.LoadUrl(gs_website));
             }).Start();
         }
