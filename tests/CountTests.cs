@@ -114,8 +114,9 @@ public class CountTests : IDisposable
         App.Do("click btn_save");
         Assert.Equal(new[] { "7001|9602|12|1|C9-01|N", "7001|9602|5|-1|C9-01|N" },
             Rows(SqliteHelper.ExecuteDataTable("select id,code,num,seq,location,isup from checkgoods where no='CG9' order by seq desc")));
+        Server.Exec("insert into pdaupload(func,rowkey) values('n_barcode_profile_comm.profilemain','7001|1')");
         App.Do("click btn_queue");
-        App.Wait("其中成功同步");
+        App.Wait("其中成功同步1条记录");
         Assert.Equal(new[] { "7001|-1", "7001|1" }, Rows(Server.Query("select rowkey from pdaupload where func='n_barcode_profile_comm.profilemain' and rowkey like '7001|%' order by rowkey")));
         Assert.Equal(0, SqliteHelper.ExecuteScalarNum("select count(*) from checkgoods where isup='N'"));
     }

@@ -20,9 +20,9 @@ public class StockTests
 
     static string Qr(long id, string code, int num, int seq, string b = "b1") => $"id={id};code={code};num={num};seq={seq};s=12;b={b};v=20270101;";
 
-    static long Notice(string code, string quality)
+    static long Notice(string code, string quality, string cus = "C001")
     {
-        Server.Exec("insert into checknotice(goo_code,cus_code,batchseq,validdate,isquality,noticenum,stockcode) values(@p0,'C001','b1','2027-01-01',@p1,24,'02')", code, quality);
+        Server.Exec("insert into checknotice(goo_code,cus_code,batchseq,validdate,isquality,noticenum,stockcode) values(@p0,@p2,'b1','2027-01-01',@p1,24,'02')", code, quality, cus);
         return long.Parse(Server.Scalar("select max(detailid) from checknotice"));
     }
 
@@ -142,7 +142,7 @@ public class StockTests
     public void InStorTmp_ScanLeftoverLabelUploadEndAndReceivingNote()
     {
         Goods("82001");
-        long id = Notice("82001", "N");
+        long id = Notice("82001", "N"), other = Notice("82001", "N", "C002");
         Host.PairedDevices.Add(Prn);
         try
         {
@@ -151,8 +151,6 @@ public class StockTests
             App.Do("pick tempsto 原料仓");
             App.Do("type outone_edit_location A-01");
             App.Wait("\"A-01\"");
-            Scan("edit", Qr(id, "82001", 12, 1));
-            Assert.True(Host.WaitFor(() => Local("select count(*) from instortmp where seq=1 and location='A-01' and store='02'") == 1), DeviceConsole.Screen());
             App.Do("click checkbox_end");
             Scan("edit", Qr(id, "82001", 12, 2));
             Assert.True(Host.WaitFor(() => Host.Find("outmany_hint_num").IsShown), DeviceConsole.Screen());
@@ -160,6 +158,10 @@ public class StockTests
             App.Do("click outmany_hint_submit");
             App.Do("button 打印");
             Assert.True(Host.WaitFor(() => Printed().Contains($"QRCODE 350,180,L,5,A,0,\"id={id};code=82001;num=5;seq=0;s=12;b=b1;v=20270101;\"")), Printed());
+            Scan("edit", Qr(other, "82001", 12, 1));
+            App.Alert("当前扫描的供应商:C002");
+            Scan("edit", Qr(id, "82001", 12, 1));
+            Assert.True(Host.WaitFor(() => Local("select count(*) from instortmp where seq=1 and location='A-01' and store='02'") == 1), DeviceConsole.Screen());
             App.Wait("num_1 \"1.4\"");
             App.Wait("num_2 \"17\"");
             Menu("查看明细");
@@ -182,6 +184,12 @@ public class StockTests
             App.Alert("已完成");
             Assert.Equal("17", Server.Scalar("select inm_quanty from inputgoods g join inputone o on o.inp_no=g.inp_no where o.detailid=@p0", id));
             Assert.Equal("17", Server.Scalar("select stocknum from stock where stockcode='02' and location='A-01' and goo_code='82001'"));
+            App.Do("type outone_edit_location A-01");
+            Scan("edit", Qr(id, "82001", 12, 1));
+            Scan("edit", Qr(id, "82001", 12, 3));
+            App.Do("click submit");
+            App.Wait("其中1条记录重复上传");
+            App.Alert("其中成功同步1条记录");
         }
         finally { Unplug(); }
     }
@@ -190,7 +198,7 @@ public class StockTests
     public void InStor_RefusesFailedAndUninspectedBatches_UploadsInspectedOne()
     {
         Goods("83001");
-        long bad = Notice("83001", "X"), raw = Notice("83001", "N"), ok = Notice("83001", "Y");
+        long bad = Notice("83001", "X"), raw = Notice("83001", "N"), ok = Notice("83001", "Y"), ok2 = Notice("83001", "Y");
         App.Open("sk5", "正式入库", "InStorActivity");
         App.Do("pick sp_store 原料仓");
         App.Do("type outone_edit_location A-02");
@@ -219,13 +227,25 @@ public class StockTests
         App.Alert("其中成功同步2条记录");
         Assert.Equal(2, Local("select count(*) from instor where isup='Y' and location='A-02'"));
         Assert.Equal("29", Server.Scalar("select stocknum from stock where stockcode='02' and location='A-02' and goo_code='83001'"));
+        Menu("删除已上传记录");
+        App.Do("button 确定");
+        App.Alert("删除成功");
+        App.Do("type outone_edit_location A-02");
+        Scan("txt_sarch", Qr(ok, "83001", 12, 3));
+        App.Wait("txt_num \"24\"");
+        Scan("txt_sarch", Qr(ok2, "83001", 12, 1));
+        App.Wait("txt_num \"48\"");
+        App.Do("click btn_submit");
+        App.Wait("其中1条记录重复上传");
+        App.Alert("其中成功同步1条记录");
+        Assert.Equal("53", Server.Scalar("select stocknum from stock where stockcode='02' and location='A-02' and goo_code='83001'"));
     }
 
     [Fact]
     public void OutStor_RefusesRepeatedBoxUnlessBulk_UploadsBatchThroughBarcodeOut()
     {
         Goods("84001");
-        Server.Exec("insert into stock values('01','','84001','b4','2027-01-01 00:00:00',100)");
+        Server.Exec("insert into stock values('01','C-01','84001','b4','2027-01-01 00:00:00',100)");
         App.Open("sk6", "出库", "OutStorActivity");
         Scan("txt_sarch", Qr(84001901, "84001", 12, 1, "b4"));
         App.Wait("规格:1*12 库存测试84001");
@@ -260,6 +280,18 @@ public class StockTests
         App.Alert("其中成功同步1条记录");
         Assert.Equal(0, Local("select count(*) from movelocation"));
         Assert.Equal(new[] { "88", "12" }, new[] { "01", "02" }.Select(s => Server.Scalar("select sum(stocknum) from stock where goo_code='85001' and stockcode=@p0 and ifnull(location,'')=@p1", s, s == "02" ? "A-02" : "")));
+        App.Do("type edit_locationno A-02");
+        Scan("txt_sarch", Qr(85001901, "85001", 12, 1, "b5"));
+        Scan("txt_sarch", Qr(85001901, "85001", 12, 2, "b5"));
+        App.Do("click btn_submit");
+        App.Wait("其中1条记录重复上传");
+        App.Alert("其中成功同步1条记录");
+        App.Do("pick sp_store_out 原料仓");
+        App.Do("type edit_locationno B-01");
+        Scan("txt_sarch", Qr(85001901, "85001", 12, 1, "b5"));
+        App.Do("click btn_submit");
+        App.Alert("其中成功同步1条记录");
+        Assert.Equal("01:76 02A-02:12 02B-01:12", Server.Scalar("select group_concat(stockcode||ifnull(location,'')||':'||stocknum,' ') from (select * from stock where goo_code='85001' order by stockcode,location)"));
     }
 
     [Fact]

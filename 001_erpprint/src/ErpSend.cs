@@ -51,7 +51,7 @@ namespace erp.print
             int ok = 0;
             foreach (DataRow row in ldt_sqlite.Rows)
             {
-                string state = gydatatable.of_GetData(ldt_result, 0, "state", "");
+                string state = gydatatable.of_GetData(ldt_result, ldt_sqlite.Rows.IndexOf(row), "state", "");
                 string id = row["id"] == null ? "" : row["id"].ToString();
                 string seq = row["seq"] == null ? "" : row["seq"].ToString();
                 SqliteHelper.ExecuteNonQuery("update movelocation set isup=@isup where id=@id and seq=@seq", "@isup=" + state, "@id=" + id, "@seq=" + seq);
@@ -114,7 +114,7 @@ namespace erp.print
             int ok = 0;
             foreach (DataRow row in ldt_sqlite.Rows)
             {
-                string state = gydatatable.of_GetData(ldt_result, 0, "state", "");
+                string state = gydatatable.of_GetData(ldt_result, ldt_sqlite.Rows.IndexOf(row), "state", "");
                 string id = row["id"] == null ? "" : row["id"].ToString();
                 string seq = row["seq"] == null ? "" : row["seq"].ToString();
                 SqliteHelper.ExecuteNonQuery("update instortmp set isup=@isup where id=@id and seq=@seq", "@isup=" + state, "@id=" + id, "@seq=" + seq);
@@ -215,7 +215,7 @@ namespace erp.print
             int ok = 0;
             foreach (DataRow row in ldt_sqlite.Rows)
             {
-                string state = gydatatable.of_GetData(ldt_result, 0, "state", "");
+                string state = gydatatable.of_GetData(ldt_result, ldt_sqlite.Rows.IndexOf(row), "state", "");
                 string id = row["id"] == null ? "" : row["id"].ToString();
                 string seq = row["seq"] == null ? "" : row["seq"].ToString();
                 SqliteHelper.ExecuteNonQuery("update instor set isup=@isup where id=@id and seq=@seq", "@isup=" + state, "@id=" + id, "@seq=" + seq);
@@ -356,7 +356,7 @@ namespace erp.print
 
                 for (int i = 0; i < ldt_sqlite.Rows.Count; i++)
                 {
-                    string state = gydatatable.of_GetData(ldt_result, 0, "state", "");
+                    string state = gydatatable.of_GetData(ldt_result, i, "state", "");
                     string goo_code = gydatatable.of_GetData(ldt_sqlite, i, "goo_code", "");
                     SqliteHelper.ExecuteNonQuery("update firstcheck set isup=@isup where goo_code=@goo_code", "@isup=Y", "@goo_code=" + goo_code);
                     if (state == "Y")
@@ -417,7 +417,7 @@ namespace erp.print
 
                 for (int i = 0; i < ldt_sqlite.Rows.Count; i++)
                 {
-                    string state = gydatatable.of_GetData(ldt_result, 0, "state", "");
+                    string state = gydatatable.of_GetData(ldt_result, i, "state", "");
                     string goo_code = gydatatable.of_GetData(ldt_sqlite, i, "goo_code", "");
                     SqliteHelper.ExecuteNonQuery("update checkgoods set isup=@isup where code=@goo_code and no=@no", "@isup=Y", "@goo_code=" + goo_code, "@no=" + as_period);
                     if (state == "Y")
@@ -554,7 +554,7 @@ namespace erp.print
 
                 for (int i = 0; i < barcode.Rows.Count; i++)
                 {
-                    string state = gydatatable.of_GetData(ldt_result, 0, "state", "");
+                    string state = gydatatable.of_GetData(ldt_result, i, "state", "");
                     if (state == "Y")
                         ok++;
                     else
@@ -771,7 +771,7 @@ namespace erp.print
                 int ok = 0;
                 foreach (DataRow row in ldt_sqlite.Rows)
                 {
-                    string state = gydatatable.of_GetData(ldt_result, 0, "state", "Y");
+                    string state = gydatatable.of_GetData(ldt_result, ldt_sqlite.Rows.IndexOf(row), "state", "Y");
                     string detailid = row["detailid"] == null ? "" : row["detailid"].ToString();
                     string id = row["id"] == null ? "" : row["id"].ToString();
                     string seq = row["seq"] == null ? "" : row["seq"].ToString();

@@ -515,6 +515,7 @@ namespace erp.print
             sql.of_AddCol("location", outone_txt_location.Text);
             sql.of_AddCol("batchseq", ls_batchseq);
             sql.of_AddCol("validdate", ls_validdate);
+            sql.of_AddCol("memo", (string)outmany_hint_title.Tag);
             sql.of_execute();
             ShowNum();
             AlertDialog.Builder b = new AlertDialog.Builder(this);
@@ -812,6 +813,7 @@ namespace erp.print
 
                         if (lb_end)
                         {
+                            outmany_hint_title.Tag = cus_code;
                             ManualOutOne(ls_sarch, ldt_goods.Rows[0]["goo_name"]?.ToString());
                             return;
                         }

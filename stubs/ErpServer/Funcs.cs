@@ -57,7 +57,7 @@ namespace ErpServer
             ["n_inputone_print.of_GetInputOne"] = GetInputOne,
             ["n_CheckProfileMain.GetResult"] = c => Table(c, "select c.period,c.stockcode,s.sto_name,c.begindate from checkprofile c left join store s on s.sto_code=c.stockcode where ifnull(c.isend,'N')<>'Y'"),
             ["n_barcode_inputone.inputone"] = c => InputOne(c, Bill(c, "n_barcode_inputone.inputone", "id,seq", 0)),
-            ["n_barcode_movemain.movemain"] = c => Bill(c, "n_barcode_movemain.movemain", "id,seq", 1),
+            ["n_barcode_movemain.movemain"] = MoveMain,
             ["n_barcode_profile.profilemain"] = c => Bill(c, "n_barcode_profile.profilemain", "goo_code,batchseq,location", 1),
             ["n_barcode_profile_comm.profilemain"] = c => Bill(c, "n_barcode_profile_comm.profilemain", "id,seq", 0),
             ["n_barcode_backmater.backmatermain"] = c => Bill(c, "n_barcode_backmater.backmatermain", "id,goo_code,batchseq", 1),
@@ -198,8 +198,10 @@ namespace ErpServer
                 if (func == "C-barcodeoutone") Exec("update outone set haveoutstock='Y' where out_no=@p0 or totalno=@p0", r["out_no"]);
                 if (func == "C-barcodegetmater") Exec("update getmatermain set haveout='y' where gm_no=@p0; update repairmain set haveout='y' where repairno=@p0", r["gm_no"]);
                 if (func == "C-barcodeout")
-                    Stock(Scalar("select stockcode from stock where goo_code=@p0 and ifnull(batchseq,'')=@p1 order by stocknum desc limit 1", r["code"], r["batchseq"].ToString()),
-                        "", r["code"].ToString(), r["batchseq"].ToString(), r["validdate"].ToString(), -GyConvert.of_ToDecimal(r["num"].ToString()), func, r["id"].ToString());
+                {
+                    DataTable st = Query("select stockcode,ifnull(location,'') as location from stock where goo_code=@p0 and ifnull(batchseq,'')=@p1 order by stocknum desc limit 1", r["code"], r["batchseq"].ToString());
+                    Stock(gydatatable.of_GetData(st, 0, "stockcode"), gydatatable.of_GetData(st, 0, "location"), r["code"].ToString(), r["batchseq"].ToString(), r["validdate"].ToString(), -GyConvert.of_ToDecimal(r["num"].ToString()), func, r["id"].ToString());
+                }
             }
             int ok = rows.Select("state='Y'").Length;
             return One("rcstr", $"共{rows.Rows.Count}条,成功{ok}条,重复{rows.Rows.Count - ok}条", "rcdata", rows);
@@ -327,11 +329,26 @@ namespace ErpServer
             return rc;
         }
 
+        string MoveMain(Call c)
+        {
+            DataTable rows = c.T["barcode"] = c.T.GetValueOrDefault("barcode") ?? new DataTable();
+            rows.Columns.Add("leftover"); // 一张送检单的入库记一次, 尾数(seq 0)记一次
+            foreach (DataRow r in rows.Rows) r["leftover"] = r["seq"].ToString() == "0" ? "Y" : "N";
+            return Bill(c, "n_barcode_movemain.movemain", "id,leftover", 1);
+        }
+
         string MoveLocation(Call c)
         {
             DataTable rows = c.T.GetValueOrDefault("barcode") ?? new DataTable();
             string from = rows.ExtendedProperties["fromstockcode"]?.ToString(), to = rows.ExtendedProperties["tostockcode"]?.ToString();
-            c.Out["barcode"] = Upload("n_barcode_movelocation.MoveLocation", rows, "id,seq", from + ">" + to, c.S);
+            rows.Columns.Add("moveno"); // 箱子的第几次调拨: 调入它已在的仓库库位是重复
+            foreach (DataRow r in rows.Rows)
+            {
+                string box = r["id"] + "|" + r["seq"] + "|";
+                int n = int.Parse(Scalar("select count(*) from pdaupload where func='n_barcode_movelocation.MoveLocation' and rowkey like @p0", box + "%"));
+                r["moveno"] = n > 0 && Scalar("select json_extract(rowdata,'$.store')||'/'||json_extract(rowdata,'$.location') from pdaupload where func='n_barcode_movelocation.MoveLocation' and rowkey=@p0", box + (n - 1)) == r["store"] + "/" + r["location"] ? n - 1 : n;
+            }
+            c.Out["barcode"] = Upload("n_barcode_movelocation.MoveLocation", rows, "id,seq,moveno", from + ">" + to, c.S);
             foreach (DataRow r in c.Out["barcode"].Select("state='Y'"))
             {
                 decimal num = GyConvert.of_ToDecimal(r["num"].ToString());
