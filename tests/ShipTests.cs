@@ -107,20 +107,28 @@ public class ShipTests
         Assert.Equal("camera photo", File.ReadAllText(Path.Combine(dir, Path.GetFileName(shot))));
         Assert.Equal("gallery photo", File.ReadAllText(Path.Combine(dir, "gallery-ship.jpg")));
         Assert.Equal(Path.GetFileName(shot) + ",gallery-ship.jpg", Local("select group_concat(filename) from (select * from pda_expressno where out_no='SO-3' order by insdate)"));
+        App.Do("click titlebar_left_btn");
+        App.On("OutManyActivity");
+        App.Do("type tleditText1 id=31;code=7001;num=12;seq=1;s=12;b=B1;v=20270101;");
+        App.Do("click tlbtn1");
+        App.Do("click tlbtn_end");
+        App.Wait("共上传1条明细记录");
+        Assert.Equal("SF300 " + Path.GetFileName(shot) + ",gallery-ship.jpg", Server.Scalar("select expressno||' '||(select group_concat(filename) from (select * from outoneimg where out_no='SO-3' order by insdate,filename)) from outone where out_no='SO-3'"));
     }
 
     [Fact]
     public void OutOneTotal_ScanTotalNo_ShipsItsOrdersInOutMany()
     {
         Order("SO-4A", "TT-4", ("7001", 12));
-        Order("SO-4B", "TT-4", ("7003", 6), ("7002", 5));
+        Order("SO-4B", "TT-4", ("7003", 6), ("7001", 5));
         Open("sh4", "汇总发货", "OutOneTotalActivity");
         App.Do("type txt_sarch TT-4");
         App.Do("key enter");
         App.On("OutManyActivity");
         App.Wait("单号:TT-4");
         Assert.Equal("23", Text("outonemain_totalnum"));
-        foreach (string qr in new[] { "41;code=7001;num=12;seq=1;s=12", "42;code=7003;num=6;seq=1;s=6", "43;code=7002;num=5;seq=1;s=5" })
+        Assert.Equal("7001 17,7003 6", Local("select group_concat(goods_code||' '||num) from (select * from outmany order by seq)"));
+        foreach (string qr in new[] { "41;code=7001;num=12;seq=1;s=12", "42;code=7003;num=6;seq=1;s=6", "43;code=7001;num=5;seq=1;s=5" })
         {
             App.Do($"type tleditText1 id={qr};b=B1;v=20270101;");
             App.Do("click tlbtn1");
@@ -152,18 +160,28 @@ public class ShipTests
         App.Do("key enter");
         App.Alert("扫描的二维码不是防窜码");
         Assert.Equal("13", Text("txt_totalpda"));
-        SqliteHelper.ExecuteNonQuery("insert into pda_outmany(outmanyid,out_no,goo_code,barcode,num,pda_upload,type) select outmanyid,out_no,goods_code,'0',num,'N','Y' from outmany where goods_code='7002'");
+        App.Do("click submit@1");
+        App.Do("click outmany_hint_cancel");
+        App.Do("type txt_sarch http://fw.cn/?c=A1_2001");
+        App.Do("key enter");
+        SqliteHelper.ExecuteNonQuery("insert into pda_outmany(outmanyid,out_no,goo_code,barcode,num,pda_upload,type) select outmanyid,out_no,goods_code,'0',1,'N','Y' from outmany where goods_code='7002'");
         App.Do("click submit@1");
         App.Wait("该明细已录完");
         App.Do("click outmany_hint_cancel");
         App.Do("click submit");
         App.Wait("请填出货数量或缺货数量");
         App.Do("click outmany_hint_submit");
-        Assert.Equal("24", Text("txt_totalpda"));
-        Assert.Equal("http://fw.cn/?c=A1_9001 12 F,http://fw.cn/?c=A1_1002 1 F,0 2 Y,0 11 Y", Local("select group_concat(barcode||' '||num||' '||type) from pda_outmany"));
+        Assert.Equal("25", Text("txt_totalpda"));
+        Assert.Equal("http://fw.cn/?c=A1_9001 7001 12 F,http://fw.cn/?c=A1_1002 7001 1 F,http://fw.cn/?c=A1_2001 7002 1 F,0 7002 1 Y,0 7001 11 Y", Local("select group_concat(barcode||' '||goo_code||' '||num||' '||type) from pda_outmany"));
+        App.Do("click btn_express");
+        App.On("OutManyExpressActivity");
+        App.Do("type txt_expressno SF500");
+        App.Do("click btn_express");
+        App.Do("click titlebar_left_btn");
+        App.On("OutManyFwActivity");
         App.Do("click btn_end");
-        App.Wait("共上传4条明细记录\\n其中成功同步4条记录");
-        Assert.Equal("2", Server.Scalar("select count(*) from pdaupload where func='C-barcodeoutone' and rowkey like '%|http://fw.cn/?c=A1_%|F'"));
+        App.Wait("共上传5条明细记录\\n其中成功同步5条记录");
+        Assert.Equal("3 SF500", Server.Scalar("select count(*)||' '||(select expressno from outone where out_no='SO-5') from pdaupload where func='C-barcodeoutone' and rowkey like '%|http://fw.cn/?c=A1_%|F'"));
         Assert.Equal("Y", Local("select group_concat(distinct pda_upload) from pda_outmany"));
     }
 

@@ -867,7 +867,7 @@ namespace erp.print
             adt_run = gydatatable.of_AddColumn(adt_run, "expressno", expressno);
 
             DataTable ldt_images = SqliteHelper.ExecuteDataTable(@"select filename,insdate from pda_expressno where out_no=@out_no", "@out_no=" + out_no);
-            adt_run = gydatatable.of_AddColumn_byte(adt_run, "expressno", ldt_images);        //把sqlite的表采用字节上传
+            adt_run = gydatatable.of_AddColumn_byte(adt_run, "images", ldt_images);        //把sqlite的表采用字节上传
 
 
             DataTable adt_return;
@@ -953,7 +953,7 @@ namespace erp.print
             adt_run = gydatatable.of_AddColumn(adt_run, "expressno", expressno);
 
             DataTable ldt_images = SqliteHelper.ExecuteDataTable(@"select filename,insdate from pda_expressno where out_no=@out_no", "@out_no=" + out_no);
-            adt_run = gydatatable.of_AddColumn_byte(adt_run, "expressno", ldt_images);        //把sqlite的表采用字节上传
+            adt_run = gydatatable.of_AddColumn_byte(adt_run, "images", ldt_images);        //把sqlite的表采用字节上传
 
 
             DataTable adt_return;

@@ -231,7 +231,7 @@ namespace erp.print
             gooname = dr["goo_name"]?.ToString();
             outmanyid = dr["outmanyid"]?.ToString();
             string s_num = dr["num"]?.ToString();
-            string goocode = dr["goo_code"]?.ToString();
+            goocode = dr["goo_code"]?.ToString();
             decimal num;
             decimal.TryParse(s_num, out num);
 

@@ -195,7 +195,8 @@ namespace ErpServer
             foreach (DataRow r in rows.Rows)
             {
                 if (r["state"].ToString() != "Y") continue;
-                if (func == "C-barcodeoutone") Exec("update outone set haveoutstock='Y' where out_no=@p0 or totalno=@p0", r["out_no"]);
+                if (func == "C-barcodeoutone") Exec("update outone set haveoutstock='Y',expressno=@p1 where out_no=@p0 or totalno=@p0", r["out_no"], q.Str("expressno"));
+                if (func == "C-barcodeoutone") foreach (DataRow i in (q.Tb("images") ?? new DataTable()).Rows) Exec("insert or ignore into outoneimg values(@p0,@p1,@p2)", r["out_no"], i["filename"], i["insdate"]);
                 if (func == "C-barcodegetmater") Exec("update getmatermain set haveout='y' where gm_no=@p0; update repairmain set haveout='y' where repairno=@p0", r["gm_no"]);
                 if (func == "C-barcodeout")
                     Stock(Scalar("select stockcode from stock where goo_code=@p0 and ifnull(batchseq,'')=@p1 order by stocknum desc limit 1", r["code"], r["batchseq"].ToString()),
@@ -284,7 +285,7 @@ namespace ErpServer
             string billno = gydatatable.of_GetData(c.T.GetValueOrDefault("main"), 0, "billno");
             c.Out["traffic"] = Query("select totalno as out_no,out_date,cus_code,human,remark,haveout,salecusname,stockcode,modifydate from outone where totalno=@p0 and ifnull(haveoutstock,'N')<>'Y' group by totalno", billno);
             if (c.Out["traffic"].Rows.Count == 0) throw new Exception("汇总单不存在或已出仓:" + billno);
-            c.Out["many"] = Query("select m.* from outmany m join outone o on o.out_no=m.out_no where o.totalno=@p0 order by m.out_no,m.seq", billno);
+            c.Out["many"] = Query("select min(m.outmanyid) as outmanyid,m.goods_code,sum(m.num) as num,m.manymemo,m.remark,row_number() over (order by min(m.out_no),min(m.seq)) as seq,m.batchseq,m.validdate,m.location from outmany m join outone o on o.out_no=m.out_no where o.totalno=@p0 group by m.goods_code order by seq", billno);
             c.Out["total"] = Query("select m.goods_code,sum(m.num) as num from outmany m join outone o on o.out_no=m.out_no where o.totalno=@p0 group by m.goods_code", billno);
             return "OK";
         }

@@ -31,7 +31,8 @@ create table stockchange(id integer primary key, stockcode text, location text, 
   innum numeric, outnum numeric, chdate text);
 create table checknotice(detailid integer primary key, goo_code text, cus_code text, batchseq text, validdate text, isquality text, noticenum numeric, stockcode text, finished text);
 create table outone(out_no text primary key, out_date text, cus_code text, human text, remark text, haveout text, salecusname text, stockcode text, modifydate text,
-  outtype text, haveoutstock text, totalno text);
+  outtype text, haveoutstock text, totalno text, expressno text);
+create table outoneimg(out_no text, filename text, insdate text, primary key(out_no, filename));
 create table outmany(outmanyid integer primary key, out_no text, goods_code text, num numeric, manymemo text, seq integer, remark text, batchseq text, validdate text, location text);
 create table batchnum(batchid integer primary key, batchseq text, stockcode text, goo_code text, billnum numeric, billno text, billtype text);
 create table getmatermain(gm_no text primary key, gm_date text, selfno text, type text, store text, cus_code text, human text, memo text, haveout text, isextra text);
