@@ -180,49 +180,17 @@ namespace erp.print
                 }
 
                 menu.ShowMessage(string.Format("正在保存{0}...", "主表"));
-                SqliteDbca idbca = new SqliteDbca();
-                foreach (DataRow ldr_temp in ldt_main.Rows)
-                {
-                    Sqlite_create_sql ls_sql = new Sqlite_create_sql(idbca, "outone");
-                    ls_sql.of_AddCol("out_no", ldr_temp["out_no"]);
-                    ls_sql.of_AddCol("out_date", ldr_temp["out_date"]);
-                    ls_sql.of_AddCol("modifydate", ldr_temp["modifydate"]);
-                    ls_sql.of_AddCol("cus_code", ldr_temp["cus_code"]);
-                    ls_sql.of_AddCol("salecusname", ldr_temp["salecusname"]);
-                    ls_sql.of_AddCol("human", ldr_temp["human"]);
-                    ls_sql.of_AddCol("remark", ldr_temp["remark"]);
-                    ls_sql.of_AddCol("haveout", ldr_temp["haveout"]);
-                    ls_sql.of_AddCol("stockcode", ldr_temp["stockcode"]);
-                    ls_sql.of_execute();
-
-                }
-                idbca.CommitAndClose();
+                of_SaveOutone(ldt_main, null);
 
                 menu.ShowMessage(string.Format("正在保存{0}...", "明细表"));
 
-                idbca = new SqliteDbca();
-                foreach (DataRow ldr_temp in ldt_detail.Rows)
-                {
-                    Sqlite_create_sql ls_sql = new Sqlite_create_sql(idbca, "outmany");
-                    ls_sql.of_AddCol("outmanyid", ldr_temp["outmanyid"]);
-                    ls_sql.of_AddCol("out_no", ldr_temp["out_no"]);
-                    ls_sql.of_AddCol("goods_code", ldr_temp["goods_code"]);
-                    ls_sql.of_AddCol("manymemo", ldr_temp["manymemo"]);
-                    ls_sql.of_AddCol("remark", ldr_temp["remark"]);
-                    ls_sql.of_AddCol("num", ldr_temp["num"]);
-                    ls_sql.of_AddCol("seq", ldr_temp["seq"]);
-                    ls_sql.of_AddCol("batchseq", ldr_temp["batchseq"]);
-                    ls_sql.of_AddCol("validdate", ldr_temp["validdate"]);
-                    ls_sql.of_AddCol("location", ldr_temp["location"]);
-                    ls_sql.of_execute();
-                }
-                idbca.CommitAndClose();
+                of_SaveOutmany(ldt_detail, null);
 
 
 
 
                 menu.ShowMessage(string.Format("正在保存{0}...", "批次表"));
-                idbca = new SqliteDbca();
+                SqliteDbca idbca = new SqliteDbca();
                 foreach (DataRow ldr_temp in ldt_batchnum.Rows)
                 {
                     Sqlite_create_sql ls_sql = new Sqlite_create_sql(idbca, "batchnum");
@@ -318,43 +286,12 @@ namespace erp.print
                     SqliteHelper.ExecuteNonQuery("delete from outone");
                     SqliteHelper.ExecuteNonQuery("delete from outmany");
 
-                    SqliteDbca idbca = new SqliteDbca();
-                    foreach (DataRow ldr_temp in ldt_main.Rows)
-                    {
-                        Sqlite_create_sql ls_sql = new Sqlite_create_sql(idbca, "outone");
-                        ls_sql.of_AddCol("out_no", ldr_temp["out_no"]);
-                        ls_sql.of_AddCol("out_date", ldr_temp["out_date"]);
-                        ls_sql.of_AddCol("modifydate", ldr_temp["modifydate"]);
-                        ls_sql.of_AddCol("cus_code", ldr_temp["cus_code"]);
-                        ls_sql.of_AddCol("salecusname", ldr_temp["salecusname"]);
-                        ls_sql.of_AddCol("human", ldr_temp["human"]);
-                        ls_sql.of_AddCol("remark", ldr_temp["remark"]);
-                        ls_sql.of_AddCol("haveout", ldr_temp["haveout"]);
-                        ls_sql.of_AddCol("stockcode", ldr_temp["stockcode"]);
-                        ls_sql.of_execute();
-                    }
-                    idbca.CommitAndClose();
+                    of_SaveOutone(ldt_main, null);
 
 
                     menu.ShowMessage(string.Format("正在保存{0}...", "明细表"));
 
-                    idbca = new SqliteDbca();
-                    foreach (DataRow ldr_temp in ldt_detail.Rows)
-                    {
-                        Sqlite_create_sql ls_sql = new Sqlite_create_sql(idbca, "outmany");
-                        ls_sql.of_AddCol("outmanyid", ldr_temp["outmanyid"]);
-                        ls_sql.of_AddCol("out_no", ldr_temp["out_no"]);
-                        ls_sql.of_AddCol("goods_code", ldr_temp["goods_code"]);
-                        ls_sql.of_AddCol("manymemo", ldr_temp["manymemo"]);
-                        ls_sql.of_AddCol("remark", ldr_temp["remark"]);
-                        ls_sql.of_AddCol("num", ldr_temp["num"]);
-                        ls_sql.of_AddCol("seq", ldr_temp["seq"]);
-                        ls_sql.of_AddCol("batchseq", ldr_temp["batchseq"]);
-                        ls_sql.of_AddCol("validdate", ldr_temp["validdate"]);
-                        ls_sql.of_AddCol("location", ldr_temp["location"]);
-                        ls_sql.of_execute();
-                    }
-                    idbca.CommitAndClose();
+                    of_SaveOutmany(ldt_detail, null);
 
                     MP3Sound(true);
 
@@ -410,6 +347,53 @@ namespace erp.print
                 Finish();
             }
             return base.DispatchKeyEvent(e);
+        }
+
+        /// <summary>
+        /// 把出货单主表存入本地outone; as_outno不为空时用它作单号(汇总单)
+        /// </summary>
+        public static void of_SaveOutone(DataTable adt_main, string as_outno)
+        {
+            SqliteDbca idbca = new SqliteDbca();
+            foreach (DataRow ldr_temp in adt_main.Rows)
+            {
+                Sqlite_create_sql ls_sql = new Sqlite_create_sql(idbca, "outone");
+                ls_sql.of_AddCol("out_no", as_outno ?? ldr_temp["out_no"]);
+                ls_sql.of_AddCol("out_date", ldr_temp["out_date"]);
+                ls_sql.of_AddCol("modifydate", ldr_temp["modifydate"]);
+                ls_sql.of_AddCol("cus_code", ldr_temp["cus_code"]);
+                ls_sql.of_AddCol("salecusname", ldr_temp["salecusname"]);
+                ls_sql.of_AddCol("human", ldr_temp["human"]);
+                ls_sql.of_AddCol("remark", ldr_temp["remark"]);
+                ls_sql.of_AddCol("haveout", ldr_temp["haveout"]);
+                ls_sql.of_AddCol("stockcode", ldr_temp["stockcode"]);
+                ls_sql.of_execute();
+            }
+            idbca.CommitAndClose();
+        }
+
+        /// <summary>
+        /// 把出货单明细表存入本地outmany; as_outno不为空时用它作单号(汇总单)
+        /// </summary>
+        public static void of_SaveOutmany(DataTable adt_detail, string as_outno)
+        {
+            SqliteDbca idbca = new SqliteDbca();
+            foreach (DataRow ldr_temp in adt_detail.Rows)
+            {
+                Sqlite_create_sql ls_sql = new Sqlite_create_sql(idbca, "outmany");
+                ls_sql.of_AddCol("outmanyid", ldr_temp["outmanyid"]);
+                ls_sql.of_AddCol("out_no", as_outno ?? ldr_temp["out_no"]);
+                ls_sql.of_AddCol("goods_code", ldr_temp["goods_code"]);
+                ls_sql.of_AddCol("manymemo", ldr_temp["manymemo"]);
+                ls_sql.of_AddCol("remark", ldr_temp["remark"]);
+                ls_sql.of_AddCol("num", ldr_temp["num"]);
+                ls_sql.of_AddCol("seq", ldr_temp["seq"]);
+                ls_sql.of_AddCol("batchseq", ldr_temp["batchseq"]);
+                ls_sql.of_AddCol("validdate", ldr_temp["validdate"]);
+                ls_sql.of_AddCol("location", ldr_temp["location"]);
+                ls_sql.of_execute();
+            }
+            idbca.CommitAndClose();
         }
     }
 

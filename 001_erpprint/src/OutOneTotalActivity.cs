@@ -165,40 +165,8 @@ namespace erp.print
                             SqliteHelper.ExecuteNonQuery("delete from outone");
                             SqliteHelper.ExecuteNonQuery("delete from outmany");
 
-                            SqliteDbca idbca = new SqliteDbca();
-                            foreach (DataRow ldr_temp in ldt_outno.Rows)
-                            {
-                                Sqlite_create_sql ls_sql = new Sqlite_create_sql(idbca, "outone");
-                                ls_sql.of_AddCol("out_no", ls_billno);
-                                ls_sql.of_AddCol("out_date", ldr_temp["out_date"]);
-                                ls_sql.of_AddCol("modifydate", ldr_temp["modifydate"]);
-                                ls_sql.of_AddCol("cus_code", ldr_temp["cus_code"]);
-                                ls_sql.of_AddCol("salecusname", ldr_temp["salecusname"]);
-                                ls_sql.of_AddCol("human", ldr_temp["human"]);
-                                ls_sql.of_AddCol("remark", ldr_temp["remark"]);
-                                ls_sql.of_AddCol("haveout", ldr_temp["haveout"]);
-                                ls_sql.of_AddCol("stockcode", ldr_temp["stockcode"]);
-                                ls_sql.of_execute();
-                            }
-                            idbca.CommitAndClose();
-
-                            idbca = new SqliteDbca();
-                            foreach (DataRow ldr_temp in ldt_invoiceno.Rows)
-                            {
-                                Sqlite_create_sql ls_sql = new Sqlite_create_sql(idbca, "outmany");
-                                ls_sql.of_AddCol("outmanyid", ldr_temp["outmanyid"]);
-                                ls_sql.of_AddCol("out_no", ls_billno);
-                                ls_sql.of_AddCol("goods_code", ldr_temp["goods_code"]);
-                                ls_sql.of_AddCol("manymemo", ldr_temp["manymemo"]);
-                                ls_sql.of_AddCol("remark", ldr_temp["remark"]);
-                                ls_sql.of_AddCol("num", ldr_temp["num"]);
-                                ls_sql.of_AddCol("seq", ldr_temp["seq"]);
-                                ls_sql.of_AddCol("batchseq", ldr_temp["batchseq"]);
-                                ls_sql.of_AddCol("validdate", ldr_temp["validdate"]);
-                                ls_sql.of_AddCol("location", ldr_temp["location"]);
-                                ls_sql.of_execute();
-                            }
-                            idbca.CommitAndClose();
+                            OutOneActivity.of_SaveOutone(ldt_outno, ls_billno);
+                            OutOneActivity.of_SaveOutmany(ldt_invoiceno, ls_billno);
                            MP3Sound(true);
                             ShowAlter(this, "成功", "提示：");
                    
