@@ -286,12 +286,13 @@ public class StockTests
         App.Do("click btn_submit");
         App.Wait("其中1条记录重复上传");
         App.Alert("其中成功同步1条记录");
+        Server.Exec("insert into stock values('02','A-09','85001','b5','2027-01-01 00:00:00',50)");
         App.Do("pick sp_store_out 原料仓");
         App.Do("type edit_locationno B-01");
         Scan("txt_sarch", Qr(85001901, "85001", 12, 1, "b5"));
         App.Do("click btn_submit");
         App.Alert("其中成功同步1条记录");
-        Assert.Equal("01:76 02A-02:12 02B-01:12", Server.Scalar("select group_concat(stockcode||ifnull(location,'')||':'||stocknum,' ') from (select * from stock where goo_code='85001' order by stockcode,location)"));
+        Assert.Equal("01:76 02A-02:12 02A-09:50 02B-01:12", Server.Scalar("select group_concat(stockcode||ifnull(location,'')||':'||stocknum,' ') from (select * from stock where goo_code='85001' order by stockcode,location)"));
     }
 
     [Fact]

@@ -220,6 +220,8 @@ namespace ErpServer
                     Stock(store, gydatatable.of_GetData(r, "location"), goo, gydatatable.of_GetData(r, "batchseq"), gydatatable.of_GetData(r, "validdate"),
                         stockSign * GyConvert.of_ToDecimal(gydatatable.of_GetData(r, "num")), func, gydatatable.of_GetData(r, "id"));
             }
+            if (func.EndsWith(".profilemain") && new[] { "0", "1" }.Contains(gydatatable.of_GetData(main, 0, "profile_type"))) // 期初, 盘点的重复记录答 SK
+                foreach (DataRow r in rows.Select("state='C'")) r["state"] = "SK";
             c.Out["barcode"] = rows;
             return "OK";
         }
@@ -354,7 +356,9 @@ namespace ErpServer
             {
                 decimal num = GyConvert.of_ToDecimal(r["num"].ToString());
                 string code = r["code"].ToString(), batch = r["batchseq"].ToString(), valid = r["validdate"].ToString();
-                Stock(from, Scalar("select location from stock where stockcode=@p0 and goo_code=@p1 and ifnull(batchseq,'')=@p2 order by stocknum desc limit 1", from, code, batch), code, batch, valid, -num, "movelocation", r["id"].ToString());
+                // 箱子上次调入的是调出仓库时从那个库位调出, 第一次调拨从该批次库存最多的库位
+                Stock(from, Scalar("select coalesce((select json_extract(rowdata,'$.location') from pdaupload where func='n_barcode_movelocation.MoveLocation' and rowkey=@p3 and json_extract(rowdata,'$.store')=@p0), (select location from stock where stockcode=@p0 and goo_code=@p1 and ifnull(batchseq,'')=@p2 order by stocknum desc limit 1))",
+                    from, code, batch, r["id"] + "|" + r["seq"] + "|" + (int.Parse(r["moveno"].ToString()) - 1)), code, batch, valid, -num, "movelocation", r["id"].ToString());
                 Stock(to, r["location"].ToString(), code, batch, valid, num, "movelocation", r["id"].ToString());
             }
             return "OK";
