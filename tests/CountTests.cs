@@ -60,7 +60,7 @@ public class CountTests : IDisposable
     public void Firstcheck_CountsPrintsUploadsThenSendsToSharedPrinter()
     {
         Goods("9601", 10, "96010101", "2027-03-01 00:00:00", 5);
-        Goods("9603", 10, "96030101", "2027-03-01 00:00:00", 0);
+        Goods("9610", 10, "96100101", "2027-03-01 00:00:00", 0);
         Server.Exec("insert into printer values('共享打印机9','仓库')");
         int before = int.Parse(Server.Scalar("select ifnull(max(detailid),0) from printdetail"));
         App.Open("cnt1", "期初盘点", "FirstcheckActivity");
@@ -79,14 +79,14 @@ public class CountTests : IDisposable
         Assert.Equal("96010101|2027-03-01 00:00:00|25|10|02|A-01|N", Rows(SqliteHelper.ExecuteDataTable("select batchseq,validdate,num,specnum,store,location,isup from firstcheck"))[0]);
         string labels = Printed(prn, $"id={int.Parse(id) - 2};code=9601;num=5;seq=0;s=10;b=96010101;v=20270301;");
         Assert.Contains($"id={id};code=9601;num=10;seq=1;s=10;b=96010101;v=20270301;", labels);
-        App.Do("type firstcheck_txt_search C-9603");
+        App.Do("type firstcheck_txt_search C-9610");
         App.Do("click firstcheckitem_check");
         App.Do("type firstcheck_hint_txt_totalnum 10");
         App.Do("click firstcheck_hint_btn_submit");
         App.Wait("本次是否打印");
         App.Do("button 稍后重新打印");
         App.Alert("保存成功");
-        Server.Exec("insert into pdaupload(func,rowkey) values('n_barcode_profile.profilemain',@p0)", SqliteHelper.ExecuteScalar("select goo_code||'|'||batchseq||'|'||location from firstcheck where goo_code='9603'"));
+        Server.Exec("insert into pdaupload(func,rowkey) values('n_barcode_profile.profilemain',@p0)", SqliteHelper.ExecuteScalar("select goo_code||'|'||batchseq||'|'||location from firstcheck where goo_code='9610'"));
         App.Do("click firstcheck_btn_submit");
         App.Wait("其中1条记录重复上传");
         App.Wait("其中成功同步1条记录");
