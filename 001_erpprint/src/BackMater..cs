@@ -711,6 +711,7 @@ namespace erp.print
                 });
                 dialog.SetCancelable(false);
                 UIBuilderShow(this, dialog);
+                return;
             }
             ErpPrint.localAdapter = BluetoothAdapter.DefaultAdapter;
             if (ErpPrint.localAdapter == null)
@@ -737,6 +738,7 @@ namespace erp.print
                     });
                     dialog.SetCancelable(false);
                     UIBuilderShow(this, dialog);
+                    return;
                 }
 
                 int detailid = info.detailid;
@@ -852,8 +854,12 @@ namespace erp.print
         {
             if (e.KeyCode == Keycode.Back)
             {
-                this.StartActivity(new Intent(this, typeof(MainActivity)));
-                this.Finish();
+                if (e.Action == KeyEventActions.Down)
+                {
+                    this.StartActivity(new Intent(this, typeof(MainActivity)));
+                    this.Finish();
+                }
+                return true;
             }
 
             return base.DispatchKeyEvent(e);
