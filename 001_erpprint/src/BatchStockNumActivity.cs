@@ -122,6 +122,10 @@ namespace erp.print
                 {
                     Search(txt_sarch.Text);
                 }
+                else
+                {
+                    e.Handled = false;
+                }
             };
             txt_sarch.TextChanged += (o, e) =>
             {
