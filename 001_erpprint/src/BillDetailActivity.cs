@@ -145,9 +145,10 @@ namespace erp.print
         }
         public override bool DispatchKeyEvent(KeyEvent e)
         {
-            if (e.KeyCode == Keycode.Back)
+            if (e.KeyCode == Keycode.Back && e.Action == KeyEventActions.Down)
             {
                 this.StartActivity(new Intent(this, Tools.Typen(lastActivity)));
+                return true;
             }
             return base.DispatchKeyEvent(e);
         }
