@@ -454,8 +454,12 @@ namespace erp.print
         {
             if (e.KeyCode == Android.Views.Keycode.Back)
             {
-                this.StartActivity(new Intent(this, typeof(MainActivity)));
-                this.Finish();
+                if (e.Action == KeyEventActions.Down)
+                {
+                    this.StartActivity(new Intent(this, typeof(MainActivity)));
+                    this.Finish();
+                }
+                return true;
             }
             return base.DispatchKeyEvent(e);
         }
