@@ -348,7 +348,13 @@ namespace erp.print
                         view_unbondDevices.Enabled = true;
                         view_bondDevices.Enabled = true;
                     });
-                    this.UnregisterReceiver(receiver);
+                    try
+                    {
+                        this.UnregisterReceiver(receiver);
+                    }
+                    catch (Java.Lang.IllegalArgumentException)
+                    {
+                    }
                 })).Start();
 
             };
@@ -482,7 +488,7 @@ namespace erp.print
 
         public override bool OnKeyDown(Keycode keyCode, KeyEvent e)
         {
-            if (keyCode == Keycode.Back)
+            if (keyCode == Keycode.Back && !this.IsFinishing)
             {
                 this.StartActivity(new Intent(this, typeof(MainActivity)));
                 this.Finish();
@@ -493,7 +499,7 @@ namespace erp.print
 
         public override bool DispatchKeyEvent(KeyEvent e)
         {
-            if (e.KeyCode == Keycode.Back)
+            if (e.KeyCode == Keycode.Back && !this.IsFinishing)
             {
                 this.StartActivity(new Intent(this, typeof(MainActivity)));
                 this.Finish();

@@ -45,7 +45,7 @@ namespace Android.Content
         }
         public void UnregisterReceiver(BroadcastReceiver receiver)
         {
-            if (Host.Run(() => Host.Receivers.RemoveAll(x => x.r == receiver)) == 0) throw new Java.Lang.Exception("Receiver not registered: " + receiver);
+            if (Host.Run(() => Host.Receivers.RemoveAll(x => x.r == receiver)) == 0) throw new Java.Lang.IllegalArgumentException("Receiver not registered: " + receiver);
         }
     }
 

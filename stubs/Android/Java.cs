@@ -57,6 +57,7 @@ namespace Java.Lang
     public class Exception : Throwable { public Exception(string message = null) : base(message) { } }
     public class NoSuchFieldException : Exception { public NoSuchFieldException(string m) : base(m) { } }
     public class IllegalAccessException : Exception { }
+    public class IllegalArgumentException : Exception { public IllegalArgumentException(string m) : base(m) { } }
 }
 
 namespace Java.Lang.Reflect
