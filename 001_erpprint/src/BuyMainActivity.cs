@@ -77,8 +77,12 @@ namespace erp.print
         {
             if (e.KeyCode == Keycode.Back)
             {
-                this.StartActivity(new Intent(this, typeof(MainActivity)));
-                Finish();
+                if (e.Action == KeyEventActions.Down && e.RepeatCount == 0)
+                {
+                    this.StartActivity(new Intent(this, typeof(MainActivity)));
+                    Finish();
+                }
+                return true;
             }
             return base.DispatchKeyEvent(e);
         }

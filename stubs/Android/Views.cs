@@ -21,6 +21,7 @@ namespace Android.Views
         public KeyEvent(KeyEventActions action, Keycode code) { Action = action; KeyCode = code; }
         public KeyEventActions Action { get; }
         public Keycode KeyCode { get; }
+        public int RepeatCount => 0;
     }
 
     public class MotionEvent : Java.Lang.Object
