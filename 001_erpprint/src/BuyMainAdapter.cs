@@ -87,6 +87,7 @@ namespace erp.print
             {
                 holder = (ViewHolder)view.Tag;
             }
+            holder.pos = position;
 
             holder.cusname.Text = Items.Rows[position]["cusname"]?.ToString();
             holder.goono.Text = Items.Rows[position]["goono"]?.ToString();
@@ -95,21 +96,23 @@ namespace erp.print
             holder.unnum.Text = Items.Rows[position]["unnum"]?.ToString();
             holder.num.Text = Items.Rows[position]["num"]?.ToString();
 
+            if (convertView == null)
+            {
             holder.num.AfterTextChanged += delegate (Object sender, Android.Text.AfterTextChangedEventArgs args)
             {
-                if (holder.buynum.Text == Items.Rows[position]["buynum"]?.ToString())
+                if (holder.buynum.Text == Items.Rows[holder.pos]["buynum"]?.ToString())
                 {
+                    Items.Rows[holder.pos]["num"] = args.Editable.ToString();
                     if (Math.Abs((DateTime.Now - clickDate).TotalMilliseconds) < 200)
                     {//操作速度慢了
                         return;
                     }
                     clickDate = DateTime.Now;
-                    Items.Rows[position]["num"] = args.Editable.ToString();
                 }
             };
             holder.submit.Click += delegate (Object sender, EventArgs args)
             {
-                if (holder.buynum.Text == Items.Rows[position]["buynum"]?.ToString())
+                if (holder.buynum.Text == Items.Rows[holder.pos]["buynum"]?.ToString())
                 {
                     if (Math.Abs((DateTime.Now - clickDate).TotalMilliseconds) < 200)
                     {//操作速度慢了
@@ -121,7 +124,7 @@ namespace erp.print
             };
             holder.print.Click += delegate (Object sender, EventArgs args)
             {
-                if (holder.buynum.Text == Items.Rows[position]["buynum"]?.ToString())
+                if (holder.buynum.Text == Items.Rows[holder.pos]["buynum"]?.ToString())
                 {
                     if (Math.Abs((DateTime.Now - clickDate).TotalMilliseconds) < 200)
                     {//操作速度慢了
@@ -131,6 +134,7 @@ namespace erp.print
                     Toast.MakeText(context, String.Format("{0}，到货数量:{1}", holder.gooname.Text, holder.num.Text), ToastLength.Long).Show();
                 }
             };
+            }
             return view;
         }
     }
