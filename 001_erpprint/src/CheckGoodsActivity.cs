@@ -122,13 +122,14 @@ namespace erp.print
             outone_btn_scan_location = base.FindViewById<ImageView>(Resource.Id.outone_btn_scan_location);
             outone_edit_location.TextChanged += delegate (object o, Android.Text.TextChangedEventArgs e)
             {
-                if (outone_edit_location.Text != "")
+                if (outone_edit_location.Text != "" && e.AfterCount > 1)
                 {
                     this.ScanLocation();
                 }
             };
             outone_edit_location.KeyPress += (object sender, View.KeyEventArgs e) =>
             {
+                e.Handled = e.KeyCode == Keycode.Enter;
                 if (e.KeyCode == Keycode.Enter)
                 {
                     this.ScanLocation();
@@ -177,6 +178,7 @@ namespace erp.print
             };
             this.txt_sarch.KeyPress += (object sender, View.KeyEventArgs e) =>
             {
+                e.Handled = e.KeyCode == Keycode.Enter;
                 if (e.KeyCode == Keycode.Enter)
                 {
                     this.ScanOne("");
@@ -563,10 +565,11 @@ namespace erp.print
         public override bool DispatchKeyEvent(KeyEvent e)
         {
 
-            if (e.KeyCode == Keycode.Back)
+            if (e.KeyCode == Keycode.Back && e.Action == KeyEventActions.Down)
             {
                 this.StartActivity(new Intent(this, typeof(MainActivity)));
                 this.Finish();
+                return true;
             }
             return base.DispatchKeyEvent(e);
         }
