@@ -19,6 +19,7 @@ namespace erp.print
         {
             this.activity = activity;
             layout = new LinearLayout(activity);
+            layout.Orientation = Orientation.Vertical;
             textView1 = new TextView(activity);
             editText1 = new EditText(activity);
             textView2 = new TextView(activity);

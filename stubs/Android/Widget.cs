@@ -124,7 +124,12 @@ namespace Android.Widget
         public int Max { get; set; } = 100;
     }
 
-    public class LinearLayout : ViewGroup { public LinearLayout(Context context) : base(context) { } }
+    public enum Orientation { Horizontal = 0, Vertical = 1 }
+    public class LinearLayout : ViewGroup
+    {
+        public LinearLayout(Context context) : base(context) { }
+        public Orientation Orientation { get; set; }
+    }
     public class RelativeLayout : ViewGroup { public RelativeLayout(Context context) : base(context) { } }
     public class FrameLayout : ViewGroup { public FrameLayout(Context context) : base(context) { } }
     public class RadioGroup : LinearLayout { public RadioGroup(Context context) : base(context) { } }
