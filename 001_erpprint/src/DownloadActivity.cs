@@ -394,7 +394,7 @@ namespace erp.print
                 if (RestPosition != 0)
                 {
                     string statusDesc = response.Headers["Content-Range"];
-                    if (statusDesc.StartsWith("bytes"))
+                    if (statusDesc != null && statusDesc.StartsWith("bytes"))
                     {
                         statusDesc = statusDesc.Substring(6);
                         statusDesc = statusDesc.Substring(0, statusDesc.IndexOf("-"));
