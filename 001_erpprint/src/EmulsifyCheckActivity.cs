@@ -51,7 +51,7 @@ namespace erp.print
             outone_btn_scan_location = (ImageView)FindViewById(Resource.Id.btn_scan_location);
             outone_edit_location.TextChanged += (o, e) =>
             {
-                if (outone_edit_location.Text != "")
+                if (outone_edit_location.Text != "" && e.AfterCount > 1)
                 {
                     ScanLocation("");
                     return;
@@ -203,9 +203,9 @@ namespace erp.print
                         {
                             //确保右侧的按钮消失
                             UIVisibility(iv_pwdClear, ViewStates.Gone);
+                            Tools.HideKeyboard(this);
+                            txt_sarch.RequestFocus();
                         }));
-                        Tools.HideKeyboard(this);
-                        txt_sarch.RequestFocus();
                         MP3Sound(false);
                         BaseActivity.ShowAlter(this, "扫描的码不正确,请重新扫描", "提示：");
                         return;
