@@ -358,7 +358,8 @@ namespace erp.print
                 {
                     string state = gydatatable.of_GetData(ldt_result, i, "state", "");
                     string goo_code = gydatatable.of_GetData(ldt_sqlite, i, "goo_code", "");
-                    SqliteHelper.ExecuteNonQuery("update firstcheck set isup=@isup where goo_code=@goo_code", "@isup=Y", "@goo_code=" + goo_code);
+                    if (state == "Y" || state == "SK")
+                        SqliteHelper.ExecuteNonQuery("update firstcheck set isup=@isup where goo_code=@goo_code", "@isup=Y", "@goo_code=" + goo_code);
                     if (state == "Y")
                         ok++;
                     else
@@ -419,7 +420,8 @@ namespace erp.print
                 {
                     string state = gydatatable.of_GetData(ldt_result, i, "state", "");
                     string goo_code = gydatatable.of_GetData(ldt_sqlite, i, "goo_code", "");
-                    SqliteHelper.ExecuteNonQuery("update checkgoods set isup=@isup where code=@goo_code and no=@no", "@isup=Y", "@goo_code=" + goo_code, "@no=" + as_period);
+                    if (state == "Y" || state == "SK")
+                        SqliteHelper.ExecuteNonQuery("update checkgoods set isup=@isup where code=@goo_code and no=@no", "@isup=Y", "@goo_code=" + goo_code, "@no=" + as_period);
                     if (state == "Y")
                         ok++;
                     else
@@ -698,7 +700,8 @@ namespace erp.print
                     }
                 }
 
-                SqliteHelper.ExecuteNonQuery("update pdagetmatermain set pda_upload='Y',isend='Y' where gm_no=@gm_no", "@gm_no=" + gm_no);
+                if (ok + cn == ldt_result.Rows.Count)
+                    SqliteHelper.ExecuteNonQuery("update pdagetmatermain set pda_upload='Y',isend='Y' where gm_no=@gm_no", "@gm_no=" + gm_no);
 
                 Msg += String.Format("共上传{0}条明细记录", ldt_result.Rows.Count);
                 Msg += String.Format("\n其中成功同步{0}条记录", ok);
