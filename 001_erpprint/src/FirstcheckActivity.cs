@@ -1056,6 +1056,10 @@ namespace erp.print
                 if (!ErpPrint.localAdapter.IsEnabled)
                 {
                     ErpPrint.localAdapter.Enable();
+                    for (int i = 0; i < 50 && !ErpPrint.localAdapter.IsEnabled; i++)
+                    {
+                        Thread.Sleep(100);
+                    }
                 }
 
                 if (!ErpPrint.localAdapter.IsEnabled)
@@ -1080,6 +1084,10 @@ namespace erp.print
 
                 if (!this.print.Connect())
                 {
+                    if (info.IsSave)
+                    {
+                        SaveToSqlite(info);
+                    }
                     BaseActivity.ShowAlter(this, this.print.ErrMsg);
                     return;
                 }
@@ -1117,8 +1125,8 @@ namespace erp.print
                             var qrcode = $"id={detailid};code={info.GooCode};num={ll_num};seq={0};s={info.specNum};b={info.BatchSeq};v={info.ValidDate.ToString("yyyyMMdd")};";
                             PrientQrCode(info.Spec, info.GooName, info.GooNo, qrcode, info, printnum + 1, ll_num, info.printEnd);
                         }
-                    detailid--;
                     }
+                    detailid--;
                 }
                 this.print.Disconnect();
                 menu.HideMessage();
