@@ -116,7 +116,8 @@ namespace erp.print
             btn_sarch.Click += Btn_sarch_Click;
             txt_sarch.KeyPress += delegate (object sender, View.KeyEventArgs e) //输入物料
             {
-                if (e.KeyCode == Keycode.Enter)
+                e.Handled = e.KeyCode == Keycode.Enter;
+                if (e.KeyCode == Keycode.Enter && e.Event.Action == KeyEventActions.Down)
                 {
 
                     Search("");
@@ -510,8 +511,8 @@ namespace erp.print
         {
             if (keyCode == Keycode.Back)
             {
-                StartActivity(new Intent(this, typeof(OutOneActivity)));
-                this.Finish();
+                BackToMain();
+                return true;
             }
             return base.OnKeyDown(keyCode, e);
         }
@@ -519,10 +520,20 @@ namespace erp.print
         {
             if (e.KeyCode == Keycode.Back)
             {
-                StartActivity(new Intent(this, typeof(OutOneActivity)));
-                this.Finish();
+                if (e.Action == KeyEventActions.Down && e.RepeatCount == 0)
+                {
+                    BackToMain();
+                }
+                return true;
             }
             return base.DispatchKeyEvent(e);
+        }
+        private void BackToMain()
+        {
+            Intent intent = new Intent(this, typeof(GetMaterMainActivity));
+            intent.PutExtra("gm_no", gm_no);
+            this.StartActivity(intent);
+            this.Finish();
         }
  
     }
