@@ -86,7 +86,8 @@ namespace erp.print
             };
             txt_sarch.KeyPress += (object sender, View.KeyEventArgs e)=>
             {
-                if (e.KeyCode == Keycode.Enter)
+                e.Handled = e.KeyCode == Keycode.Enter;
+                if (e.KeyCode == Keycode.Enter && e.Event.Action == KeyEventActions.Down)
                 {
                     Search();
                 }
@@ -145,12 +146,6 @@ namespace erp.print
         //下载领料单
         private void DownTable(string ls_day)
         {
-            //先删除本地信息
-            string ls_sql = "delete from getmatermain";
-            SqliteHelper.ExecuteNonQuery(ls_sql);
-            ls_sql = "delete from getmaterdetail";
-            SqliteHelper.ExecuteNonQuery(ls_sql);
-
             ls_day = ls_day.Replace("月", "");
             int li_day = 1;
             int.TryParse(ls_day, out li_day);
@@ -280,6 +275,11 @@ new System.Threading.Thread(new ThreadStart(() => {
         BaseActivity.ShowAlter(this, "没有查询到领料单记录", "提示：");
         return;
     }
+    //先删除本地信息
+    string ls_sql = "delete from getmatermain";
+    SqliteHelper.ExecuteNonQuery(ls_sql);
+    ls_sql = "delete from getmaterdetail";
+    SqliteHelper.ExecuteNonQuery(ls_sql);
 
     if (rev.Rows.Count != 0)
     {
@@ -424,7 +424,7 @@ new System.Threading.Thread(new ThreadStart(() => {
     //显示本地信息
     menu.ShowMessage(string.Format("正在加载{0}...", "领料单"));
     adt_main = SqliteHelper.ExecuteDataTable(ls_sql_list);
-    Search();
+    RunOnUiThread(() => Search());
     menu.HideMessage();
             }
             )).Start();
@@ -614,12 +614,12 @@ new System.Threading.Thread(new ThreadStart(() => {
         /// <returns></returns>
         public override bool DispatchKeyEvent(KeyEvent e)
         {
-            if (e.KeyCode == Keycode.Back)
+            if (e.KeyCode == Keycode.Back && e.Action == KeyEventActions.Down)
             {
                 // 监听到返回按钮点击事件
                 this.StartActivity(new Intent(this, typeof(MainActivity)));
                 Finish();
-                return base.DispatchKeyEvent(e);
+                return true;
             }
             return base.DispatchKeyEvent(e);
         }
