@@ -77,16 +77,21 @@ namespace erp.print
 
             btn_seach.Click += (o, e) =>
             {
+                string ls_input = txt_sarch.Text;
                 txt_sarch.Text = "";
                 this.UIVisibility(iv_pwdClear, ViewStates.Gone);
                 Tools.HideKeyboard(this);
-                Search("");
+                Search(ls_input);
             };
             txt_sarch.KeyPress += (sender, e) =>
             {
                 if (e.KeyCode == Keycode.Enter)
                 {
                     Search();
+                }
+                else
+                {
+                    e.Handled = false;
                 }
             };
             #endregion
@@ -439,10 +444,11 @@ namespace erp.print
 
         public override bool DispatchKeyEvent(KeyEvent e)
         {
-            if (e.KeyCode == Keycode.Back)
+            if (e.KeyCode == Keycode.Back && e.Action == KeyEventActions.Down)
             {
                 this.StartActivity(new Intent(this, typeof(MainActivity)));
                 this.Finish();
+                return true;
             }
             return base.DispatchKeyEvent(e);
         }
