@@ -235,6 +235,10 @@ namespace erp.print
                     Search(txt_sarch.Text);
                     txt_sarch.Text = "";
                 }
+                else
+                {
+                    e.Handled = false;
+                }
             };
             txt_sarch.AddTextChangedListener(new MyEditorActionListener(this));
             iv_pwdClear.Click += (o, e) =>
@@ -600,7 +604,7 @@ namespace erp.print
                     {
                         DataTable pickTable = new DataTable();
                         var originalRows = originalTable.Select("goo_code='" + (ls_code ?? "").Replace("'", "''") + "'");
-                        if (originalRows != null && originalRows.Length > 0 && originalRows[0]["batchall"] != null)
+                        if (originalRows != null && originalRows.Length > 0 && originalRows[0]["batchall"] != null && !(originalRows[0]["batchall"] is DBNull))
                         {
                             byte[] bytes = (byte[])originalRows[0]["batchall"];
                             var batchTable = Gybyte.GyImByteToDataTable(bytes);
@@ -980,10 +984,11 @@ namespace erp.print
         }
         public override bool DispatchKeyEvent(KeyEvent e)
         {
-            if (e.KeyCode == Keycode.Back)
+            if (e.KeyCode == Keycode.Back && e.Action == KeyEventActions.Down)
             {
                 this.StartActivity(new Intent(this, typeof(MainActivity)));
                 Finish();
+                return true;
             }
             return base.DispatchKeyEvent(e);
         }
