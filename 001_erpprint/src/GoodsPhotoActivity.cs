@@ -305,7 +305,6 @@ namespace erp.print
                     return;
                 }
 
-                SqliteHelper.ExecuteNonQuery("delete from goodsimg where goo_code=@goo_code", new String[] { "@goo_code=" + as_goocode });
                 var local_dir = "/sdcard/erp/stor/img/goodsno/" + as_goocode;
                 if (!System.IO.Directory.Exists(local_dir))
                 {
@@ -313,6 +312,7 @@ namespace erp.print
                 }
                 if (ldt_img == null || ldt_img.Rows.Count == 0)
                 {
+                    SqliteHelper.ExecuteNonQuery("delete from goodsimg where goo_code=@goo_code", new String[] { "@goo_code=" + as_goocode });
                     menu.HideMessage();
                     this.UIToast("该产品未上传图片");
                     return;
@@ -385,6 +385,7 @@ namespace erp.print
 
                 }
                
+                SqliteHelper.ExecuteNonQuery("delete from goodsimg where goo_code=@goo_code", new String[] { "@goo_code=" + as_goocode });
                 foreach (DataRow adr_row in ldt_img.Rows)
                 {
                     Sqlite_create_sql sql_add = new Sqlite_create_sql("goodsimg");
