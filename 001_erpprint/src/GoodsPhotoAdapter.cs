@@ -92,6 +92,9 @@ namespace erp.print
             {
                 tv_memo.SetTextColor(Android.Graphics.Color.Red);
             }
+            view.Tag = position;
+            if (convertView == null)
+            {
             view.Click += (a, b) =>
             {
                 if (Math.Abs((DateTime.Now - clickDate).TotalMilliseconds) < 200)
@@ -99,7 +102,8 @@ namespace erp.print
                     return;
                 }
                 clickDate = System.DateTime.Now;
-                if (!System.IO.File.Exists(ls_filename))
+                var filename = Items.Rows[(int)view.Tag]["filename"].ToString();
+                if (!System.IO.File.Exists(filename))
                 {
                     Android.Widget.Toast.MakeText(context, "图片不存在,可能已被删除,请点击右上角菜单选择重新下载", Android.Widget.ToastLength.Short).Show();
                     return;
@@ -110,7 +114,7 @@ namespace erp.print
                     //调用系统方法打开图片
                     try
                     {
-                        Java.IO.File img_file = new Java.IO.File(ls_filename);
+                        Java.IO.File img_file = new Java.IO.File(filename);
                         Android.Net.Uri img_uri = Android.Support.V4.Content.FileProvider.GetUriForFile(context, "com.erp.lansatia", img_file);
                         Intent intent = new Intent(Intent.ActionView);
                         //添加这一句表示对目标应用临时授权该Uri所代表的文件  
@@ -128,7 +132,7 @@ namespace erp.print
                 }
                 else
                 {
-                    Java.IO.File file = new Java.IO.File(ls_filename);
+                    Java.IO.File file = new Java.IO.File(filename);
                     Intent intent = new Intent();
                     intent.SetAction(Intent.ActionView);
                     intent.AddFlags(ActivityFlags.NewTask);
@@ -144,8 +148,8 @@ namespace erp.print
                 {
                     return;
                 }
-                clickDate = System.DateTime.Now;
                 chk_checked.PerformClick();
+                clickDate = System.DateTime.Now;
             };
 
             tv_memo.Click += (a, b) =>
@@ -155,9 +159,9 @@ namespace erp.print
                     return;
                 }
                 clickDate = System.DateTime.Now;
-                if (ls_type == "L")
+                if (Items.Rows[(int)view.Tag]["type"].ToString() == "L")
                 {
-                    ((GoodsPhotoActivity)context).ChangeMemo(position);
+                    ((GoodsPhotoActivity)context).ChangeMemo((int)view.Tag);
                 }
             };
 
@@ -175,14 +179,15 @@ namespace erp.print
                 }
                 if (chk_checked.Checked)
                 {
-                    GoodsPhotoActivity.ChkImgList.Add(ls_filename);
+                    GoodsPhotoActivity.ChkImgList.Add(Items.Rows[(int)view.Tag]["filename"].ToString());
                 }
                 else
                 {
-                    GoodsPhotoActivity.ChkImgList.Remove(ls_filename);
+                    GoodsPhotoActivity.ChkImgList.Remove(Items.Rows[(int)view.Tag]["filename"].ToString());
                 }
 
             };
+            }
             view.SetPadding(2, 4, 2, 8);
 
             return view;
