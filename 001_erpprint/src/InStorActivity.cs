@@ -28,6 +28,7 @@ namespace erp.print
         private TextView txt_num;
         private Spinner sp_store;
         private string lastGooCode = "";
+        private static readonly object instorLock = new object();
 
         ImageView btn_scan;
 
@@ -587,9 +588,12 @@ namespace erp.print
                 ReadQRCode.ReadGoods(ls_sarch, out hs_qr);
                 if (ReadQRCode.ErrStr != "")
                 {
-                    RunOnUiThread(() => UIVisibility(iv_pwdClear, ViewStates.Gone));
-                    Tools.HideKeyboard(this);
-                    txt_sarch.RequestFocus();
+                    RunOnUiThread(() =>
+                    {
+                        UIVisibility(iv_pwdClear, ViewStates.Gone);
+                        Tools.HideKeyboard(this);
+                        txt_sarch.RequestFocus();
+                    });
                     MP3Sound(false);
                     ShowAlter(this, ReadQRCode.ErrStr);
                     return;
@@ -620,9 +624,12 @@ namespace erp.print
                 if (string.IsNullOrEmpty(ls_id) || string.IsNullOrEmpty(ls_gooCode) || string.IsNullOrEmpty(ls_goonum) || string.IsNullOrEmpty(ls_goonseq)
                     || !Decimal.TryParse(ls_goonum, out dec_num) || !int.TryParse(ls_goonseq, out i_seq) || !int.TryParse(ls_goonspecnum, out i_specNum))
                 {
-                    RunOnUiThread(() => UIVisibility(iv_pwdClear, ViewStates.Gone));
-                    Tools.HideKeyboard(this);
-                    txt_sarch.RequestFocus();
+                    RunOnUiThread(() =>
+                    {
+                        UIVisibility(iv_pwdClear, ViewStates.Gone);
+                        Tools.HideKeyboard(this);
+                        txt_sarch.RequestFocus();
+                    });
                     MP3Sound(false);
                     ShowAlter(this, "扫描的二维码格式不正确,请重新扫描");
                     return;
@@ -644,7 +651,7 @@ namespace erp.print
                     MP3Sound(false);
                     ShowAlter(this, "未找到该二维码对应的产品资料,code:" + ls_gooCode);
 
-                    txt_sarch.RequestFocus();
+                    RunOnUiThread(() => txt_sarch.RequestFocus());
 
                     return;
                 }
@@ -668,14 +675,14 @@ namespace erp.print
                 {
                     MP3Sound(false);
                     ShowAlter(this, doContent + "\r\nid:" + ls_id);
-                    txt_sarch.RequestFocus();
+                    RunOnUiThread(() => txt_sarch.RequestFocus());
                     return;
                 }
                 if (dtcontent == null || dtcontent.Rows.Count == 0)
                 {
                     MP3Sound(false);
                     ShowAlter(this, "质检表中未找到该二维码信息,\nid:" + ls_id);
-                    txt_sarch.RequestFocus();
+                    RunOnUiThread(() => txt_sarch.RequestFocus());
                     return;
                 }
 
@@ -692,7 +699,7 @@ namespace erp.print
                 {
                     MP3Sound(false);
                     ShowAlter(this, string.Format("此二维码信息与质检表不对应,\nid:{0}, code:{1}", ls_id, ls_dogoo));
-                    txt_sarch.RequestFocus();
+                    RunOnUiThread(() => txt_sarch.RequestFocus());
                     return;
                 }
 
@@ -700,7 +707,7 @@ namespace erp.print
                 {
                     MP3Sound(false);
                     ShowAlter(this, string.Format("此二维码质检不合格，不允许进仓,\nid:{0}", ls_id));
-                    txt_sarch.RequestFocus();
+                    RunOnUiThread(() => txt_sarch.RequestFocus());
                     return;
                 }
 
@@ -708,7 +715,7 @@ namespace erp.print
                 {
                     MP3Sound(false);
                     ShowAlter(this, string.Format("此二维码未质检，不允许进仓,\nid:{0}", ls_id));
-                    txt_sarch.RequestFocus();
+                    RunOnUiThread(() => txt_sarch.RequestFocus());
                     return;
                 }
 
@@ -716,23 +723,26 @@ namespace erp.print
                 //如果为最后尾数
                 if (lb_end == true)
                 {
-                    ManualOutOne(ls_sarch, dt_check.Rows[0]["goo_name"]?.ToString());
+                    string ls_gooname = dt_check.Rows[0]["goo_name"]?.ToString();
+                    RunOnUiThread(() => ManualOutOne(ls_sarch, ls_gooname));
                     return;
 
                 }
 
                 //查询是否有满足是不是ID  里面的seq=0的话，那么继续追加，if seq = 一样的数，那么不进行保存知道tag
 
+                decimal dec_specnum;
+                lock (instorLock)
+                {
                 int count_id = SqliteHelper.ExecuteScalarNum("select count(*) from instor where id=@id and seq<>0", new string[] { "@id=" + ls_id });
                 if (count_id > 0)
                 {
                     MP3Sound(false);
                     ShowAlter(this, "此二维码对应的品种已经扫描,不能重复扫描");
-                    txt_sarch.RequestFocus();
+                    RunOnUiThread(() => txt_sarch.RequestFocus());
                     return;
                 }
 
-                decimal dec_specnum;
                 decimal.TryParse(ls_noticenum, out dec_specnum);
                 dec_piece = dec_specnum / i_specNum;
 
@@ -756,6 +766,7 @@ namespace erp.print
                 insert_sql.of_AddCol("validdate", ls_goovaliddate);
 
                 insert_sql.of_execute();
+                }
 
 
                 lastGooCode = ls_gooCode;
@@ -770,7 +781,7 @@ namespace erp.print
                 RunOnUiThread(() => UIVisibility(iv_pwdClear, ViewStates.Gone));
                 Tools.HideKeyboard(this);
 
-                txt_sarch.RequestFocus();
+                RunOnUiThread(() => txt_sarch.RequestFocus());
 
 
             })).Start();
@@ -833,10 +844,11 @@ namespace erp.print
 
         public override bool DispatchKeyEvent(KeyEvent e)
         {
-            if (e.KeyCode == Keycode.Back)
+            if (e.KeyCode == Keycode.Back && e.Action == KeyEventActions.Down)
             {
                 StartActivity(new Android.Content.Intent(this, typeof(MainActivity)));
                 Finish();
+                return true;
             }
             return base.DispatchKeyEvent(e);
         }
