@@ -239,7 +239,7 @@ namespace erp.print
 
             outone_edit_location.TextChanged += (o, e) =>
             {
-                if (outone_edit_location.Text != "")
+                if (outone_edit_location.Text != "" && e.AfterCount > 1)
                 {
                     ScanLocation();
                 }
@@ -700,7 +700,10 @@ namespace erp.print
                         UIVisibility(iv_pwdClear, ViewStates.Gone);
                     });
                     Tools.HideKeyboard(this);
-                    txt_sarch.RequestFocus();
+                    RunOnUiThread(() =>
+                    {
+                        txt_sarch.RequestFocus();
+                    });
                     MP3Sound(false);
                     ShowAlter(this, ReadQRCode.ErrStr);
                     return;
@@ -813,8 +816,11 @@ namespace erp.print
 
                         if (lb_end)
                         {
-                            outmany_hint_title.Tag = cus_code;
-                            ManualOutOne(ls_sarch, ldt_goods.Rows[0]["goo_name"]?.ToString());
+                            RunOnUiThread(() =>
+                            {
+                                outmany_hint_title.Tag = cus_code;
+                                ManualOutOne(ls_sarch, ldt_goods.Rows[0]["goo_name"]?.ToString());
+                            });
                             return;
                         }
 
