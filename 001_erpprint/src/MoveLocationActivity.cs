@@ -236,6 +236,10 @@ namespace erp.print
                 {
                     ScanOne();
                 }
+                else
+                {
+                    e.Handled = false;
+                }
             };
             this.btn_scan = FindViewById<ImageView>(Resource.Id.btn_scan);
             MobileBarcodeScanner.Initialize(Application);
@@ -373,7 +377,10 @@ namespace erp.print
                             UIVisibility(this.iv_pwdClear, ViewStates.Gone);
                         });
                         Tools.HideKeyboard(this);
-                        this.txt_sarch.RequestFocus();
+                        RunOnUiThread(() =>
+                        {
+                            this.txt_sarch.RequestFocus();
+                        });
                         MP3Sound(false);
                         BaseActivity.ShowAlter(this, ReadQRCode.ErrStr, "提示：");
                         return;
@@ -384,7 +391,10 @@ namespace erp.print
                     if (cnt > 0)
                     {
                         MP3Sound(false);
-                        this.txt_sarch.RequestFocus();
+                        RunOnUiThread(() =>
+                        {
+                            this.txt_sarch.RequestFocus();
+                        });
                         BaseActivity.ShowAlter(this, "有其他仓库的数据未上传，无法选择当前仓库", "提示：");
                         return;
                     }
@@ -607,10 +617,11 @@ namespace erp.print
         }
         public override bool DispatchKeyEvent(KeyEvent e)
         {
-            if (e.KeyCode == Keycode.Back)
+            if (e.KeyCode == Keycode.Back && e.Action == KeyEventActions.Down)
             {
                 StartActivity(new Intent(this, typeof(MainActivity)));
                 this.Finish();
+                return true;
             }
 
             return base.DispatchKeyEvent(e);
