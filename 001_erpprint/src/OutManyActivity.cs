@@ -117,8 +117,8 @@ namespace erp.print
             //扫描文本框的键盘回车事件
             txt_sarch.KeyPress += (object sender, View.KeyEventArgs e) =>
             {
-
-                if (e.KeyCode == Keycode.Enter)
+                e.Handled = e.KeyCode == Keycode.Enter;
+                if (e.KeyCode == Keycode.Enter && e.Event.Action == KeyEventActions.Down)
                 {
                     Search();
                 }
@@ -509,8 +509,12 @@ namespace erp.print
         {
             if (e.KeyCode == Keycode.Back)
             {
-                StartActivity(new Intent(this, typeof(OutOneActivity)));
-                Finish();
+                if (e.Action == KeyEventActions.Up)
+                {
+                    StartActivity(new Intent(this, typeof(OutOneActivity)));
+                    Finish();
+                }
+                return true;
             }
             return base.DispatchKeyEvent(e);
         }
