@@ -65,6 +65,7 @@ namespace erp.print
 
             txt_sarch.KeyPress += (object sender, View.KeyEventArgs e) =>
             {
+                e.Handled = e.KeyCode == Keycode.Enter;
                 if (e.KeyCode == Keycode.Enter)
                 {
                     Search(txt_sarch.Text, true);
@@ -279,7 +280,7 @@ namespace erp.print
                         builder.SetMessage(ls_ret);
                         builder.SetNegativeButton("确定", (a, b) => { });
                         UIBuilderShow(this, builder);
-                        txt_sarch.RequestFocus();
+                        RunOnUiThread(() => { txt_sarch.RequestFocus(); });
                         return;
                     }
 
@@ -341,10 +342,11 @@ namespace erp.print
 
         public override bool DispatchKeyEvent(KeyEvent e)
         {
-            if (e.KeyCode == Keycode.Back)
+            if (e.KeyCode == Keycode.Back && e.Action == KeyEventActions.Down)
             {
                 StartActivity(new Intent(this, typeof(MainActivity)));
                 Finish();
+                return true;
             }
             return base.DispatchKeyEvent(e);
         }
