@@ -62,6 +62,7 @@ namespace erp.print
                 Tools.HideKeyboard(this);
             };
             txt_sarch.KeyPress+=delegate(object sender, View.KeyEventArgs e) {
+                 e.Handled = e.KeyCode == Keycode.Enter;
                  if (e.KeyCode==Keycode.Enter)
                     {
                     Search(txt_sarch.Text, true);
@@ -268,8 +269,12 @@ namespace erp.print
          
             if (e.KeyCode == Keycode.Back)
             {
-                this.StartActivity(new Intent(this, typeof(MainActivity)));
-                this.Finish();
+                if (e.Action == KeyEventActions.Down)
+                {
+                    this.StartActivity(new Intent(this, typeof(MainActivity)));
+                    this.Finish();
+                }
+                return true;
             }
             return base.DispatchKeyEvent( e);
         }
