@@ -62,8 +62,10 @@ namespace erp.print
                 Tools.HideKeyboard(this);
             };
             txt_sarch.KeyPress+=delegate(object sender, View.KeyEventArgs e) {
+                 e.Handled = false;
                  if (e.KeyCode==Keycode.Enter)
                     {
+                    e.Handled = true;
                     Search(txt_sarch.Text, true);
                     }
             };
@@ -219,10 +221,11 @@ namespace erp.print
         public override Boolean DispatchKeyEvent( KeyEvent e)
         {
          
-            if (e.KeyCode == Keycode.Back)
+            if (e.KeyCode == Keycode.Back && e.Action == KeyEventActions.Down)
             {
                 this.StartActivity(new Intent(this, typeof(MainActivity)));
                 this.Finish();
+                return true;
             }
             return base.DispatchKeyEvent( e);
         }
