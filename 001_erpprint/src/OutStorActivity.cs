@@ -141,6 +141,7 @@ namespace erp.print
 
             txt_sarch.KeyPress += (object sender, View.KeyEventArgs e) =>
             {
+                e.Handled = e.KeyCode == Keycode.Enter;
                 if (e.KeyCode == Keycode.Enter)
                 {
                     ScanOne();
@@ -417,10 +418,11 @@ namespace erp.print
         public override bool DispatchKeyEvent(KeyEvent e)
         {
 
-            if (e.KeyCode == Keycode.Back)
+            if (e.KeyCode == Keycode.Back && e.Action == KeyEventActions.Down)
             {
                 this.StartActivity(new Intent(this, typeof(MainActivity)));
                 Finish();
+                return true;
             }
 
             return base.DispatchKeyEvent(e);
