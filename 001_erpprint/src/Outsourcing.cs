@@ -327,8 +327,12 @@ namespace erp.print
         {
             if (e.KeyCode == Keycode.Back)
             {
-                StartActivity(new Intent(this, typeof(MainActivity)));
-                Finish();
+                if (e.Action == KeyEventActions.Down && e.RepeatCount == 0)
+                {
+                    StartActivity(new Intent(this, typeof(MainActivity)));
+                    Finish();
+                }
+                return true;
             }
 
             return base.DispatchKeyEvent(e);
@@ -562,13 +566,6 @@ namespace erp.print
                 //防止这个事件循环触发
                 if (holder.checkbox.Tag?.ToString() == buydetailid)
                 {
-                    //防止这个事件循环触发
-                    if (Math.Abs((DateTime.Now - dateClick).TotalMilliseconds) < 200)
-                    {
-                        return;
-                    }
-                    dateClick = DateTime.Now;
-
                     if (!listNum.ContainsKey(position))
                     {
                         listNum.Add(position, holder.num.Text);
@@ -584,13 +581,6 @@ namespace erp.print
                 //防止这个事件循环触发
                 if (holder.checkbox.Tag?.ToString() == buydetailid)
                 {
-                    //防止这个事件循环触发
-                    if (Math.Abs((DateTime.Now - dateClick).TotalMilliseconds) < 200)
-                    {
-                        return;
-                    }
-                    dateClick = DateTime.Now;
-
                     if (!listBatchseq.ContainsKey(position))
                     {
                         listBatchseq.Add(position, holder.batchseq.Text);
@@ -606,13 +596,6 @@ namespace erp.print
                 //防止这个事件循环触发
                 if (holder.checkbox.Tag?.ToString() == buydetailid)
                 {
-                    //防止这个事件循环触发
-                    if (Math.Abs((DateTime.Now - dateClick).TotalMilliseconds) < 200)
-                    {
-                        return;
-                    }
-                    dateClick = DateTime.Now;
-
                     if (!listValiddate.ContainsKey(position))
                     {
                         listValiddate.Add(position, holder.validdate.Text);
