@@ -122,7 +122,7 @@ namespace erp.print
 
             holder.submit.Click += (object sender, EventArgs args) =>
             {
-                if (holder.outno.Text == ls_outno)
+                if (holder.outno.Text == ls_outno + ls_savestockcode)
                 {
                     var time = DateTime.Now - clickDate;
                     if (System.Math.Abs(time.TotalMilliseconds) < 200)
@@ -138,7 +138,7 @@ namespace erp.print
                     //跳转到包材领料明细
                     var intent = new Intent();
                     Bundle bundle = new Bundle();
-                    bundle.PutString("billno", holder.outno.Text);
+                    bundle.PutString("billno", ls_outno);
                     bundle.PutString("billtype", "P");
                     intent.PutExtras(bundle);
                     intent.SetClass(context, typeof(GetPackPlanDetailActivity));
@@ -333,8 +333,12 @@ namespace erp.print
         {
             if (e.KeyCode == Keycode.Back)              //捕捉返回键  
             {
-                this.StartActivity(new Intent(this, typeof(MainActivity)));
-                this.Finish();
+                if (e.Action == KeyEventActions.Down)
+                {
+                    this.StartActivity(new Intent(this, typeof(MainActivity)));
+                    this.Finish();
+                }
+                return true;
             }
             return base.DispatchKeyEvent(e);
         }
