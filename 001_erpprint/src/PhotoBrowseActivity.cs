@@ -290,6 +290,11 @@ namespace erp.print
             }
         }
 
+        private void Lly_img_Click(object a, EventArgs b)
+        {
+            this.of_showImg(false, "", "");
+        }
+
         private void of_showImg(bool ab_show, string as_msg = "", string memo = "")
         {
             LinearLayout lly_layer = FindViewById<LinearLayout>(Resource.Id.llayout_img);
@@ -297,12 +302,8 @@ namespace erp.print
             TextView txt_layer = FindViewById<TextView>(Resource.Id.txt_img_memo);
 
 
-            lly_layer.Click += (object a, EventArgs b) =>
-            {
-                this.of_showImg(false, "", "");
-
-                return;
-            };
+            lly_layer.Click -= Lly_img_Click;
+            lly_layer.Click += Lly_img_Click;
 
 
             if (ab_show)
@@ -368,15 +369,10 @@ namespace erp.print
             public override View GetView(int position, View convertView, ViewGroup parent)
             {
 
-                if (convertView != null)
-                {
-                    return convertView;
-                }
-
                 LayoutInflater inflater = LayoutInflater.From(context);
                 View view = null;
 
-                view = inflater.Inflate(Resource.Layout.PhotoBrowse_item, null);
+                view = convertView ?? inflater.Inflate(Resource.Layout.PhotoBrowse_item, null);
                 ImageView img = view.FindViewById<ImageView>(Resource.Id.img);
                 TextView txt = view.FindViewById<TextView>(Resource.Id.txt);
 
