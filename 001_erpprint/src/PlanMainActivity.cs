@@ -83,7 +83,8 @@ namespace erp.print
 
 			txt_sarch.KeyPress += (object sender, View.KeyEventArgs e) =>
 			{
-				if (e.KeyCode == Keycode.Enter)
+				e.Handled = e.KeyCode == Keycode.Enter;
+				if (e.KeyCode == Keycode.Enter && e.Event.Action == KeyEventActions.Up)
 				{
 					Search();
 				}
@@ -129,9 +130,6 @@ namespace erp.print
 		/// <param name="ls_day">下载1个月、6个月或24个月的单据</param>
 		private void DownOutOne(string ls_day)
 		{
-			baseclass.SqliteHelper.ExecuteNonQuery(@"delete from goodsno");
-			baseclass.SqliteHelper.ExecuteNonQuery(@"delete from getproducemain");
-			baseclass.SqliteHelper.ExecuteNonQuery(@"delete from getproduceplan");
 			ls_day = ls_day.Replace("月", "");
 			int i = 1;
 			int.TryParse(ls_day, out i);
@@ -235,6 +233,9 @@ namespace erp.print
 					ShowAlter(this, "产品资料表下载失败", "提示：");
 					return;
 				}
+				baseclass.SqliteHelper.ExecuteNonQuery(@"delete from goodsno");
+				baseclass.SqliteHelper.ExecuteNonQuery(@"delete from getproducemain");
+				baseclass.SqliteHelper.ExecuteNonQuery(@"delete from getproduceplan");
 				menu.ShowMessage("正在保存数据...");
 				baseclass.SqliteDbca ldca_sqlc;
 				ldca_sqlc = new baseclass.SqliteDbca();
@@ -305,7 +306,7 @@ namespace erp.print
 				}
 				ldca_sqlc.CommitAndClose();
 				menu.HideMessage();
-				adt_main = baseclass.SqliteHelper.ExecuteDataTable(@"select getproducemain.planno,   
+				var ldt_main = baseclass.SqliteHelper.ExecuteDataTable(@"select getproducemain.planno,   
                      getproducemain.human,   
                      getproducemain.insdate,   
                      getproducemain.memo,   
@@ -320,7 +321,11 @@ namespace erp.print
 		             getproducemain.subcom
                     from getproducemain
                     order by insdate desc");
-				Search();
+				RunOnUiThread(() =>
+				{
+					adt_main = ldt_main;
+					Search();
+				});
 			}).Start();
 
 
@@ -449,8 +454,12 @@ namespace erp.print
 		{
 			if (e.KeyCode == Keycode.Back)
 			{
-				this.StartActivity(new Android.Content.Intent(this, typeof(MainActivity)));
-				Finish();
+				if (e.Action == KeyEventActions.Up)
+				{
+					this.StartActivity(new Android.Content.Intent(this, typeof(MainActivity)));
+					Finish();
+				}
+				return true;
 			}
 			return base.DispatchKeyEvent(e);
 		}
