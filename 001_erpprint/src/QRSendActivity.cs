@@ -136,8 +136,11 @@ namespace erp.print
                     if (ls_sarch.Length > 200)
                     {
                         //提示错误音
-                        Tools.HideKeyboard(this);
-                        txt_sarch.RequestFocus();
+                        RunOnUiThread(() =>
+                        {
+                            Tools.HideKeyboard(this);
+                            txt_sarch.RequestFocus();
+                        });
                         MP3Sound(false);
                         ShowAlter(this, "扫描的码不正确,请重新扫描", "提示：");
                         return;
