@@ -274,6 +274,7 @@ namespace erp.print
                     });
                     builder.SetCancelable(false);
                     BaseActivity.UIBuilderShow(this, builder);
+                    return;
                 }
 
 
