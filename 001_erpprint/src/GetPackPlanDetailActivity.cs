@@ -625,7 +625,7 @@ namespace erp.print
                                         GyConvert.of_ToDatetime(gydatatable.of_GetData(batchTable_row, "validdate", "")).ToString("yyyyMMdd"),
                                         GyConvert.of_ToDecimal(gydatatable.of_GetData(batchTable_row, "stocknum", "")).ToString("0.##"));
                                 }
-                                if (ls_batchseq.Trim() != prebatchseq.Trim().ToLower())
+                                if (ls_batchseq.Trim() != prebatchseq.Trim())
                                 {
                                     AlertDialog.Builder builder = new AlertDialog.Builder(this);
                                     builder.SetTitle("领料优先提示:");

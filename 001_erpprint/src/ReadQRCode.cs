@@ -45,7 +45,7 @@ namespace erp.print
                     return true;
                 }
                 //否则添加到哈希表中               
-                table.Add(kv[0].Trim().ToLower(), kv[1].Trim().ToLower());
+                table.Add(kv[0].Trim().ToLower(), kv[1].Trim());
             }
             if (!table.Contains("id"))
             {
