@@ -354,6 +354,10 @@ namespace erp.print
         {
             if (e.KeyCode == Keycode.Back)
             {
+                if (e.Action != KeyEventActions.Down || e.RepeatCount > 0)
+                {
+                    return true;
+                }
                 // 退出保存
                 String ss = "default";
                 // 记录标志
@@ -367,6 +371,7 @@ namespace erp.print
                     StartActivity(new Intent(this, typeof(LoginActivity)));
                 }
                 Finish();
+                return true;
             }
             return base.DispatchKeyEvent(e);
         }
