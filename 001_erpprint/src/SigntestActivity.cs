@@ -83,9 +83,11 @@ namespace erp.print
         {
             if (e.KeyCode == Keycode.Back)
             {
-
+                if (e.Action != KeyEventActions.Down)
+                    return true;
                 this.StartActivity(new Intent(this, typeof(MainActivity)));
                 Finish();
+                return true;
             }
             return base.DispatchKeyEvent(e);
         }
