@@ -297,6 +297,10 @@ namespace erp.print
                 {
                     break;
                 }
+                else
+                {
+                    return;
+                }
             }
             StartActivity(new Intent(this, typeof(LoginActivity)));
             OverridePendingTransition(Resource.Animation.in_leftright, Resource.Animation.out_leftright);
