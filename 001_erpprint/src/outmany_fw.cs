@@ -497,10 +497,11 @@ namespace erp.print
         }
         public override bool DispatchKeyEvent(KeyEvent e)
         {
-            if (e.KeyCode == Keycode.Back)
+            if (e.KeyCode == Keycode.Back && e.Action == KeyEventActions.Down)
             {
                 this.StartActivity(new Intent(this, typeof(OutOneFwActivity)));
                 Finish();
+                return true;
             }
             return base.DispatchKeyEvent(e);
         }
@@ -583,6 +584,7 @@ namespace erp.print
             decimal totalnum = 1, allspec = 1;
             decimal.TryParse(qty, out totalnum);
             decimal.TryParse(spec, out allspec);
+            if (allspec == 0) allspec = 1;
 
             holder.outno.Text = gooname + " " + spec2;
             holder.type.Tag = ls_outmanyid;
