@@ -49,6 +49,7 @@ namespace Android.Print
         {
             internal bool written;
             public void OnWriteFinished(PageRange[] pages) => written = true;
+            public void OnWriteFailed(string error) { }
         }
     }
 

@@ -75,10 +75,12 @@ namespace PDFPrintingSample
             catch (FileNotFoundException ex)
             {
                 //Catch error
+                callback.OnWriteFailed(ex.Message);
             }
             catch (Exception ex)
             {
                 //Catch error
+                callback.OnWriteFailed(ex.Message);
             }
             finally
             {
