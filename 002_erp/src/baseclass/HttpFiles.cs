@@ -45,8 +45,8 @@ namespace baseclass
             req.ContentType = "application/x-www-form-urlencoded;charset=gb2312";
             string actionstr = "login";
             string postData = "action={0}&comname={1}&username={2}&password={3}";
-            postData = string.Format(postData, actionstr, ComName, GYstring.UrlEncode(UserName), Password);
-            req.ContentLength = postData.Length;
+            postData = string.Format(postData, actionstr, GYstring.UrlEncode(ComName), GYstring.UrlEncode(UserName), GYstring.UrlEncode(Password));
+            req.ContentLength = Encoding.UTF8.GetBytes(postData).Length;
             byte[] data = Encoding.UTF8.GetBytes(postData);
             req.Headers.Add("action", postData);
             try
@@ -578,16 +578,14 @@ namespace baseclass
             {
                 if (hasUpSize > 0)
                 {
-                    //关闭文件流
+                    //重置文件流位置
                     if (as_stream != null)
                     {
-                        as_stream.Close();
-                        as_stream.Dispose();
-                        as_stream = null;
+                        as_stream.Position = 0;
                     }
                     Thread.Sleep(2000);
                     Console.WriteLine("本次上传" + (hasUpSize / 1024.00 / 1024.00).ToString("0.##") + "，已重置");
-                    return TmpUpLoad(as_stream, as_filename, ad_progress, obj);
+                    return DownUpLoad(as_stream, as_filename, as_dir, ad_progress, obj);
                 }
                 return err.ToString();
             }
@@ -1028,12 +1026,10 @@ namespace baseclass
             {
                 if (hasUpSize > 0)
                 {
-                    //关闭文件流
+                    //重置文件流位置
                     if (as_stream != null)
                     {
-                        as_stream.Close();
-                        as_stream.Dispose();
-                        as_stream = null;
+                        as_stream.Position = 0;
                     }
                     Thread.Sleep(2000);
                     Console.WriteLine("本次上传" + (hasUpSize / 1024.00 / 1024.00).ToString("0.##") + "，已重置");
@@ -1218,7 +1214,7 @@ namespace baseclass
                                 }
                                 Thread.Sleep(2000);
                                 Console.WriteLine("本次下载" + (totalHasDown / 1024.00 / 1024.00).ToString("0.##") + "，已重置");
-                                return TmpDownLoad(as_path, as_filename, as_fileid, ad_progress, obj, true);
+                                return TmpDownLoad(as_path, Path.GetFileName(tempFileStr), as_fileid, ad_progress, obj, true);
                             }
                             return e.ToString();
                         }
@@ -1517,12 +1513,10 @@ namespace baseclass
             {
                 if (hasUpSize > 0)
                 {
-                    //关闭文件流
+                    //重置文件流位置
                     if (as_stream != null)
                     {
-                        as_stream.Close();
-                        as_stream.Dispose();
-                        as_stream = null;
+                        as_stream.Position = 0;
                     }
                     Thread.Sleep(2000);
                     Console.WriteLine("本次上传" + (hasUpSize / 1024.00 / 1024.00).ToString("0.##") + "，已重置");
@@ -2260,7 +2254,7 @@ namespace baseclass
                     }
                     Thread.Sleep(2000);
                     Console.WriteLine("本次上传" + (hasUpSize / 1024.00 / 1024.00).ToString("0.##") + "，已重置");
-                    return TmpUpLoad(as_LocalfileName, ad_progress, obj);
+                    return SetUpUpLoad(as_LocalfileName, as_dir, ad_progress, obj);
                 }
                 return err.ToString();
             }
@@ -2397,16 +2391,14 @@ namespace baseclass
             {
                 if (hasUpSize > 0)
                 {
-                    //关闭文件流
+                    //重置文件流位置
                     if (as_stream != null)
                     {
-                        as_stream.Close();
-                        as_stream.Dispose();
-                        as_stream = null;
+                        as_stream.Position = 0;
                     }
                     Thread.Sleep(2000);
                     Console.WriteLine("本次上传" + (hasUpSize / 1024.00 / 1024.00).ToString("0.##") + "，已重置");
-                    return TmpUpLoad(as_stream, as_filename, ad_progress, obj);
+                    return SetUpUpLoad(as_stream, as_filename, as_dir, ad_progress, obj);
                 }
                 return err.ToString();
             }
@@ -2658,7 +2650,7 @@ namespace baseclass
                                 }
                                 Thread.Sleep(2000);
                                 Console.WriteLine("本次下载" + (totalHasDown / 1024.00 / 1024.00).ToString("0.##") + "，已重置");
-                                return SyncDownLoad(as_user,as_pass,"1", as_path, as_filename, as_fileid, ad_progress, obj);
+                                return SyncDownLoad(as_user,as_pass,as_serverno, as_path, as_filename, as_fileid, ad_progress, obj);
                             }
                             return e.ToString();
                         }
