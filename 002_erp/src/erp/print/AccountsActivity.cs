@@ -143,8 +143,8 @@ namespace erp.print
             {
                 menu.HideMessage();
 
-                string Account = ls_Account.Split(' ')[0];
-                string Erpdbname = ls_Account.Split(' ')[1];
+                string Account = ls_Account.Substring(0, ls_Account.LastIndexOf(' '));
+                string Erpdbname = ls_Account.Substring(ls_Account.LastIndexOf(' ') + 1);
                 string Erpserverip = ls_Server.Split(' ')[1];
                 string Port;
                 int lo_port = Erpserverip.IndexOf(":");
@@ -233,10 +233,11 @@ namespace erp.print
 
         public override bool DispatchKeyEvent(KeyEvent e)
         {
-            if (e.KeyCode == Keycode.Back)
+            if (e.KeyCode == Keycode.Back && e.Action == KeyEventActions.Down)
             {
                 this.StartActivity(new Intent(this, typeof(LoginActivity)));
                 this.Finish();
+                return true;
             }
             return base.DispatchKeyEvent(e);
         }
