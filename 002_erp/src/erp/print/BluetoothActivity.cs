@@ -22,6 +22,7 @@ namespace erp.print
         RadioButton cb_zp;
         RadioButton cb_tsc;
         private MainReceiver receiver;
+        private bool receiverRegistered;
 
         protected override void OnCreate(Bundle savedInstanceState)
         {
@@ -377,6 +378,7 @@ namespace erp.print
                 receiver.BluetoothItems = new System.Collections.Generic.List<BluetoothDevice>(); 
                 receiver.UnBluetoothItems = new System.Collections.Generic.List<BluetoothDevice>(); 
                 this.RegisterReceiver(receiver, intent);
+                receiverRegistered = true;
 
                 try
                 {
@@ -419,9 +421,13 @@ namespace erp.print
                         btn_searchDevices.Enabled = true;
                         view_unbondDevices.Enabled = true;
                         view_bondDevices.Enabled = true;
-                    });
 
-                    this.UnregisterReceiver(receiver);
+                        if (receiverRegistered)
+                        {
+                            receiverRegistered = false;
+                            this.UnregisterReceiver(receiver);
+                        }
+                    });
                 })).Start();
 
             };
@@ -431,6 +437,16 @@ namespace erp.print
         protected override void OnPause()
         {
             base.OnPause();
+        }
+
+        protected override void OnDestroy()
+        {
+            if (receiverRegistered)
+            {
+                receiverRegistered = false;
+                this.UnregisterReceiver(receiver);
+            }
+            base.OnDestroy();
         }
 
         private List<BluetoothInfo> BluetoothItem = new List<BluetoothInfo>();
@@ -576,10 +592,11 @@ namespace erp.print
 
         public override bool DispatchKeyEvent(KeyEvent e)
         {
-            if (e.KeyCode == Keycode.Back)
+            if (e.KeyCode == Keycode.Back && e.Action == KeyEventActions.Down)
             {
                 this.StartActivity(new Intent(this, typeof(MainActivity)));
                 Finish();
+                return true;
             }
 
             return base.DispatchKeyEvent(e);
