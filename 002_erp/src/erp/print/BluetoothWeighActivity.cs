@@ -240,12 +240,32 @@ namespace erp.print
                         view_bondDevices.Enabled = true;
                     });
 
-                    this.UnregisterReceiver(receiver);
+                    try
+                    {
+                        this.UnregisterReceiver(receiver);
+                    }
+                    catch
+                    {
+                    }
 
                 }));
                 thread.Start();
             };
 
+        }
+        protected override void OnDestroy()
+        {
+            try
+            {
+                if (receiver != null)
+                {
+                    UnregisterReceiver(receiver);
+                }
+            }
+            catch
+            {
+            }
+            base.OnDestroy();
         }
         protected override void OnPause()
         {
