@@ -412,7 +412,7 @@ namespace erp.print
                 if (RestPosition != 0)
                 {
                     string acceptRanges = response.Headers["Content-Range"];
-                    if (acceptRanges.StartsWith("bytes"))
+                    if (acceptRanges != null && acceptRanges.StartsWith("bytes"))
                     {
                         acceptRanges = acceptRanges.Substring(6);
                         acceptRanges = acceptRanges.Substring(0, acceptRanges.IndexOf('-'));
