@@ -304,7 +304,10 @@ namespace erp.print
             //判断是否连接 
             if (!bConnected)
             {
-                Connect();
+                if (!Connect())
+                {
+                    return new string[0];
+                }
             }
             //建立进行数据连接的socket
             Socket socketData = CreateDataSocket();
@@ -873,6 +876,10 @@ namespace erp.print
                     break;
                 }
                 int iBytes = socketControl.Receive(buffer, buffer.Length, 0);
+                if (iBytes == 0)
+                {
+                    throw new IOException("Connection closed by remote server");
+                }
                 strMsg += ASCII.GetString(buffer, 0, iBytes);
                 if (iBytes < buffer.Length)
                 {
