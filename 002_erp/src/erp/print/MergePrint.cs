@@ -79,6 +79,13 @@ namespace erp.print
             }
             if (bluetoothDevice == null)
             {
+                foreach (var device in localAdapter.BondedDevices)
+                {
+                    if (device.Address == BluetoothAddress) { bluetoothDevice = device; break; }
+                }
+            }
+            if (bluetoothDevice == null)
+            {
                 ErrMsg = string.Format("未找到该设备:{0}", BluetoothAddress); return false;
             }
 
@@ -423,10 +430,14 @@ namespace erp.print
             {
                 case PrintType.jiabo:
                 case PrintType.tsc:
-                    Write(string.Format("BITMAP {0},{1},{2},{3},0,{4}\r\n", x, y, w,h, b));
+                    Write(string.Format("BITMAP {0},{1},{2},{3},0,", x, y, w,h));
+                    Write(b);
+                    Write("\r\n");
                     break;
                 case PrintType.zicox:
-                    Write(string.Format("CG {0}\r\n", b));
+                    Write("CG ");
+                    Write(b);
+                    Write("\r\n");
                     break;
             }
         }
