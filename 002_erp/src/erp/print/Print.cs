@@ -259,15 +259,18 @@ namespace erp.print
 					if (hashtable.Contains("x") && item.StartsWith("text("))
 					{
 						Point point = new Point(int.Parse(hashtable["x"].ToString()), int.Parse(hashtable["y"].ToString()));
-						dic_TextHide.Add(point, hashtable);
+						if (!dic_TextHide.ContainsKey(point))
+						{
+							dic_TextHide.Add(point, hashtable);
+						}
 						continue;
 					}
 					if (hashtable.Contains("x"))
 					{
-						if (hashtable["nodename"].ToString() == "column")
+						Hashtable s1;
+						if (hashtable["nodename"].ToString() == "column" && hashtable.Contains("name") && dic_Setting.TryGetValue(hashtable["name"].ToString(), out s1))
 						{
 							var name = hashtable["name"].ToString();
-							var s1 = dic_Setting[name];
 							dic_Setting.Remove(name);
 							foreach (string s2 in s1.Keys)
 							{
