@@ -337,6 +337,8 @@ namespace erp.print
             /*获取测试账号*/
             btn_register.Click += delegate
             {
+                new Thread(() =>
+                {
                 string deviceid = Tools.DeviceID;
 
                 menu.ShowMessage("正在获取测试账号,请稍后...");
@@ -356,6 +358,8 @@ namespace erp.print
                 }
                 string username = json["username"]?.ToString();
                 string userpwd = json["password"]?.ToString();
+                RunOnUiThread(() =>
+                {
                 var builder = new Android.App.AlertDialog.Builder(this);
                 builder.SetTitle("测试账号信息：");
                 builder.SetMessage($"用户名:{username}\n密码:{userpwd}");
@@ -366,6 +370,8 @@ namespace erp.print
                 }
                    );
                 UIBuilderShow(this, builder);
+                });
+                }).Start();
             };
 
             et_comname.RequestFocus();
@@ -411,7 +417,7 @@ namespace erp.print
 
         public override bool DispatchKeyEvent(KeyEvent e)
         {
-            if (e.KeyCode == Keycode.Back)
+            if (e.KeyCode == Keycode.Back && e.Action == KeyEventActions.Down && e.RepeatCount == 0)
             {
                 string compid = "default";
                 string set = "logindate";
@@ -427,6 +433,7 @@ namespace erp.print
                     this.StartActivity(new Intent(this, typeof(LoginActivity)));
                 }
                 Finish();
+                return true;
             }
             return base.DispatchKeyEvent(e);
         }
