@@ -210,7 +210,7 @@ namespace erp.print
 
         public override bool DispatchKeyEvent(KeyEvent e)
         {
-            if (e.KeyCode == Keycode.Back)
+            if (e.KeyCode == Keycode.Back && e.Action == KeyEventActions.Down && e.RepeatCount == 0)
             {
                 string ls_cs = "default";
                 string ls_id = "logindate";
@@ -227,6 +227,7 @@ namespace erp.print
 
                 }
                 Finish();
+                return true;
             }
             return base.DispatchKeyEvent(e);
         }
