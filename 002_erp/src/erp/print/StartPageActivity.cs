@@ -235,7 +235,7 @@ namespace erp.print
                 {
                     retText = string.Format("初始化失败:{0}", retok);
                     status = -8;
-                    return;
+                    continue;
                 }
                 else
                 {
