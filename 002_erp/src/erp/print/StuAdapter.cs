@@ -78,16 +78,20 @@ namespace erp.print
             if (string.IsNullOrEmpty(name))
             { name = "(null)"; }
 
+            holder.pos = position;
             holder.name.Text = name;
             holder.addr.Text = StuItems[position].addr;
 
-            holder.addr.AfterTextChanged += (object sender, Android.Text.AfterTextChangedEventArgs args) =>
+            if (convertView == null)
             {
-                if (holder.name.Text == StuItems[position].name) //这里一定要加上来区分这个地址属于哪个学生，否则会出矿乱象
+                holder.addr.AfterTextChanged += (object sender, Android.Text.AfterTextChangedEventArgs args) =>
                 {
-                    StuItems[position].addr = args.Editable.ToString();
-                }
-            };
+                    if (holder.name.Text == StuItems[holder.pos].name) //这里一定要加上来区分这个地址属于哪个学生，否则会出矿乱象
+                    {
+                        StuItems[holder.pos].addr = args.Editable.ToString();
+                    }
+                };
+            }
 
 
             return view;
