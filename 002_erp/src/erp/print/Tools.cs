@@ -658,6 +658,7 @@ namespace erp.print
         /// <returns></returns>       
         public static bool DownloadFile(string URL, string fileName)
         {
+            Stream so = null;
             try
             {
                 float value = 0;//下载进度值
@@ -665,7 +666,7 @@ namespace erp.print
                 HttpWebResponse myrp = (HttpWebResponse)Myrq.GetResponse();
                 long totalBytes = myrp.ContentLength; //文件大小     
                 Stream st = myrp.GetResponseStream();   //用来传输数据     
-                Stream so = new FileStream(fileName, FileMode.Create);
+                so = new FileStream(fileName, FileMode.Create);
                 long totalDownloadedByte = 0;
                 byte[] by = new byte[1024]; //缓冲区，读取客户端的byte[]          
                 int osize = st.Read(by, 0, by.Length); //第一次读取Socket，失败则返回零           
@@ -686,6 +687,15 @@ namespace erp.print
             catch (System.Exception errormsg)
             {
                 Log("DownloadFileError", errormsg.Message);
+                if (so != null)
+                {
+                    try
+                    {
+                        so.Close();
+                        File.Delete(fileName);
+                    }
+                    catch { }
+                }
                 return false;
             }
         }
@@ -830,7 +840,7 @@ namespace erp.print
         public static string PadRight(string str, int totalWidth, char paddingChar)
         {
             str = str.Replace(" ", "");//
-            if (Tools.StrLength(str) > str.Length)
+            if (Tools.StrLength(str) > totalWidth && Tools.StrLength(str) > str.Length)
             {
                 return PadRight(str.Substring(0, str.Length - 1), totalWidth, paddingChar);
             }
