@@ -322,8 +322,10 @@ namespace erp.print
                 string receivedData = Encoding.UTF8.GetString(buffer, 0, bytesRead);
                 return receivedData;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                ErrMsg = $"读取失败:{ex.Message}";
+                Connected = false;
                 return null;
             }
 
