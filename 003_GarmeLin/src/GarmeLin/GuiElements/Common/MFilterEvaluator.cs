@@ -641,6 +641,11 @@ namespace GarmeLin.GuiElements.Common
                 string sub = token.Substring(1);
                 return v => StringUtil.EndsWithIgnoreCase(v, sub);
             }
+            if (token.StartsWith(STR_ASTERIX) && token.EndsWith(STR_ASTERIX) && token.Length > 2)
+            {
+                string sub = token.Substring(1, token.Length - 2);
+                return v => StringUtil.ContainsIgnoreCase(v, sub);
+            }
             return v => StringUtil.ContainsIgnoreCase(v, token);
         }
 
