@@ -847,6 +847,10 @@ namespace GarmeLin.GuiElements.Common
 
 							foreach (var listItem in valueList)
 							{
+								if (listItem == null)
+								{
+									continue;
+								}
 								// translateValue
 								string displayValue = GetColumTranslatedValue(columnDef, listItem);
 								displayList.Add(displayValue);
