@@ -235,6 +235,8 @@ namespace GarmeLin.GuiElements.Common
 
         private void FitWidth()
         {
+            if (this.Image == null) return;
+
             FitButtonIcon = FontIcon.FontIconType.IconFitHeight;
 
             if (this.Angle == 0 || this.Angle == 180)
@@ -249,6 +251,8 @@ namespace GarmeLin.GuiElements.Common
 
         private void FitHeight()
         {
+            if (this.Image == null) return;
+
             FitButtonIcon = FontIcon.FontIconType.IconFitWidth;
 
             if (this.Angle == 0 || this.Angle == 180)
