@@ -118,8 +118,7 @@ namespace GarmeLin.Utils
         {
             if(enumDisplayParams != null)
             {
-                string enumName = Enum.GetName(enumType, intValue);
-                if(Enum.Parse(enumType, enumName) is Enum enumValue)
+                if(Enum.ToObject(enumType, intValue) is Enum enumValue)
                 {
                     enumDisplayParams.TryGetValue(enumValue, out EnumDisplayParams iv);
                     if(iv != null && iv.Text != null)
@@ -142,8 +141,7 @@ namespace GarmeLin.Utils
         {
             if(enumDisplayParams != null)
             {
-                string enumName = Enum.GetName(enumType, intValue);
-                if(Enum.Parse(enumType, enumName) is Enum enumValue)
+                if(Enum.ToObject(enumType, intValue) is Enum enumValue)
                 {
                     return enumValue;
                 }
@@ -164,8 +162,7 @@ namespace GarmeLin.Utils
         {
             if(enumDisplayParams != null)
             {
-                string enumName = Enum.GetName(enumType, intValue);
-                if(Enum.Parse(enumType, enumName) is Enum enumValue)
+                if(Enum.ToObject(enumType, intValue) is Enum enumValue)
                 {
                     enumDisplayParams.TryGetValue(enumValue, out EnumDisplayParams iv);
                     if(iv != null)
@@ -188,8 +185,7 @@ namespace GarmeLin.Utils
         {
             if(enumDisplayParams != null)
             {
-                string enumName = Enum.GetName(enumType, intValue);
-                if(Enum.Parse(enumType, enumName) is Enum enumValue)
+                if(Enum.ToObject(enumType, intValue) is Enum enumValue)
                 {
                     enumDisplayParams.TryGetValue(enumValue, out EnumDisplayParams iv);
                     if(iv != null)
