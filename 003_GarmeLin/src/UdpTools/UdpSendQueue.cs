@@ -138,7 +138,15 @@ namespace UdpTools
             while (!Stop)
             {
                 RcvMsgInfo rcv;
-                int RcvByteLen = Client.ReceiveFrom(buffer, ref Point);//接收数据报
+                int RcvByteLen;
+                try
+                {
+                    RcvByteLen = Client.ReceiveFrom(buffer, ref Point);//接收数据报
+                }
+                catch (SocketException)
+                {
+                    continue;
+                }
 
                 rcv = new RcvMsgInfo();
                 if (rcv.FromBytes(Point, buffer, RcvByteLen) < 0)
