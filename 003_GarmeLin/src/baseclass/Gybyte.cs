@@ -220,7 +220,7 @@ namespace baseclass
                 {
                     if (ai_Count <= 0)
                     {
-                        ai_Count = adt_tb.Rows.Count - ai_beginrow;
+                        ai_Count = adt_tb.Rows.Count;
                     }
                     else
                     {
