@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 
 namespace baseclass
 {
@@ -458,7 +459,7 @@ namespace baseclass
                     next = this.sqlText.Substring(position, 1);
                     if (next == p.a(-2072458317))
                     {
-                        while (position <= length)
+                        while (position < length - 1)
                         {
                             position++;
                             next = this.sqlText.Substring(position, 1);
@@ -474,6 +475,7 @@ namespace baseclass
                 {
                     while (position < length)
                     {
+                        position++;
                         try
                         {
                             next = this.sqlText.Substring(position, 1);
@@ -482,7 +484,6 @@ namespace baseclass
                         {
                             next = string.Empty;
                         }
-                        position++;
                         if (next == p.a(-2072458777))
                         {
                             break;
@@ -621,7 +622,11 @@ namespace baseclass
                         str = p.a(-2072458992) + this.addOnWheres[num] + p.a(-2072458403);
                         continue;
                     }
-                    str = str + p.a(-2072475246) + this.addOnWheres[num] + p.a(-2072444982);
+                    if (str == this.wherePart && Regex.IsMatch(str, @"\bor\b", RegexOptions.IgnoreCase))
+                    {
+                        str = p.a(-2072458992) + str + p.a(-2072458983) + p.a(-2072458403);
+                    }
+                    str = str + p.a(-2072458983) + p.a(-2072475246) + this.addOnWheres[num] + p.a(-2072444982);
                 }
             }
             if (str == null)
