@@ -1300,10 +1300,11 @@ namespace erp.print
 
         public override bool DispatchKeyEvent(KeyEvent e)
         {
-            if (e.KeyCode == Keycode.Back)
+            if (e.KeyCode == Keycode.Back && e.Action == KeyEventActions.Down)
             {
                 StartActivity(new Intent(this, typeof(MainActivity)));
                 this.Finish();
+                return true;
             }
             return base.DispatchKeyEvent(e);
         }

@@ -231,10 +231,11 @@ namespace erp.print
 
         public override bool DispatchKeyEvent(KeyEvent e)
         {
-            if (e.KeyCode == Keycode.Back)              //捕捉返回键  
+            if (e.KeyCode == Keycode.Back && e.Action == KeyEventActions.Down)              //捕捉返回键  
             {
                 this.StartActivity(new Intent(this, typeof(MainActivity)));
                 this.Finish();
+                return true;
             }
             return base.DispatchKeyEvent(e);
         }

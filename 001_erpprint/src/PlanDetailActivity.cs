@@ -172,10 +172,11 @@ namespace erp.print
 		}
 		public override bool DispatchKeyEvent(KeyEvent e)
 		{
-			if (e.KeyCode == Keycode.Back)
+			if (e.KeyCode == Keycode.Back && e.Action == KeyEventActions.Down)
 			{
 				this.StartActivity(new Intent(this, typeof(OutOneActivity)));
 				Finish();
+				return true;
 			}
 			return base.DispatchKeyEvent(e);
 		}
