@@ -180,6 +180,7 @@ namespace erp.print
             };
             outone_edit_location.KeyPress += delegate(object sender,View.KeyEventArgs e)
             {
+                e.Handled = e.KeyCode == Keycode.Enter;
                 if(e.KeyCode == Keycode.Enter)
                 {
                     ScanLocation();

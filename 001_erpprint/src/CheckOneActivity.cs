@@ -166,6 +166,7 @@ namespace erp.print
             //回车表示扫描完成
             outone_edit_location.KeyPress += (sender, e) =>
             {
+                e.Handled = e.KeyCode == Keycode.Enter;
                 if (e.KeyCode == Keycode.Enter)
                 {//扫描器一般回回车
                     ScanLocation();
@@ -224,6 +225,7 @@ namespace erp.print
 
             txt_sarch.KeyPress += (sender, e) =>
               {
+                  e.Handled = e.KeyCode == Keycode.Enter;
 
                   if (e.KeyCode == Keycode.Enter)
                   { //扫描器一般回回车

@@ -59,6 +59,7 @@ namespace erp.print
             };
             outone_edit_location.KeyPress += (object sender, View.KeyEventArgs e) =>
             {
+                e.Handled = e.KeyCode == Keycode.Enter;
                 if (e.KeyCode == Keycode.Enter)
                 {
                     ScanLocation("");
@@ -112,6 +113,7 @@ namespace erp.print
             };
             txt_sarch.KeyPress += (object sender, View.KeyEventArgs e) =>
             {
+                e.Handled = e.KeyCode == Keycode.Enter;
                 if (e.KeyCode == Keycode.Enter)
                 {
                     ScanOne("");

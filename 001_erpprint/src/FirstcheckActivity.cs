@@ -256,6 +256,7 @@ namespace erp.print
 
             outone_edit_location.KeyPress += (sender, e) =>
             {
+                e.Handled = e.KeyCode == Keycode.Enter;
                 if (e.KeyCode == Keycode.Enter)
                 {
                     ScanLocation();

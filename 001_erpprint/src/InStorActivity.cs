@@ -230,6 +230,7 @@ namespace erp.print
             };
             outone_edit_location.KeyPress += (object sender, View.KeyEventArgs e) =>
             {
+                e.Handled = e.KeyCode == Keycode.Enter;
                 if (e.KeyCode == Keycode.Enter)
                 {
                     ScanLocation();
@@ -292,6 +293,7 @@ namespace erp.print
 
             txt_sarch.KeyPress += (object sender, View.KeyEventArgs e) =>
             {
+                e.Handled = e.KeyCode == Keycode.Enter;
                 if (e.KeyCode == Keycode.Enter)
                 {
                     ScanOne();

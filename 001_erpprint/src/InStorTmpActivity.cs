@@ -246,6 +246,7 @@ namespace erp.print
             };
             outone_edit_location.KeyPress += (sender, e) =>
             {
+                e.Handled = e.KeyCode == Keycode.Enter;
                 if (e.KeyCode == Keycode.Enter)
                 {
                     ScanLocation();
@@ -321,6 +322,7 @@ namespace erp.print
             //扫码框键盘回车监听
             txt_sarch.KeyPress += (sender, e) =>
             {
+                e.Handled = e.KeyCode == Keycode.Enter;
                 if (e.KeyCode == Keycode.Enter)
                 {
                     ScanOne();

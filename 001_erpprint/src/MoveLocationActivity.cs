@@ -183,6 +183,7 @@ namespace erp.print
             });
             this.outone_edit_location.KeyPress += delegate (object sender, View.KeyEventArgs e)
             {
+                e.Handled = e.KeyCode == Keycode.Enter;
                 if (e.KeyCode == Keycode.Enter)//当按得键为回车键时，等于 == Keycode.Enter
                 {
                     ScanLocation();

@@ -74,6 +74,7 @@ namespace erp.print
 
 			txt_sarch.KeyPress += (object sender, View.KeyEventArgs e) =>
 			{
+				e.Handled = e.KeyCode == Keycode.Enter;
 				if (e.KeyCode == Keycode.Enter)
 				{
 					Search();

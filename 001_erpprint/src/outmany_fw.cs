@@ -112,6 +112,7 @@ namespace erp.print
             btn_sarch.Click += Btn_sarch_Click;
             txt_sarch.KeyPress += (object sender, View.KeyEventArgs e) =>
             {
+                e.Handled = e.KeyCode == Keycode.Enter;
                 if (e.KeyCode == Keycode.Enter)
                 {
                     Search();
