@@ -171,9 +171,9 @@ namespace erp.print
             outone_txt_location = FindViewById<TextView>(Resource.Id.ck_txt_location);
             outone_edit_location = FindViewById<EditText>(Resource.Id.ck_edit_location);
             outone_btn_scan_location = FindViewById<ImageView>(Resource.Id.ck_btn_scan_location);
-            outone_edit_location.TextChanged += delegate
+            outone_edit_location.TextChanged += delegate (object o, Android.Text.TextChangedEventArgs e)
             {
-                if (outone_edit_location.Text != "")
+                if (outone_edit_location.Text != "" && e.AfterCount > 1)
                 {
                     ScanLocation();
                 }

@@ -157,7 +157,7 @@ namespace erp.print
             //手工输入改变值
             outone_edit_location.TextChanged += (o, e) =>
             {
-                if (outone_edit_location.Text != "")
+                if (outone_edit_location.Text != "" && e.AfterCount > 1)
                 {
                     ScanLocation();
                 }

@@ -176,7 +176,7 @@ namespace erp.print
 
             this.outone_edit_location.TextChanged += new EventHandler<TextChangedEventArgs>((o, e) =>
             {
-                if (outone_edit_location.Text != "")
+                if (outone_edit_location.Text != "" && e.AfterCount > 1)
                 {
                     ScanLocation();
                 }
