@@ -763,7 +763,7 @@ namespace erp.print
                         {
                             MP3Sound(false);
                             ShowAlter(this, ls_verifyResult + "\r\nid:" + ls_id);
-                            txt_sarch.RequestFocus();
+                            RunOnUiThread(() => { txt_sarch.RequestFocus(); });
                             return;
                         }
 

@@ -156,7 +156,7 @@ namespace erp.print
                                 builder.SetMessage(msg);
                                 builder.SetNegativeButton("确定", delegate (object a, DialogClickEventArgs b) { });
                                 UIBuilderShow(this, builder);
-                                txt_sarch.RequestFocus();
+                                RunOnUiThread(() => { txt_sarch.RequestFocus(); });
                                 return;
                             }
                         
