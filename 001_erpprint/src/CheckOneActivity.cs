@@ -876,6 +876,10 @@ namespace erp.print
                 if (!ErpPrint.localAdapter.IsEnabled)
                 {
                     ErpPrint.localAdapter.Enable();
+                    for (int i = 0; i < 50 && !ErpPrint.localAdapter.IsEnabled; i++)
+                    {
+                        Thread.Sleep(100);
+                    }
                 }
 
                 //若打开后，还是没打开，说明可能不能打开蓝牙，提示返回
@@ -892,6 +896,7 @@ namespace erp.print
                     });
                     builder.SetCancelable(false);
                     UIBuilderShow(this, builder);
+                    return;
                 }
 
                 foreach (DataRow drow in adt_main.Rows)

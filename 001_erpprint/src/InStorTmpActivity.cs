@@ -1030,6 +1030,10 @@ namespace erp.print
                 if (!ErpPrint.localAdapter.IsEnabled)
                 {
                     ErpPrint.localAdapter.Enable();
+                    for (int i = 0; i < 50 && !ErpPrint.localAdapter.IsEnabled; i++)
+                    {
+                        System.Threading.Thread.Sleep(100);
+                    }
                 }
 
                 if (!ErpPrint.localAdapter.IsEnabled)
@@ -1047,6 +1051,7 @@ namespace erp.print
                     });
                     build.SetCancelable(false);
                     UIBuilderShow(this, build);
+                    return;
                 }
 
                 menu.ShowMessage($"正在连接打印机{ErpPrint.DefaultBluetoothName}...");
