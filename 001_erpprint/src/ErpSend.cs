@@ -906,7 +906,8 @@ namespace erp.print
                     }
                 }
 
-                SqliteHelper.ExecuteNonQuery("update pda_outone set pda_upload='Y',isend='Y' where out_no=@out_no", "@out_no=" + out_no);
+                if (ok + cn == ldt_result.Rows.Count)
+                    SqliteHelper.ExecuteNonQuery("update pda_outone set pda_upload='Y',isend='Y' where out_no=@out_no", "@out_no=" + out_no);
 
                 Msg += String.Format("共上传{0}条明细记录", ldt_result.Rows.Count);
                 Msg += String.Format("\n其中成功同步{0}条记录", ok);
@@ -992,7 +993,8 @@ namespace erp.print
                     }
                 }
 
-                SqliteHelper.ExecuteNonQuery("update pda_outone set pda_upload='Y',isend='Y' where out_no=@out_no", "@out_no=" + out_no);
+                if (ok + cn == ldt_result.Rows.Count)
+                    SqliteHelper.ExecuteNonQuery("update pda_outone set pda_upload='Y',isend='Y' where out_no=@out_no", "@out_no=" + out_no);
 
                 Msg += String.Format("共上传{0}条明细记录", ldt_result.Rows.Count);
                 Msg += String.Format("\n其中成功同步{0}条记录", ok);
