@@ -111,8 +111,8 @@ namespace erp.print
             {
 
                 this.menu.HideMessage();
-                string ls_AccountToLogin = ls_Account.Split( ' ' )[ 0 ];
-                string sl_DbName = ls_Account.Split( ' ' )[ 1 ];
+                string ls_AccountToLogin = ls_Account.Substring( 0, ls_Account.LastIndexOf( ' ' ) );
+                string sl_DbName = ls_Account.Substring( ls_Account.LastIndexOf( ' ' ) + 1 );
                 string ls_ServerIp = ls_Server.Split( ' ' )[ 1 ];
                 string ls_ServerPort;
                 Int32 t = ls_ServerIp.IndexOf( ":" );
