@@ -158,8 +158,7 @@ namespace erp.print
                 if (str != "OK")
                 {
                     Err = $"初始化失败:{str}";
-                    status = -8;
-                    return;
+                    continue;
                 }
                 else
                 {
