@@ -589,6 +589,7 @@ namespace erp.print
         /// <returns></returns>
         public static bool DownloadFile(string URL, string fileName)
         {
+            System.IO.Stream so = null;
             try
             {
                 float myProgressPercentage = 0;
@@ -596,7 +597,7 @@ namespace erp.print
                 System.Net.HttpWebResponse myHttpWebResponse = (System.Net.HttpWebResponse)myHttpWebRequest.GetResponse();
                 long totalBytes = myHttpWebResponse.ContentLength; //根据响应Header里的ContentLength值，获取将要下载的文件大小。
                 System.IO.Stream st = myHttpWebResponse.GetResponseStream();
-                System.IO.Stream so = new System.IO.FileStream(fileName, System.IO.FileMode.Create);
+                so = new System.IO.FileStream(fileName, System.IO.FileMode.Create);
                 long totalDownloadedByte = 0;
                 byte[] by = new byte[1024];
                 int osize = st.Read(by, 0, by.Length);
@@ -616,6 +617,15 @@ namespace erp.print
             catch (Exception ex)
             {
                 Log("DownloadFileError", ex.Message);
+                if (so != null)
+                {
+                    try
+                    {
+                        so.Close();
+                        System.IO.File.Delete(fileName);
+                    }
+                    catch { }
+                }
                 return false;
             }
         }
@@ -813,7 +823,7 @@ namespace erp.print
         {
             str = str.Replace(" ", "");
 
-            if (Tools.StrLength(str) > str.Length)
+            if (Tools.StrLength(str) > totalWidth && Tools.StrLength(str) > str.Length)
             {
                 return PadRight(str.Substring(0, str.Length - 1), totalWidth, paddingChar);
             }
