@@ -578,17 +578,21 @@ namespace erp.print
             {
                 nameStr = "(null)";
             }
+            holder.pos = position;
             holder.name.Text = nameStr;
             holder.addr.Text = StuItems[position].addr;
 
-            holder.addr.AfterTextChanged += (sender, args) =>
+            if (convertView == null)
             {
-                //如果名称和数据位置所对应则从新赋值
-                if (holder.name.Text == StuItems[position].name)
+                holder.addr.AfterTextChanged += (sender, args) =>
                 {
-                    StuItems[position].addr = args.Editable.ToString();
-                }
-            };
+                    //如果名称和数据位置所对应则从新赋值
+                    if (holder.name.Text == StuItems[holder.pos].name)
+                    {
+                        StuItems[holder.pos].addr = args.Editable.ToString();
+                    }
+                };
+            }
             return view;
         }
 
