@@ -227,6 +227,13 @@ namespace erp.print
             }
             if (bluetoothDevice == null)
             {
+                foreach (var device in localAdapter.BondedDevices)
+                {
+                    if (device.Address == BluetoothAddress) { bluetoothDevice = device; break; }
+                }
+            }
+            if (bluetoothDevice == null)
+            {
                 ErrMsg = $"未找到该设备:{BluetoothAddress}";
                 return false;
             }
