@@ -1699,7 +1699,7 @@ namespace baseclass
                                 }
                                 Thread.Sleep(2000);
                                 Console.WriteLine("本次下载" + (totalHasDown / 1024.00 / 1024.00).ToString("0.##") + "，已重置");
-                                return ErpDownLoad(as_path, as_filename, as_fileid, ad_progress, obj, true);
+                                return ErpDownLoad(as_path, Path.GetFileName(tempFileStr), as_fileid, ad_progress, obj, true);
                             }
                             return e.ToString();
                         }
