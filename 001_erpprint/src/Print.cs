@@ -298,15 +298,18 @@ namespace erp.print
                     if (textHashtable.Contains("x") && str.StartsWith("text("))
                     {
                         Point p = new Point(int.Parse(textHashtable["x"].ToString()), int.Parse(textHashtable["y"].ToString()));
-                        textPiont.Add(p, textHashtable);
+                        if (!textPiont.ContainsKey(p))
+                        {
+                            textPiont.Add(p, textHashtable);
+                        }
                     }
                     else if (textHashtable.Contains("x"))
                     {
                         //将无用的text放到列里面去
-                        if (textHashtable["nodename"].ToString() == "column")
+                        Hashtable itemText;
+                        if (textHashtable["nodename"].ToString() == "column" && textHashtable.Contains("name") && noUse.TryGetValue(textHashtable["name"].ToString(), out itemText))
                         {
                             string name = textHashtable["name"].ToString();
-                            Hashtable itemText = noUse[name];
                             noUse.Remove(name);
                             foreach (string t in itemText.Keys)
                             {
@@ -318,7 +321,10 @@ namespace erp.print
 
                         }
                         Point p = new Point(int.Parse(textHashtable["x"].ToString()), int.Parse(textHashtable["y"].ToString()));
-                        textHash.Add(p, textHashtable);
+                        if (!textHash.ContainsKey(p))
+                        {
+                            textHash.Add(p, textHashtable);
+                        }
                     }
                 }
             }

@@ -282,7 +282,10 @@ namespace erp.print
 							}
 						}
 						Point point = new Point(int.Parse(hashtable["x"].ToString()), int.Parse(hashtable["y"].ToString()));
-						dic_Text.Add(point, hashtable);
+						if (!dic_Text.ContainsKey(point))
+						{
+							dic_Text.Add(point, hashtable);
+						}
 					}
 				}
 			}
