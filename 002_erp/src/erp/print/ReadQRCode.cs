@@ -37,7 +37,7 @@ namespace erp.print
                     ErrStr = $"二维码信息不正确,键重复:\r\n【{qrcode}】";
                     return true;
                 }
-                table.Add(v2[0].Trim().ToLower(), v2[1].Trim().ToLower());
+                table.Add(v2[0].Trim().ToLower(), v2[1].Trim());
             }
             if (!table.Contains("id"))
             {
