@@ -353,7 +353,10 @@ namespace erp.print
         {
             if (!bConnected)
             {
-                Connect();
+                if (!Connect())
+                {
+                    return 0;
+                }
             }
             SendCommand("SIZE " + Path.GetFileName(strFileName));
             long lSize = 0;
@@ -374,7 +377,10 @@ namespace erp.print
             //判断是否连接
             if (!bConnected)
             {
-                Connect();
+                if (!Connect())
+                {
+                    return new string[0];
+                }
             }
             //建立进行数据连接的socket
             Socket socketData = CreateDataSocket();
@@ -421,7 +427,10 @@ namespace erp.print
         {
             if (!bConnected)
             {
-                Connect();
+                if (!Connect())
+                {
+                    return false;
+                }
             }
             SendCommand("DELE " + strFileName);
             if (iReplyCode != 250)
@@ -442,7 +451,10 @@ namespace erp.print
         {
             if (!bConnected)
             {
-                Connect();
+                if (!Connect())
+                {
+                    return false;
+                }
             }
             SendCommand("RNFR " + strOldFileName);
             if (iReplyCode != 350)
@@ -468,7 +480,10 @@ namespace erp.print
         {
             if (!bConnected)
             {
-                Connect();
+                if (!Connect())
+                {
+                    return;
+                }
             }
             string[] strFiles;
 
@@ -516,7 +531,10 @@ namespace erp.print
         {
             if (!bConnected)
             {
-                Connect();
+                if (!Connect())
+                {
+                    return false;
+                }
             }
             SetTransferType(TransferType.Binary);//设定传输模式2进制
             if (strLocalFileName.Equals(""))
@@ -650,7 +668,10 @@ namespace erp.print
         {
             if (!bConnected)
             {
-                Connect();
+                if (!Connect())
+                {
+                    return false;
+                }
             }
             SetTransferType(TransferType.Binary);//设定传输模式2进制
             //打开一个文件流 (System.IO.FileStream) 去读上传的文件
@@ -718,7 +739,10 @@ namespace erp.print
         {
             if (!bConnected)
             {
-                Connect();
+                if (!Connect())
+                {
+                    return false;
+                }
             }
             SendCommand("MKD " + strDirName);
             if (iReplyCode != 257)
@@ -738,7 +762,10 @@ namespace erp.print
         {
             if (!bConnected)
             {
-                Connect();
+                if (!Connect())
+                {
+                    return false;
+                }
             }
             SendCommand("RMD " + strDirName);
             if (iReplyCode != 250)
@@ -762,7 +789,10 @@ namespace erp.print
             }
             if (!bConnected)
             {
-                Connect();
+                if (!Connect())
+                {
+                    return false;
+                }
             }
             SendCommand("CWD " + strDirName);
             if (iReplyCode != 250)
