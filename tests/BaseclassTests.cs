@@ -76,6 +76,9 @@ public class BaseclassTests
 
         w.of_add_ons("store", "sto_code = '01'");
         Assert.Equal("select goo_code, goo_name from goodsno where isup = 'N' and (sto_code = '01') order by goo_code", Flat(w.of_GetSQLselect_bypart()));
+
+        w.of_SetSQL("select goo_code from goodsno where isup = 'N' or isup = 'X' order by goo_code");
+        Assert.Equal("select goo_code from goodsno where (isup = 'N' or isup = 'X' ) and (sto_code = '01') order by goo_code", Flat(w.of_GetSQLselect_bypart()));
     }
 
     [Fact]

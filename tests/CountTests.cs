@@ -93,6 +93,13 @@ public class CountTests : IDisposable
         App.Do("button 确定");
         Assert.Equal("Y", SqliteHelper.ExecuteScalar("select isup from firstcheck"));
         Assert.Equal("30", Server.Scalar("select stocknum from stock where goo_code='9601'"));
+        File.Delete(prn);
+        App.Do("type firstcheck_txt_search C-9601");
+        App.Do("click firstcheckitem_check");
+        App.Do("button 重新打印");
+        App.Do("type firstcheck_print_begin 2");
+        App.Do("click firstcheck_print_btn_submit");
+        Assert.DoesNotContain("seq=1;", Printed(prn, $"id={int.Parse(id) - 1};code=9601;num=10;seq=2;"));
         App.Do("type firstcheck_txt_search C-9601");
         App.Do("click firstcheckitem_check");
         App.Do("button 交给共享打印机打印");

@@ -105,6 +105,12 @@ public class MiscTests
         Assert.Equal(2, SqliteHelper.ExecuteScalarNum("select count(*) from getproducemain"));
         Assert.Equal(2, SqliteHelper.ExecuteScalarNum("select count(*) from getproduceplan"));
         Assert.Equal("P-001", SqliteHelper.ExecuteScalar("select goo_no from goodsno where goo_code='6001'"));
+        Server.Exec("delete from getproducemain");
+        App.Do("click titlebar_right_btn");
+        App.Do("click 下载生产单");
+        App.Do("item 0");
+        App.Alert("没有查询到生产单记录");
+        Assert.Equal(2, SqliteHelper.ExecuteScalarNum("select count(*) from getproducemain"));
         App.Do("click o_submit");
         App.On("PlanDetailActivity");
         App.Wait("演示产品");

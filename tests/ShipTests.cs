@@ -183,6 +183,14 @@ public class ShipTests
         App.Wait("共上传5条明细记录\\n其中成功同步5条记录");
         Assert.Equal("3 SF500", Server.Scalar("select count(*)||' '||(select expressno from outone where out_no='SO-5') from pdaupload where func='C-barcodeoutone' and rowkey like '%|http://fw.cn/?c=A1_%|F'"));
         Assert.Equal("Y", Local("select group_concat(distinct pda_upload) from pda_outmany"));
+        Order("SO-9", "", ("7099", 5));
+        App.Do("button 确定");
+        App.Do("key back");
+        App.On("OutOneFwActivity");
+        App.Do("type txt_sarch SO-9");
+        App.Do("key enter");
+        App.On("OutManyFwActivity");
+        App.Wait("5件");
     }
 
     [Fact]

@@ -323,17 +323,17 @@ public class StockTests
         {
             App.Open("sk9", "补打二维码", "RePrintActivity");
             Printer();
-            Goods("87001");
-            App.Do("scan " + Qr(87001901, "87001", 12, 1, "b8"));
+            Goods("8700A");
+            App.Do("scan " + Qr(87001901, "8700A", 12, 1, "B8"));
             App.Wait("请输入需要打印的序号");
             var fields = (ViewGroup)((AlertDialog)Host.Dialog).View;
             Host.Type(fields.GetChildAt(1), "3");
             Host.Type(fields.GetChildAt(3), "7");
             App.Do("button 确定");
             Assert.True(Host.WaitFor(() => Printed().Contains("PRINT 1")), Printed());
-            Assert.Contains("QRCODE 15,170,L,5,A,0,\"id=87001901;code=87001;num=7;seq=3;s=12;b=b8;v=20270101;\"", Printed());
-            Assert.Contains("TEXT 15,15,\"TSS24.BF2\",0,2,2,\"P87001 库存测试87001\"", Printed());
-            Assert.Equal(1, Local("select count(*) from goodsno where goo_code='87001'"));
+            Assert.Contains("QRCODE 15,170,L,5,A,0,\"id=87001901;code=8700A;num=7;seq=3;s=12;b=B8;v=20270101;\"", Printed());
+            Assert.Contains("TEXT 15,15,\"TSS24.BF2\",0,2,2,\"P8700A 库存测试8700A\"", Printed());
+            Assert.Equal(1, Local("select count(*) from goodsno where goo_code='8700A'"));
         }
         finally { Unplug(); }
     }
