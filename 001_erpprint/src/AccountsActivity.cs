@@ -111,8 +111,8 @@ namespace erp.print
             {
 
                 this.menu.HideMessage();
-                string ls_AccountToLogin = ls_Account.Split( ' ' )[ 0 ];
-                string sl_DbName = ls_Account.Split( ' ' )[ 1 ];
+                string ls_AccountToLogin = ls_Account.Substring( 0, ls_Account.LastIndexOf( ' ' ) );
+                string sl_DbName = ls_Account.Substring( ls_Account.LastIndexOf( ' ' ) + 1 );
                 string ls_ServerIp = ls_Server.Split( ' ' )[ 1 ];
                 string ls_ServerPort;
                 Int32 t = ls_ServerIp.IndexOf( ":" );
@@ -174,10 +174,11 @@ namespace erp.print
 
         public override bool DispatchKeyEvent( KeyEvent e )
         {
-            if ( e.KeyCode == Keycode.Back )
+            if ( e.KeyCode == Keycode.Back && e.Action == KeyEventActions.Down )
             {
                 this.StartActivity( new Intent( this, typeof( LoginActivity ) ) );
                 this.Finish();
+                return true;
             }
             return base.DispatchKeyEvent( e );
         }

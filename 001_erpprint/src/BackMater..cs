@@ -171,15 +171,16 @@ namespace erp.print
             outone_txt_location = FindViewById<TextView>(Resource.Id.ck_txt_location);
             outone_edit_location = FindViewById<EditText>(Resource.Id.ck_edit_location);
             outone_btn_scan_location = FindViewById<ImageView>(Resource.Id.ck_btn_scan_location);
-            outone_edit_location.TextChanged += delegate
+            outone_edit_location.TextChanged += delegate (object o, Android.Text.TextChangedEventArgs e)
             {
-                if (outone_edit_location.Text != "")
+                if (outone_edit_location.Text != "" && e.AfterCount > 1)
                 {
                     ScanLocation();
                 }
             };
             outone_edit_location.KeyPress += delegate(object sender,View.KeyEventArgs e)
             {
+                e.Handled = e.KeyCode == Keycode.Enter;
                 if(e.KeyCode == Keycode.Enter)
                 {
                     ScanLocation();
@@ -711,6 +712,7 @@ namespace erp.print
                 });
                 dialog.SetCancelable(false);
                 UIBuilderShow(this, dialog);
+                return;
             }
             ErpPrint.localAdapter = BluetoothAdapter.DefaultAdapter;
             if (ErpPrint.localAdapter == null)
@@ -724,6 +726,10 @@ namespace erp.print
                 if (!ErpPrint.localAdapter.IsEnabled)
                 {
                     ErpPrint.localAdapter.Enable();
+                    for (int i = 0; i < 50 && !ErpPrint.localAdapter.IsEnabled; i++)
+                    {
+                        Thread.Sleep(100);
+                    }
                 }
                 if (!ErpPrint.localAdapter.IsEnabled)
                 {
@@ -737,6 +743,7 @@ namespace erp.print
                     });
                     dialog.SetCancelable(false);
                     UIBuilderShow(this, dialog);
+                    return;
                 }
 
                 int detailid = info.detailid;
@@ -852,8 +859,12 @@ namespace erp.print
         {
             if (e.KeyCode == Keycode.Back)
             {
-                this.StartActivity(new Intent(this, typeof(MainActivity)));
-                this.Finish();
+                if (e.Action == KeyEventActions.Down)
+                {
+                    this.StartActivity(new Intent(this, typeof(MainActivity)));
+                    this.Finish();
+                }
+                return true;
             }
 
             return base.DispatchKeyEvent(e);

@@ -157,7 +157,7 @@ namespace erp.print
             //手工输入改变值
             outone_edit_location.TextChanged += (o, e) =>
             {
-                if (outone_edit_location.Text != "")
+                if (outone_edit_location.Text != "" && e.AfterCount > 1)
                 {
                     ScanLocation();
                 }
@@ -166,6 +166,7 @@ namespace erp.print
             //回车表示扫描完成
             outone_edit_location.KeyPress += (sender, e) =>
             {
+                e.Handled = e.KeyCode == Keycode.Enter;
                 if (e.KeyCode == Keycode.Enter)
                 {//扫描器一般回回车
                     ScanLocation();
@@ -224,6 +225,7 @@ namespace erp.print
 
             txt_sarch.KeyPress += (sender, e) =>
               {
+                  e.Handled = e.KeyCode == Keycode.Enter;
 
                   if (e.KeyCode == Keycode.Enter)
                   { //扫描器一般回回车
@@ -874,6 +876,10 @@ namespace erp.print
                 if (!ErpPrint.localAdapter.IsEnabled)
                 {
                     ErpPrint.localAdapter.Enable();
+                    for (int i = 0; i < 50 && !ErpPrint.localAdapter.IsEnabled; i++)
+                    {
+                        Thread.Sleep(100);
+                    }
                 }
 
                 //若打开后，还是没打开，说明可能不能打开蓝牙，提示返回
@@ -890,6 +896,7 @@ namespace erp.print
                     });
                     builder.SetCancelable(false);
                     UIBuilderShow(this, builder);
+                    return;
                 }
 
                 foreach (DataRow drow in adt_main.Rows)
@@ -1029,10 +1036,11 @@ namespace erp.print
 
         public override bool DispatchKeyEvent(KeyEvent e)
         {
-            if (e.KeyCode == Keycode.Back)
+            if (e.KeyCode == Keycode.Back && e.Action == KeyEventActions.Down)
             {
                 this.StartActivity(new Intent(this, typeof(MainActivity)));
                 Finish();
+                return true;
             }
             return base.DispatchKeyEvent(e);
         }

@@ -248,7 +248,7 @@ namespace erp.print
 
             outone_edit_location.TextChanged += (o, e) =>
             {
-                if (outone_edit_location.Text != "")
+                if (outone_edit_location.Text != "" && e.AfterCount > 1)
                 {
                     ScanLocation();
                 }
@@ -256,6 +256,7 @@ namespace erp.print
 
             outone_edit_location.KeyPress += (sender, e) =>
             {
+                e.Handled = e.KeyCode == Keycode.Enter;
                 if (e.KeyCode == Keycode.Enter)
                 {
                     ScanLocation();
@@ -1056,6 +1057,10 @@ namespace erp.print
                 if (!ErpPrint.localAdapter.IsEnabled)
                 {
                     ErpPrint.localAdapter.Enable();
+                    for (int i = 0; i < 50 && !ErpPrint.localAdapter.IsEnabled; i++)
+                    {
+                        Thread.Sleep(100);
+                    }
                 }
 
                 if (!ErpPrint.localAdapter.IsEnabled)
@@ -1080,6 +1085,10 @@ namespace erp.print
 
                 if (!this.print.Connect())
                 {
+                    if (info.IsSave)
+                    {
+                        SaveToSqlite(info);
+                    }
                     BaseActivity.ShowAlter(this, this.print.ErrMsg);
                     return;
                 }
@@ -1117,8 +1126,8 @@ namespace erp.print
                             var qrcode = $"id={detailid};code={info.GooCode};num={ll_num};seq={0};s={info.specNum};b={info.BatchSeq};v={info.ValidDate.ToString("yyyyMMdd")};";
                             PrientQrCode(info.Spec, info.GooName, info.GooNo, qrcode, info, printnum + 1, ll_num, info.printEnd);
                         }
-                    detailid--;
                     }
+                    detailid--;
                 }
                 this.print.Disconnect();
                 menu.HideMessage();
@@ -1292,10 +1301,11 @@ namespace erp.print
 
         public override bool DispatchKeyEvent(KeyEvent e)
         {
-            if (e.KeyCode == Keycode.Back)
+            if (e.KeyCode == Keycode.Back && e.Action == KeyEventActions.Down)
             {
                 StartActivity(new Intent(this, typeof(MainActivity)));
                 this.Finish();
+                return true;
             }
             return base.DispatchKeyEvent(e);
         }

@@ -239,13 +239,14 @@ namespace erp.print
 
             outone_edit_location.TextChanged += (o, e) =>
             {
-                if (outone_edit_location.Text != "")
+                if (outone_edit_location.Text != "" && e.AfterCount > 1)
                 {
                     ScanLocation();
                 }
             };
             outone_edit_location.KeyPress += (sender, e) =>
             {
+                e.Handled = e.KeyCode == Keycode.Enter;
                 if (e.KeyCode == Keycode.Enter)
                 {
                     ScanLocation();
@@ -321,6 +322,7 @@ namespace erp.print
             //扫码框键盘回车监听
             txt_sarch.KeyPress += (sender, e) =>
             {
+                e.Handled = e.KeyCode == Keycode.Enter;
                 if (e.KeyCode == Keycode.Enter)
                 {
                     ScanOne();
@@ -700,7 +702,10 @@ namespace erp.print
                         UIVisibility(iv_pwdClear, ViewStates.Gone);
                     });
                     Tools.HideKeyboard(this);
-                    txt_sarch.RequestFocus();
+                    RunOnUiThread(() =>
+                    {
+                        txt_sarch.RequestFocus();
+                    });
                     MP3Sound(false);
                     ShowAlter(this, ReadQRCode.ErrStr);
                     return;
@@ -758,7 +763,7 @@ namespace erp.print
                         {
                             MP3Sound(false);
                             ShowAlter(this, ls_verifyResult + "\r\nid:" + ls_id);
-                            txt_sarch.RequestFocus();
+                            RunOnUiThread(() => { txt_sarch.RequestFocus(); });
                             return;
                         }
 
@@ -813,8 +818,11 @@ namespace erp.print
 
                         if (lb_end)
                         {
-                            outmany_hint_title.Tag = cus_code;
-                            ManualOutOne(ls_sarch, ldt_goods.Rows[0]["goo_name"]?.ToString());
+                            RunOnUiThread(() =>
+                            {
+                                outmany_hint_title.Tag = cus_code;
+                                ManualOutOne(ls_sarch, ldt_goods.Rows[0]["goo_name"]?.ToString());
+                            });
                             return;
                         }
 
@@ -1022,6 +1030,10 @@ namespace erp.print
                 if (!ErpPrint.localAdapter.IsEnabled)
                 {
                     ErpPrint.localAdapter.Enable();
+                    for (int i = 0; i < 50 && !ErpPrint.localAdapter.IsEnabled; i++)
+                    {
+                        System.Threading.Thread.Sleep(100);
+                    }
                 }
 
                 if (!ErpPrint.localAdapter.IsEnabled)
@@ -1039,6 +1051,7 @@ namespace erp.print
                     });
                     build.SetCancelable(false);
                     UIBuilderShow(this, build);
+                    return;
                 }
 
                 menu.ShowMessage($"正在连接打印机{ErpPrint.DefaultBluetoothName}...");
@@ -1203,11 +1216,12 @@ namespace erp.print
 
         public override bool DispatchKeyEvent(KeyEvent e)
         {
-            if (e.KeyCode == Keycode.Back)
+            if (e.KeyCode == Keycode.Back && e.Action == KeyEventActions.Down)
             {
                 this.StartActivity(new Android.Content.Intent(this,
                 typeof(MainActivity)));
                 Finish();
+                return true;
             }
             return base.DispatchKeyEvent(e);
         }

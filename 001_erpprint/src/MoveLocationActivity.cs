@@ -176,13 +176,14 @@ namespace erp.print
 
             this.outone_edit_location.TextChanged += new EventHandler<TextChangedEventArgs>((o, e) =>
             {
-                if (outone_edit_location.Text != "")
+                if (outone_edit_location.Text != "" && e.AfterCount > 1)
                 {
                     ScanLocation();
                 }
             });
             this.outone_edit_location.KeyPress += delegate (object sender, View.KeyEventArgs e)
             {
+                e.Handled = e.KeyCode == Keycode.Enter;
                 if (e.KeyCode == Keycode.Enter)//当按得键为回车键时，等于 == Keycode.Enter
                 {
                     ScanLocation();
@@ -235,6 +236,10 @@ namespace erp.print
                 if (e.KeyCode == Keycode.Enter)
                 {
                     ScanOne();
+                }
+                else
+                {
+                    e.Handled = false;
                 }
             };
             this.btn_scan = FindViewById<ImageView>(Resource.Id.btn_scan);
@@ -373,7 +378,10 @@ namespace erp.print
                             UIVisibility(this.iv_pwdClear, ViewStates.Gone);
                         });
                         Tools.HideKeyboard(this);
-                        this.txt_sarch.RequestFocus();
+                        RunOnUiThread(() =>
+                        {
+                            this.txt_sarch.RequestFocus();
+                        });
                         MP3Sound(false);
                         BaseActivity.ShowAlter(this, ReadQRCode.ErrStr, "提示：");
                         return;
@@ -384,7 +392,10 @@ namespace erp.print
                     if (cnt > 0)
                     {
                         MP3Sound(false);
-                        this.txt_sarch.RequestFocus();
+                        RunOnUiThread(() =>
+                        {
+                            this.txt_sarch.RequestFocus();
+                        });
                         BaseActivity.ShowAlter(this, "有其他仓库的数据未上传，无法选择当前仓库", "提示：");
                         return;
                     }
@@ -607,10 +618,11 @@ namespace erp.print
         }
         public override bool DispatchKeyEvent(KeyEvent e)
         {
-            if (e.KeyCode == Keycode.Back)
+            if (e.KeyCode == Keycode.Back && e.Action == KeyEventActions.Down)
             {
                 StartActivity(new Intent(this, typeof(MainActivity)));
                 this.Finish();
+                return true;
             }
 
             return base.DispatchKeyEvent(e);

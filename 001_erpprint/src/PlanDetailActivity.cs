@@ -74,6 +74,7 @@ namespace erp.print
 
 			txt_sarch.KeyPress += (object sender, View.KeyEventArgs e) =>
 			{
+				e.Handled = e.KeyCode == Keycode.Enter;
 				if (e.KeyCode == Keycode.Enter)
 				{
 					Search();
@@ -172,10 +173,11 @@ namespace erp.print
 		}
 		public override bool DispatchKeyEvent(KeyEvent e)
 		{
-			if (e.KeyCode == Keycode.Back)
+			if (e.KeyCode == Keycode.Back && e.Action == KeyEventActions.Down)
 			{
 				this.StartActivity(new Intent(this, typeof(OutOneActivity)));
 				Finish();
+				return true;
 			}
 			return base.DispatchKeyEvent(e);
 		}

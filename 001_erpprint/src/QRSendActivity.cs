@@ -75,6 +75,7 @@ namespace erp.print
             };
 
             txt_sarch.KeyPress += (object sender, View.KeyEventArgs e) => {
+                e.Handled = e.KeyCode == Keycode.Enter;
                 if (e.KeyCode == Keycode.Enter)//Enter键
                 {
                     this.ScanOne("");
@@ -136,8 +137,11 @@ namespace erp.print
                     if (ls_sarch.Length > 200)
                     {
                         //提示错误音
-                        Tools.HideKeyboard(this);
-                        txt_sarch.RequestFocus();
+                        RunOnUiThread(() =>
+                        {
+                            Tools.HideKeyboard(this);
+                            txt_sarch.RequestFocus();
+                        });
                         MP3Sound(false);
                         ShowAlter(this, "扫描的码不正确,请重新扫描", "提示：");
                         return;

@@ -80,6 +80,7 @@ namespace erp.print
             };
 
             txt_sarch.KeyPress += (object sender, View.KeyEventArgs e) => {
+                e.Handled = e.KeyCode == Keycode.Enter;
                 if (e.KeyCode == Keycode.Enter)//Enter键
                 {
                     this.ScanOne("");
@@ -260,6 +261,10 @@ namespace erp.print
                 if (!ErpPrint.localAdapter.IsEnabled)
                 {
                     ErpPrint.localAdapter.Enable();
+                    for (int i = 0; i < 50 && !ErpPrint.localAdapter.IsEnabled; i++)
+                    {
+                        Thread.Sleep(100);
+                    }
                 }
 
                 if (!ErpPrint.localAdapter.IsEnabled)
@@ -274,6 +279,7 @@ namespace erp.print
                     });
                     builder.SetCancelable(false);
                     BaseActivity.UIBuilderShow(this, builder);
+                    return;
                 }
 
 

@@ -158,8 +158,7 @@ namespace erp.print
                 if (str != "OK")
                 {
                     Err = $"初始化失败:{str}";
-                    status = -8;
-                    return;
+                    continue;
                 }
                 else
                 {
@@ -296,6 +295,10 @@ namespace erp.print
                 else if (status == 0)//跳转到登录页面
                 {
                     break;
+                }
+                else
+                {
+                    return;
                 }
             }
             StartActivity(new Intent(this, typeof(LoginActivity)));

@@ -304,7 +304,10 @@ namespace erp.print
             //判断是否连接 
             if (!bConnected)
             {
-                Connect();
+                if (!Connect())
+                {
+                    return new string[0];
+                }
             }
             //建立进行数据连接的socket
             Socket socketData = CreateDataSocket();
@@ -350,7 +353,10 @@ namespace erp.print
         {
             if (!bConnected)
             {
-                Connect();
+                if (!Connect())
+                {
+                    return 0;
+                }
             }
             SendCommand("SIZE " + Path.GetFileName(strFileName));
             long lSize = 0;
@@ -371,7 +377,10 @@ namespace erp.print
             //判断是否连接
             if (!bConnected)
             {
-                Connect();
+                if (!Connect())
+                {
+                    return new string[0];
+                }
             }
             //建立进行数据连接的socket
             Socket socketData = CreateDataSocket();
@@ -418,7 +427,10 @@ namespace erp.print
         {
             if (!bConnected)
             {
-                Connect();
+                if (!Connect())
+                {
+                    return false;
+                }
             }
             SendCommand("DELE " + strFileName);
             if (iReplyCode != 250)
@@ -439,7 +451,10 @@ namespace erp.print
         {
             if (!bConnected)
             {
-                Connect();
+                if (!Connect())
+                {
+                    return false;
+                }
             }
             SendCommand("RNFR " + strOldFileName);
             if (iReplyCode != 350)
@@ -465,7 +480,10 @@ namespace erp.print
         {
             if (!bConnected)
             {
-                Connect();
+                if (!Connect())
+                {
+                    return;
+                }
             }
             string[] strFiles;
 
@@ -513,7 +531,10 @@ namespace erp.print
         {
             if (!bConnected)
             {
-                Connect();
+                if (!Connect())
+                {
+                    return false;
+                }
             }
             SetTransferType(TransferType.Binary);//设定传输模式2进制
             if (strLocalFileName.Equals(""))
@@ -647,7 +668,10 @@ namespace erp.print
         {
             if (!bConnected)
             {
-                Connect();
+                if (!Connect())
+                {
+                    return false;
+                }
             }
             SetTransferType(TransferType.Binary);//设定传输模式2进制
             //打开一个文件流 (System.IO.FileStream) 去读上传的文件
@@ -715,7 +739,10 @@ namespace erp.print
         {
             if (!bConnected)
             {
-                Connect();
+                if (!Connect())
+                {
+                    return false;
+                }
             }
             SendCommand("MKD " + strDirName);
             if (iReplyCode != 257)
@@ -735,7 +762,10 @@ namespace erp.print
         {
             if (!bConnected)
             {
-                Connect();
+                if (!Connect())
+                {
+                    return false;
+                }
             }
             SendCommand("RMD " + strDirName);
             if (iReplyCode != 250)
@@ -759,7 +789,10 @@ namespace erp.print
             }
             if (!bConnected)
             {
-                Connect();
+                if (!Connect())
+                {
+                    return false;
+                }
             }
             SendCommand("CWD " + strDirName);
             if (iReplyCode != 250)
@@ -873,6 +906,10 @@ namespace erp.print
                     break;
                 }
                 int iBytes = socketControl.Receive(buffer, buffer.Length, 0);
+                if (iBytes == 0)
+                {
+                    throw new IOException("Connection closed by remote server");
+                }
                 strMsg += ASCII.GetString(buffer, 0, iBytes);
                 if (iBytes < buffer.Length)
                 {

@@ -227,6 +227,13 @@ namespace erp.print
             }
             if (bluetoothDevice == null)
             {
+                foreach (var device in localAdapter.BondedDevices)
+                {
+                    if (device.Address == BluetoothAddress) { bluetoothDevice = device; break; }
+                }
+            }
+            if (bluetoothDevice == null)
+            {
                 ErrMsg = $"未找到该设备:{BluetoothAddress}";
                 return false;
             }
@@ -322,8 +329,10 @@ namespace erp.print
                 string receivedData = Encoding.UTF8.GetString(buffer, 0, bytesRead);
                 return receivedData;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                ErrMsg = $"读取失败:{ex.Message}";
+                Connected = false;
                 return null;
             }
 
