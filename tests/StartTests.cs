@@ -53,7 +53,7 @@ public class StartTests
         App.Start();
         App.On("RegisterActivity");
         App.Do("type et_comname st2");
-        App.Do("type et_company 测试公司");
+        App.Do("type et_company A&B测试公司");
         App.Do("type et_username 张三");
         App.Do("type et_phone 1380013");
         App.Do("click btn_refresh");
@@ -63,7 +63,7 @@ public class StartTests
         App.Do("click btn_refresh");
         App.Wait("注册成功,请等待管理员审核");
         var req = Server.Query("select comname,myname,mobile,company,state from devicereq where driverno=@p0", App.DeviceId);
-        Assert.Equal(new[] { "st2", "张三(pda)", "13800138000", "测试公司", "N" }, req.Rows[0].ItemArray.Select(x => x.ToString()));
+        Assert.Equal(new[] { "st2", "张三(pda)", "13800138000", "A&B测试公司", "N" }, req.Rows[0].ItemArray.Select(x => x.ToString()));
     }
 
     [Fact]

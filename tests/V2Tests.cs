@@ -80,8 +80,8 @@ public class V2Tests
         App.On("RegisterMobileActivity");
         App.Do("type et_phone 1380013800");
         App.Do("type et_username 张三");
-        App.Do("type et_password abc12345");
-        App.Do("type et_passwordagain abc12345");
+        App.Do("type et_password abc+&12345");
+        App.Do("type et_passwordagain abc+&12345");
         App.Do("click button1");
         App.Wait("手机号不正确");
         App.Do("button 确定");
@@ -93,7 +93,7 @@ public class V2Tests
         App.Do("click button1");
         App.Wait("注册成功,即将跳转至登录页!");
         var row = Server.Query("select username,password,comname,driverno from appuser where mobile='13800138000'");
-        Assert.Equal(new[] { "张三", "abc12345", "test2022", App.DeviceId }, row.Rows[0].ItemArray.Select(x => x.ToString()));
+        Assert.Equal(new[] { "张三", "abc+&12345", "test2022", App.DeviceId }, row.Rows[0].ItemArray.Select(x => x.ToString()));
         App.On("LoginActivity");
     }
 
