@@ -311,6 +311,10 @@ namespace erp.print
             }
             //建立进行数据连接的socket
             Socket socketData = CreateDataSocket();
+            if (socketData == null)
+            {
+                return new string[0];
+            }
             //传送命令
             SendCommand("NLST " + strMask);
             //分析应答代码 
@@ -384,6 +388,10 @@ namespace erp.print
             }
             //建立进行数据连接的socket
             Socket socketData = CreateDataSocket();
+            if (socketData == null)
+            {
+                return new string[0];
+            }
             //传送命令
             SendCommand("LIST " + strMask);
             //分析应答代码
@@ -596,6 +604,12 @@ namespace erp.print
             }
 
             Socket socketData = CreateDataSocket();
+            if (socketData == null)
+            {
+                output.Close();
+                output.Dispose();
+                return false;
+            }
             SendCommand("RETR " + strRemoteFileName);
             //150:Opening data connection for xxxx//125:Data connection already open; transfer starting/226:closeing data connection
             if (!(iReplyCode == 150 || iReplyCode == 125 || iReplyCode == 226 || iReplyCode == 250))
@@ -691,6 +705,11 @@ namespace erp.print
                 }
             }
             Socket socketData = CreateDataSocket();
+            if (socketData == null)
+            {
+                input.Close();
+                return false;
+            }
             //数据传输
             SendCommand("STOR " + Path.GetFileName(strFileName));
             if (!(iReplyCode == 125 || iReplyCode == 150))
