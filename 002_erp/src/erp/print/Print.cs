@@ -312,7 +312,7 @@ namespace erp.print
 				}
 
 			}
-			Connect();
+			new System.Threading.Thread(Connect) { IsBackground = true }.Start();//接收打印机的返回,不阻塞发送
 			SendData2Bluetooth("SIZE 75 mm,50 mm\r\n");
 			SendData2Bluetooth("GAP 2 mm,2 mm\r\n");
 			SendData2Bluetooth("DENSITY 5\r\n");
