@@ -130,13 +130,17 @@ public class CountTests : IDisposable
         App.Do("camera " + Qr("7001", "9602", 12, 2, 12, "96020101"));
         App.Do("type ext_num 5");
         App.Do("click btn_save");
-        Assert.Equal(new[] { "7001|9602|12|1|C9-01|N", "7001|9602|5|-1|C9-01|N" },
+        App.Do("click btn_scan");
+        App.Do("camera " + Qr("7001", "9602", 12, 3, 12, "96020101"));
+        App.Do("type ext_piece 2");
+        App.Do("click btn_save");
+        Assert.Equal(new[] { "7001|9602|24|3|C9-01|N", "7001|9602|12|1|C9-01|N", "7001|9602|5|-1|C9-01|N" },
             Rows(SqliteHelper.ExecuteDataTable("select id,code,num,seq,location,isup from checkgoods where no='CG9' order by seq desc")));
         Server.Exec("insert into pdaupload(func,rowkey) values('n_barcode_profile_comm.profilemain','7001|1')");
         App.Do("click btn_queue");
         App.Wait("其中1条记录重复上传");
-        App.Wait("其中成功同步1条记录");
-        Assert.Equal(new[] { "7001|-1", "7001|1" }, Rows(Server.Query("select rowkey from pdaupload where func='n_barcode_profile_comm.profilemain' and rowkey like '7001|%' order by rowkey")));
+        App.Wait("其中成功同步2条记录");
+        Assert.Equal(new[] { "7001|-1", "7001|1", "7001|3" }, Rows(Server.Query("select rowkey from pdaupload where func='n_barcode_profile_comm.profilemain' and rowkey like '7001|%' order by rowkey")));
         Assert.Equal(0, SqliteHelper.ExecuteScalarNum("select count(*) from checkgoods where isup='N'"));
     }
 

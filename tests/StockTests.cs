@@ -256,11 +256,15 @@ public class StockTests
         App.Do("click ccb_bulk");
         Scan("txt_sarch", Qr(84001901, "84001", 12, 1, "b4"));
         App.Do("click btn_save");
+        Scan("txt_sarch", Qr(84001901, "84001", 12, 3, "b4"));
+        App.Do("type ext_piece 2");
+        App.Do("click btn_save");
         App.Do("click btn_submit");
-        App.Alert("其中成功同步2条记录");
+        App.Alert("其中成功同步3条记录");
         Assert.Equal(2, Local("select count(*) from outstor where isup='Y' and num=12 and batchseq='b4' and validdate='20270101'"));
+        Assert.Equal(1, Local("select count(*) from outstor where isup='Y' and num=24 and piece=2"));
         Assert.Equal("2", Server.Scalar("select count(*) from pdaupload where func='C-barcodeout' and rowkey in ('84001901|1','84001901|-1')"));
-        Assert.Equal("76", Server.Scalar("select group_concat(stocknum) from stock where goo_code='84001'"));
+        Assert.Equal("52", Server.Scalar("select group_concat(stocknum) from stock where goo_code='84001'"));
     }
 
     [Fact]

@@ -374,6 +374,7 @@ namespace erp.print
                     return;
                 }
             }
+            if (pieceNum != 0 && strOneNum == this.li_specnum.ToString()) oneNum = 0; //输入了件数,扫描带出的一件支数不再另加
             //支数终极算法
             oneNum += (int)(pieceNum * this.li_specnum);
             if (this.ccb_bulk.Checked)

@@ -213,6 +213,7 @@ namespace erp.print
                 ShowAlter(this, "支数不正确", "提示：");
                 return;
             }
+            if (ldec_piece != 0 && ls_num == li_specnum.ToString()) li_num = 0; //输入了件数,扫描带出的一件支数不再另加
             li_num += (int)(ldec_piece * li_specnum); //有些可能输入件数 不输入支数
             int li_id = SqliteHelper.ExecuteScalarNum("select count(*) from outstor where id=@id and seq=@seq", new string[]{
                     "@id=" + ls_id, "@seq="+ ls_seq});
