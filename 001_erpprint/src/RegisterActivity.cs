@@ -291,7 +291,7 @@ namespace erp.print
                     }
                     username = username + "(pda)";
                     var postStr = "action=driver&driverno={0}&date={1}&comname={2}&myname={3}&mobile={4}&company={5}";
-                    postStr = string.Format(postStr, driverNo, datetime, Uri.EscapeDataString(comname), Uri.EscapeDataString(username), Uri.EscapeDataString(phone), Uri.EscapeDataString(company));
+                    postStr = string.Format(postStr, driverNo, datetime, Tools.UrlEncode(comname), Tools.UrlEncode(username), Tools.UrlEncode(phone), Tools.UrlEncode(company));
                     string str = string.Empty;
                     foreach (var domain in Tools.appDomain)
                     {

@@ -151,7 +151,7 @@ namespace erp.print
                     menu.ShowMessage("正在提交注册信息,请稍后...");
 
                     string ls_cmd = string.Format("action=register&driverno={0}&date={1}&comname={2}&username={3}&mobile={4}&pass={5}"
-                            , ls_driverno, DateTime.Now.Ticks, "test2022", Uri.EscapeDataString(ls_username), Uri.EscapeDataString(ls_phone), Uri.EscapeDataString(ls_pass));
+                            , ls_driverno, DateTime.Now.Ticks, "test2022", Tools.UrlEncode(ls_username), Tools.UrlEncode(ls_phone), Tools.UrlEncode(ls_pass));
                     string ls_result = string.Empty;
                     //测试
                     ls_result = Tools.HttpGet("http://register.example/push/appregister?" + ls_cmd);
